@@ -71,7 +71,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 System.Array.Resize(ref _deviceSettings, _supportedLabels);
                 System.Array.Resize(ref _dsSet, _supportedLabels);
             }
-            string psc = Utilities.SelectStationPSC(StationID, _dbProperties.InstallationIDString, _dbProperties.InstallationIDString + max_Labels.ToString());
+            string psc = GalvatraVmLibrary.RetreiveMacAddress(StationID, _dbProperties.InstallationIDString, _dbProperties.InstallationIDString + max_Labels.ToString());
             using (SqlCeCommand command = new SqlCeCommand(CHECK, (SqlCeConnection)Transaction.Connection, Transaction))
             using (SqlCeCommand updateCommand = new SqlCeCommand(UPDATE_SP_DEV, (SqlCeConnection)Transaction.Connection, Transaction))
             using (SqlCeCommand insertCommand = new SqlCeCommand(INSERT_SP_DEV, (SqlCeConnection)Transaction.Connection, Transaction))
@@ -164,7 +164,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 
             if (_supportedLabels == 0)
             {
-                _supportedLabels = (byte)Utilities.GetMaxLables(_dbProperties);
+                _supportedLabels = (byte)GalvatraVmLibrary.GetSupportedLabelCount(_dbProperties);
                 if (_supportedLabels > 0 && _supportedLabels < 12)
                 {
                     _deviceSettings = new DeviceSettings[_supportedLabels];
@@ -219,14 +219,14 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 {
                     if (_dbProperties.LogErrors)
                     {
-                        Utilities.LogError(_dbProperties.LogFileName, EX_GSTS, ex.ToString());
+                        GalvatraVmLibrary.LogError(_dbProperties.LogFileName, EX_GSTS, ex.ToString());
                     }
                 }
                 catch (Exception ex)
                 {
                     if (_dbProperties.LogErrors)
                     {
-                        Utilities.LogError(_dbProperties.LogFileName, EX_GSTS, ex.ToString());
+                        GalvatraVmLibrary.LogError(_dbProperties.LogFileName, EX_GSTS, ex.ToString());
                     }
                 }
             }
@@ -256,14 +256,14 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 {
                     if (_dbProperties.LogErrors)
                     {
-                        Utilities.LogError(_dbProperties.LogFileName, EX_SDS, ex.ToString());
+                        GalvatraVmLibrary.LogError(_dbProperties.LogFileName, EX_SDS, ex.ToString());
                     }
                 }
                 catch (Exception ex)
                 {
                     if (_dbProperties.LogErrors)
                     {
-                        Utilities.LogError(_dbProperties.LogFileName, EX_SDS, ex.ToString());
+                        GalvatraVmLibrary.LogError(_dbProperties.LogFileName, EX_SDS, ex.ToString());
                     }
                 }
 
@@ -315,14 +315,14 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 {
                     if (_dbProperties.LogErrors)
                     {
-                        Utilities.LogError(_dbProperties.LogFileName, EX_SETSTS, ex.ToString());
+                        GalvatraVmLibrary.LogError(_dbProperties.LogFileName, EX_SETSTS, ex.ToString());
                     }
                 }
                 catch (Exception ex)
                 {
                     if (_dbProperties.LogErrors)
                     {
-                        Utilities.LogError(_dbProperties.LogFileName, EX_SETSTS, ex.ToString());
+                        GalvatraVmLibrary.LogError(_dbProperties.LogFileName, EX_SETSTS, ex.ToString());
                     }       
                 }
             }
@@ -346,14 +346,14 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     {
                         if (_dbProperties.LogErrors)
                         {
-                            Utilities.LogError(_dbProperties.LogFileName, EX_CLR_SYNC, ex.ToString());
+                            GalvatraVmLibrary.LogError(_dbProperties.LogFileName, EX_CLR_SYNC, ex.ToString());
                         }
                     }
                     catch (Exception ex)
                     {
                         if (_dbProperties.LogErrors)
                         {
-                            Utilities.LogError(_dbProperties.LogFileName, EX_CLR_SYNC, ex.ToString());
+                            GalvatraVmLibrary.LogError(_dbProperties.LogFileName, EX_CLR_SYNC, ex.ToString());
                         }
                     }
                 }
@@ -516,14 +516,14 @@ WHERE( [LabelTypeID] = @lid)";
                 {
                     if (_dbProperties.LogErrors)
                     {
-                        Utilities.LogError(_dbProperties.LogFileName, EX_INDX, ex.ToString());
+                        GalvatraVmLibrary.LogError(_dbProperties.LogFileName, EX_INDX, ex.ToString());
                     }
                 }
                 catch (Exception ex)
                 {
                     if (_dbProperties.LogErrors)
                     {
-                        Utilities.LogError(_dbProperties.LogFileName, EX_INDX, ex.ToString());
+                        GalvatraVmLibrary.LogError(_dbProperties.LogFileName, EX_INDX, ex.ToString());
                     }
                 }
             }
@@ -651,14 +651,14 @@ VALUES(@ipsc,
             {
                 if (_dbProperties.LogErrors)
                 {
-                    Utilities.LogError(_dbProperties.LogFileName, EX_MK8_DS, ex.ToString());
+                    GalvatraVmLibrary.LogError(_dbProperties.LogFileName, EX_MK8_DS, ex.ToString());
                 }
             }
             catch (Exception ex)
             {
                 if (_dbProperties.LogErrors)
                 {
-                    Utilities.LogError(_dbProperties.LogFileName, EX_MK8_DS, ex.ToString());
+                    GalvatraVmLibrary.LogError(_dbProperties.LogFileName, EX_MK8_DS, ex.ToString());
                 } 
             }
             return DS;

@@ -62,13 +62,13 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 if (this._GlobalSettings == null)
                 {
                     this._GlobalSettings = new GlobalSettings();
-                    this._GlobalSettings.m_DBProperties = this._DbProperties;
+                    this._GlobalSettings.DBProps = this._DbProperties;
                     // Bit 1 (global) is never tested. Global settings are always created, because
                     // everything else hangs on them.
                     if ((this._SettingsTypeToLoad & 2) > 0)
                     {
                         this._labelsSettings = new LabelsSettings();
-                        this._labelsSettings.m_DbProperties = this._DbProperties;
+                        this._labelsSettings._DBProps = this._DbProperties;
                     }
                     if ((this._SettingsTypeToLoad & 8) > 0)
                     {
@@ -85,7 +85,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     if ((this._SettingsTypeToLoad & 4) > 0)
                     {
                         this._devicesSettings = new DevicesSettings();
-                        this._devicesSettings.m_DbProperties = this._DbProperties;
+                        this._devicesSettings.DatabaseProperties = this._DbProperties;
                     }
                     // Edition eSettings skips reading the master-school submit ID. Any other
                     // edition reads it at once, so a database failure surfaces here.
@@ -93,13 +93,13 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     {
                         try
                         {
-                            this._DbProperties.LastSyncMasterSchoolSubmitId = Utility.ToInt(this._GlobalSettings.GetSetting(LocalSetting.LastSyncMasterSchoolSubmitIdUsingServerKeys).ToString());
+                            this._DbProperties.LastSyncMasterSchoolSubmitId = GalvatraVmLibrary.ToInt(this._GlobalSettings.GetSetting(LocalSetting.LastSyncMasterSchoolSubmitIdUsingServerKeys).ToString());
                         }
                         catch (Exception exception)
                         {
                             if (this._DbProperties.LogErrors)
                             {
-                                Utility.LogError(this._DbProperties.LogFileName, string.Concat(new object[] { "Error loading the local settings for ", this._DbProperties.ProductNames, " in GalvatraVMSettings." }), exception.ToString());
+                                GalvatraVmLibrary.LogError(this._DbProperties.LogFileName, string.Concat(new object[] { "Error loading the local settings for ", this._DbProperties.ProductNames, " in GalvatraVMSettings." }), exception.ToString());
                             }
                             // Rethrown after logging, so assigning DbProperties fails as a whole.
                             // The helpers created above remain assigned.
@@ -120,7 +120,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
             {
                 if (this._labelsSettings.SupportedLabels == 0)
                 {
-                    this._labelsSettings.LoadLabelsSettings(true);
+                    this._labelsSettings.SetCurrentConfigInfo(true);
                 }
                 return this._labelsSettings;
             }
@@ -134,7 +134,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 // object.
                 if (!this._GlobalSettings.SettingsLoaded && (this._DbProperties.ProductEdition != DBProperties.Edition.eSettings))
                 {
-                    this._GlobalSettings.LoadGlobalSettings();
+                    this._GlobalSettings.LoadSettings();
                 }
                 return this._GlobalSettings;
             }
@@ -186,8 +186,8 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 // labels is reloaded on every access.
                 if (this._devicesSettings.SupportedLabels == 0)
                 {
-                    this._devicesSettings.LoadLabelsSupport();
-                    this._devicesSettings.m_DbProperties = this._DbProperties;
+                    this._devicesSettings.GetNumLabels();
+                    this._devicesSettings.DatabaseProperties = this._DbProperties;
                 }
                 return this._devicesSettings;
             }
@@ -199,7 +199,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
         /// </summary>
         public void CompleteSync()
         {
-            this._devicesSettings.CompleteSync();
+            this._devicesSettings.ClearSyncState();
             this._DistrictNoGoList.CompleteSyncProcess();
             this._GlobalSettings.CompleteSyncProcess();
             this._labelsSettings.CompleteSyncProcess();
@@ -222,8 +222,8 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     SqlCeTransaction transaction = sqLite.BeginTransaction();
                     try
                     {
-                        this._labelsSettings.UpdateInstallationInfo(transaction, info.InstallationId, info.InstallationIDVersion, null, null);
-                        this._devicesSettings.UpdateInstallationInfo(transaction, this._DbProperties.InstallationIDString, info.InstallationId, info.InstallationIDVersion, null);
+                        this._labelsSettings.LoadSettings(transaction, info.InstallationId, info.InstallationIDVersion, null, null);
+                        this._devicesSettings.LoadSettingsFromDevice(transaction, this._DbProperties.InstallationIDString, info.InstallationId, info.InstallationIDVersion, null);
                         transaction.Commit();
                     }
                     finally
@@ -240,7 +240,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     {
                         // Errors are logged, if logging is on, and swallowed. The caller gets no
                         // sign that the update failed.
-                        Utility.LogError(this._DbProperties.LogFileName, "Error opening Local DB.", exception.ToString());
+                        GalvatraVmLibrary.LogError(this._DbProperties.LogFileName, "Error opening Local DB.", exception.ToString());
                     }
                 }
             }
@@ -261,8 +261,8 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                         // write takes no transaction, so it is not rolled back with the two
                         // updates below.
                         this._GlobalSettings.UpdateLocalSetting(GlobalLocalSetting.LicenseCode, info.InstallCode);
-                        this._labelsSettings.UpdateInstallationInfo(transaction, info.InstallationId, info.InstallationIDVersion, null, null);
-                        this._devicesSettings.UpdateInstallationInfo(transaction, this._DbProperties.InstallationIDString, info.InstallationId, info.InstallationIDVersion, null);
+                        this._labelsSettings.LoadSettings(transaction, info.InstallationId, info.InstallationIDVersion, null, null);
+                        this._devicesSettings.LoadSettingsFromDevice(transaction, this._DbProperties.InstallationIDString, info.InstallationId, info.InstallationIDVersion, null);
                         transaction.Commit();
                     }
                     finally
@@ -277,14 +277,14 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 {
                     if (this._DbProperties.LogErrors)
                     {
-                        Utility.LogError(this._DbProperties.LogFileName, "Error opening Local DB.", exception.ToString());
+                        GalvatraVmLibrary.LogError(this._DbProperties.LogFileName, "Error opening Local DB.", exception.ToString());
                     }
                 }
                 catch (Exception exception2)
                 {
                     if (this._DbProperties.LogErrors)
                     {
-                        Utility.LogError(this._DbProperties.LogFileName, "Error opening Local DB.", exception2.ToString());
+                        GalvatraVmLibrary.LogError(this._DbProperties.LogFileName, "Error opening Local DB.", exception2.ToString());
                     }
                 }
             }
@@ -298,7 +298,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
         {
             try
             {
-                int num = Utility.ToInt(this._GlobalSettings.GetSetting(LocalSetting.LastSyncMasterSchoolSubmitIdUsingServerKeys).ToString());
+                int num = GalvatraVmLibrary.ToInt(this._GlobalSettings.GetSetting(LocalSetting.LastSyncMasterSchoolSubmitIdUsingServerKeys).ToString());
                 if ((num != 0) && (num != this._DbProperties.LastSyncMasterSchoolSubmitId))
                 {
                     this._DbProperties.LastSyncMasterSchoolSubmitId = num;
@@ -306,14 +306,14 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 }
                 if (this._DbProperties.LogErrors)
                 {
-                    Utility.LogError(this._DbProperties.LogFileName, "Verification chack for connecting Local database to master school database", "Reloaded the masterschoolsubmitid as " + num);
+                    GalvatraVmLibrary.LogError(this._DbProperties.LogFileName, "Verification chack for connecting Local database to master school database", "Reloaded the masterschoolsubmitid as " + num);
                 }
             }
             catch (Exception exception)
             {
                 if (this._DbProperties.LogErrors)
                 {
-                    Utility.LogError(this._DbProperties.LogFileName, "Error loading the local settings for Guest or teacher edition in refresh license info.", exception.ToString());
+                    GalvatraVmLibrary.LogError(this._DbProperties.LogFileName, "Error loading the local settings for Guest or teacher edition in refresh license info.", exception.ToString());
                 }
             }
             return false;
@@ -321,7 +321,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 
         internal bool Currentconnection_ExecuteNonQuery(string Query, ref SqlCEParam[] Parameters, bool AddInstallationInfoToQuery = false, string ExceptionMessage = null)
         {
-            return Utility.Currentconnection_ExecuteNonQuery(this._DbProperties, Query, AddInstallationInfoToQuery, ExceptionMessage, Parameters);
+            return GalvatraVmLibrary.SqlCEStoredProcedureExec(this._DbProperties, Query, AddInstallationInfoToQuery, ExceptionMessage, Parameters);
         }
 
         /// <summary>

@@ -100,12 +100,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 					catch (SqlCeException oSQLdb) // Check for database Error
 					{
 						if (this.m_DBProps.LogErrors)
-							AncillaryFunctions.WriteToPracticalLogFile(this.m_DBProps.LogFileName, "GlobalSettings.LoadSettings", oSQLdb.ToString());
+							GalvatraVmLibrary.LogError(this.m_DBProps.LogFileName, "GlobalSettings.LoadSettings", oSQLdb.ToString());
 					}
 					catch (System.Exception Ex) // Generic exception handling!
 					{
 						if (this.m_DBProps.LogErrors)
-							AncillaryFunctions.WriteToPracticalLogFile(this.m_DBProps.LogFileName, "GlobalSettings.LoadSettings", Ex.ToString());
+							GalvatraVmLibrary.LogError(this.m_DBProps.LogFileName, "GlobalSettings.LoadSettings", Ex.ToString());
 					}
 
 
@@ -170,13 +170,13 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 					catch (SqlCeException Ex) // Check for database Error
 					{
 						if (this.m_DBProps.LogErrors)
-							AncillaryFunctions.WriteToPracticalLogFile(this.m_DBProps.LogFileName, "GlobalSettings.GetSetting", Ex.ToString() + SettingName + " for location " + this.m_DBProps.DBLocationID.ToString());
+							GalvatraVmLibrary.LogError(this.m_DBProps.LogFileName, "GlobalSettings.GetSetting", Ex.ToString() + SettingName + " for location " + this.m_DBProps.DBLocationID.ToString());
 						return null;
 					}
 					catch (System.Exception Ex) // Generic exception handling!
 					{
 						if (this.m_DBProps.LogErrors)
-							AncillaryFunctions.WriteToPracticalLogFile(this.m_DBProps.LogFileName, "GlobalSettings.GetSetting", Ex.ToString() + SettingName + " for location " + this.m_DBProps.DBLocationID.ToString());
+							GalvatraVmLibrary.LogError(this.m_DBProps.LogFileName, "GlobalSettings.GetSetting", Ex.ToString() + SettingName + " for location " + this.m_DBProps.DBLocationID.ToString());
 
 						return null;
 					}
@@ -214,12 +214,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 					catch (SqlCeException Ex) // Check for database Error
 					{
 						if (this.m_DBProps.LogErrors)
-							AncillaryFunctions.WriteToPracticalLogFile(this.m_DBProps.LogFileName, "GlobalSettings.SetSpecialSettingsToSync", Ex.ToString());
+							GalvatraVmLibrary.LogError(this.m_DBProps.LogFileName, "GlobalSettings.SetSpecialSettingsToSync", Ex.ToString());
 					}
 					catch (System.Exception Ex) // Generic exception handling!
 					{
 						if (this.m_DBProps.LogErrors)
-							AncillaryFunctions.WriteToPracticalLogFile(this.m_DBProps.LogFileName, "GlobalSettings.SetSpecialSettingsToSync", Ex.ToString());
+							GalvatraVmLibrary.LogError(this.m_DBProps.LogFileName, "GlobalSettings.SetSpecialSettingsToSync", Ex.ToString());
 					}
 				}
 			}//End using SqlCeConnection
@@ -261,12 +261,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 					catch (SqlCeException Ex) // Check for database Error
 					{
 						if (this.m_DBProps.LogErrors)
-							AncillaryFunctions.WriteToPracticalLogFile(this.m_DBProps.LogFileName, "GlobalSettings.UpdateSyncStateAndCommit", Ex.ToString());
+							GalvatraVmLibrary.LogError(this.m_DBProps.LogFileName, "GlobalSettings.UpdateSyncStateAndCommit", Ex.ToString());
 					}
 					catch (System.Exception Ex) // Generic exception handling!
 					{
 						if (this.m_DBProps.LogErrors)
-							AncillaryFunctions.WriteToPracticalLogFile(this.m_DBProps.LogFileName, "GlobalSettings.UpdateSyncStateAndCommit", Ex.ToString());
+							GalvatraVmLibrary.LogError(this.m_DBProps.LogFileName, "GlobalSettings.UpdateSyncStateAndCommit", Ex.ToString());
 					}
 				}
 			}//End using SqlCeConnection
@@ -321,7 +321,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 						// is written as given, and a null SettingValue here throws and is only
 						// logged.
 						if (SettingDescription == GlobalLocalSetting.InstallationID)
-							objDBCommand.Parameters.AddWithValue("@SFValue", AncillaryFunctions.EncryptString(SettingValue.ToString(), this.m_DBProps.DBAccessKey, this.m_DBProps.InstallationIDString));
+							objDBCommand.Parameters.AddWithValue("@SFValue", GalvatraVmLibrary.EncryptString(SettingValue.ToString(), this.m_DBProps.DBAccessKey, this.m_DBProps.InstallationIDString));
 						else
 							objDBCommand.Parameters.AddWithValue("@SFValue", SettingValue);
 
@@ -334,12 +334,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 					catch (SqlCeException Ex) // Check for database Error
 					{
 						if (this.m_DBProps.LogErrors)
-							AncillaryFunctions.WriteToPracticalLogFile(this.m_DBProps.LogFileName, "GlobalSettings.UpdateLocalSetting - " + SettingDescription.ToString(), Ex.ToString());
+							GalvatraVmLibrary.LogError(this.m_DBProps.LogFileName, "GlobalSettings.UpdateLocalSetting - " + SettingDescription.ToString(), Ex.ToString());
 					}
 					catch (System.Exception Ex) // Generic exception handling!
 					{
 						if (this.m_DBProps.LogErrors)
-							AncillaryFunctions.WriteToPracticalLogFile(this.m_DBProps.LogFileName, "GlobalSettings.UpdateLocalSetting - " + SettingDescription.ToString(), Ex.ToString());
+							GalvatraVmLibrary.LogError(this.m_DBProps.LogFileName, "GlobalSettings.UpdateLocalSetting - " + SettingDescription.ToString(), Ex.ToString());
 					}
 				}
 			}//End using SqlCeConnection
@@ -367,12 +367,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 					catch (SqlCeException Ex) // Catch a database Error
 					{
 						if (this.m_DBProps.LogErrors)
-							AncillaryFunctions.WriteToPracticalLogFile(this.m_DBProps.LogFileName, "GlobalSettings.UpdateSyncStateAsSynchronized", Ex.ToString());
+							GalvatraVmLibrary.LogError(this.m_DBProps.LogFileName, "GlobalSettings.UpdateSyncStateAsSynchronized", Ex.ToString());
 					}
 					catch (System.Exception Ex) // Generic exception handling!
 					{
 						if (this.m_DBProps.LogErrors)
-							AncillaryFunctions.WriteToPracticalLogFile(this.m_DBProps.LogFileName, "GlobalSettings.UpdateSyncStateAsSynchronized", Ex.ToString());
+							GalvatraVmLibrary.LogError(this.m_DBProps.LogFileName, "GlobalSettings.UpdateSyncStateAsSynchronized", Ex.ToString());
 					}
 				}
 			}//End using SqlCeConnection
@@ -406,12 +406,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 					catch (SqlCeException Ex) // Check for database Error
 					{
 						if (this.m_DBProps.LogErrors)
-							AncillaryFunctions.WriteToPracticalLogFile(this.m_DBProps.LogFileName, "GlobalSettings.SaveSettings", Ex.ToString());
+							GalvatraVmLibrary.LogError(this.m_DBProps.LogFileName, "GlobalSettings.SaveSettings", Ex.ToString());
 					}
 					catch (System.Exception Ex) // Generic exception handling!
 					{
 						if (this.m_DBProps.LogErrors)
-							AncillaryFunctions.WriteToPracticalLogFile(this.m_DBProps.LogFileName, "GlobalSettings.SaveSettings", Ex.ToString());
+							GalvatraVmLibrary.LogError(this.m_DBProps.LogFileName, "GlobalSettings.SaveSettings", Ex.ToString());
 					}
 				}
 			}//End using SqlCeConnection
@@ -474,12 +474,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 			catch (SqlCeException Ex) // Check for database Error
 			{
 				if (this.m_DBProps.LogErrors)
-					AncillaryFunctions.WriteToPracticalLogFile(this.m_DBProps.LogFileName, "GlobalSettings.FillAllGlobalSettingProperties", Ex.ToString());
+					GalvatraVmLibrary.LogError(this.m_DBProps.LogFileName, "GlobalSettings.FillAllGlobalSettingProperties", Ex.ToString());
 			}
 			catch (System.Exception Ex) // Generic exception handling!
 			{
 				if (this.m_DBProps.LogErrors)
-					AncillaryFunctions.WriteToPracticalLogFile(this.m_DBProps.LogFileName, "GlobalSettings.FillAllGlobalSettingProperties", Ex.ToString());
+					GalvatraVmLibrary.LogError(this.m_DBProps.LogFileName, "GlobalSettings.FillAllGlobalSettingProperties", Ex.ToString());
 			}
 		}//End FillAllGlobalSettingProperties
 
@@ -507,7 +507,7 @@ OleObjSyncInterval = (@OleObjSyncInterval), OleObjSyncState = (@OleObjSyncState)
 			// The text must hold at least three comma-separated parts, and the third must parse as
 			// a byte (0–255). For example "4,1,9" gives Major "4", Minor "1" and Revision 9. Fewer
 			// parts throw IndexOutOfRangeException.
-			string decodedVersion = AncillaryFunctions.EncryptString(VersionText, ReferenceKey, this.m_DBProps.InstallationIDString);
+			string decodedVersion = GalvatraVmLibrary.EncryptString(VersionText, ReferenceKey, this.m_DBProps.InstallationIDString);
 			versionParts = decodedVersion.Split(',');
 
 			verInfo.Major = versionParts[0];
@@ -560,14 +560,45 @@ OleObjSyncInterval = (@OleObjSyncInterval), OleObjSyncState = (@OleObjSyncState)
 			catch (SqlCeException Ex) // Check for database Error
 			{
 				if (this.m_DBProps.LogErrors)
-					AncillaryFunctions.WriteToPracticalLogFile(this.m_DBProps.LogFileName, "GlobalSettings.ReadGlobalSettings", Ex.ToString());
+					GalvatraVmLibrary.LogError(this.m_DBProps.LogFileName, "GlobalSettings.ReadGlobalSettings", Ex.ToString());
 			}
 			catch (System.Exception Ex) // Generic exception handling!
 			{
 				if (this.m_DBProps.LogErrors)
-					AncillaryFunctions.WriteToPracticalLogFile(this.m_DBProps.LogFileName, "GlobalSettings.ReadGlobalSettings", Ex.ToString());
+					GalvatraVmLibrary.LogError(this.m_DBProps.LogFileName, "GlobalSettings.ReadGlobalSettings", Ex.ToString());
 			}
 		}//End ReadGlobalSettings
+
+		/// <summary>
+		/// Reads the installation fields of a licence text "InstallationId,InstallationIDVersion,InstallCode".
+		/// </summary>
+		internal brSecurityHelper.ParsedLicenseInfo ParseAndGetLicenseInfo(string LicenseInfo)
+		{
+			string[] fields = LicenseInfo.Split(',');
+			return new brSecurityHelper.ParsedLicenseInfo { InstallationId = fields[0].Trim(), InstallationIDVersion = Convert.ToByte(fields[1].Trim()), InstallCode = fields.Length > 2 ? fields[2].Trim() : null };
+		}
+
+		/// <summary>
+		/// Once the cloud has taken the settings handed out as Synchronized, they are complete.
+		/// </summary>
+		internal void CompleteSyncProcess()
+		{
+			using (SqlCeConnection objDBConnection = new SqlCeConnection(this.m_DBProps.DBConnectionString))
+			using (SqlCeCommand objDBCommand = new SqlCeCommand("UPDATE COTApp_GlobalSettings SET SettingsSyncState = 0 WHERE SettingsSyncState = 1 AND IntradutyLocationID = @IntradutyLocationID", objDBConnection))
+			{
+				objDBCommand.Parameters.Add("@IntradutyLocationID", SqlDbType.Int).Value = this.m_DBProps.DBLocationID;
+				try
+				{
+					objDBConnection.Open();
+					objDBCommand.ExecuteNonQuery();
+				}
+				catch (SqlCeException Ex)
+				{
+					if (this.m_DBProps.LogErrors)
+						GalvatraVmLibrary.LogError(this.m_DBProps.LogFileName, "GlobalSettings.CompleteSyncProcess", Ex.ToString());
+				}
+			}
+		}
 		
 	}//galvatraVM_GlobalSettings
 }

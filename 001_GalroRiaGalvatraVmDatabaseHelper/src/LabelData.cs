@@ -258,6 +258,26 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 		/// Values are powers of two, so they can be combined as flags; 3 means photo plus
 		/// signature.
 		/// </summary>
+		/// <summary>
+		/// Where a label stands in its sync with the cloud; stored in SyncState beside
+		/// SettingSyncState.SyncImagesFromS3 (5), which marks pictures ready in S3.
+		/// </summary>
+		public enum LabelStateForSync : byte
+		{
+			LabelUploadComplete = 0,
+			ReadyForCheckOutUpload = 1,
+			CheckOutUploadComplete = 2,
+			ReadyForUpload = 3
+		}
+
+		/// <summary>Where a label's pictures stand in their sync with S3.</summary>
+		public enum LabelPicSyncState : byte
+		{
+			ToBeUploadedToS3 = 1,
+			ToBeSyncedWithS3 = 2,
+			InProgress = 3
+		}
+
 		public enum OleObjectTypes : byte
 		{
 			VisitorPhoto = 1,

@@ -91,14 +91,14 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
             catch (SqlCeException sqlDbEx)
             {
                 if (mDbProperties.LogErrors)
-                    Logger.LogEvent(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
+                    GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
 
                 ErrorMessage = sqlDbEx.Message;
             }
             catch (Exception ex)
             {
                 if (mDbProperties.LogErrors)
-                    Logger.LogEvent(mDbProperties.LogFileName, "Error: ", ex.ToString());
+                    GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", ex.ToString());
 
                 ErrorMessage = ex.Message;
             }
@@ -143,14 +143,14 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     catch (SqlCeException ex)
                     {
                         if (mDbProperties.LogErrors)
-                            Logger.LogEvent(mDbProperties.LogFileName, "Insertion of checkout for label with id: " + LabelID + ", MilleniumDay: " + MilleniumDay + ", LogInTime: " + LogoutTime + ", LogInTerminal: " + LogoutLocationID + "and labelstate: " + LabelState + " failed", ex.ToString());
+                            GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Insertion of checkout for label with id: " + LabelID + ", MilleniumDay: " + MilleniumDay + ", LogInTime: " + LogoutTime + ", LogInTerminal: " + LogoutLocationID + "and labelstate: " + LabelState + " failed", ex.ToString());
 
                         ErrorMessage = ex.Message;
                     }
                     catch (Exception ex)
                     {
                         if (mDbProperties.LogErrors)
-                            Logger.LogEvent(mDbProperties.LogFileName, "Insertion of checkout for label with id: " + LabelID + ", MilleniumDay: " + MilleniumDay + ", LogInTime: " + LogoutTime + ", LogInTerminal: " + LogoutLocationID + "and labelstate: " + LabelState + " failed", ex.ToString());
+                            GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Insertion of checkout for label with id: " + LabelID + ", MilleniumDay: " + MilleniumDay + ", LogInTime: " + LogoutTime + ", LogInTerminal: " + LogoutLocationID + "and labelstate: " + LabelState + " failed", ex.ToString());
 
                         ErrorMessage = ex.Message;
                     }
@@ -187,12 +187,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     catch (SqlCeException sqlDbEx)
                     {
                         if (mDbProperties.LogErrors)
-                            Logger.LogEvent(mDbProperties.LogFileName, "Insertion of Signature for Label Failed", sqlDbEx.ToString());
+                            GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Insertion of Signature for Label Failed", sqlDbEx.ToString());
                     }
                     catch (Exception ex)
                     {
                         if (mDbProperties.LogErrors)
-                            Logger.LogEvent(mDbProperties.LogFileName, "Insertion of Signature for Label Failed", ex.ToString());
+                            GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Insertion of Signature for Label Failed", ex.ToString());
                     }
                 }
             }
@@ -220,12 +220,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     catch (SqlCeException sqlDbEx)
                     {
                         if (mDbProperties.LogErrors)
-                            Logger.LogEvent(mDbProperties.LogFileName, "Update of previous iteration Signatures failed", sqlDbEx.ToString());
+                            GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Update of previous iteration Signatures failed", sqlDbEx.ToString());
                     }
                     catch (Exception ex)
                     {
                         if (mDbProperties.LogErrors)
-                            Logger.LogEvent(mDbProperties.LogFileName, "Update of previous iteration Signatures failed", ex.ToString());
+                            GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Update of previous iteration Signatures failed", ex.ToString());
                     }
                 }
             }
@@ -252,12 +252,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     catch (SqlCeException sqlDbEx)
                     {
                         if (mDbProperties.LogErrors)
-                            Logger.LogEvent(mDbProperties.LogFileName, "Update of previous iteration Photos failed", sqlDbEx.ToString());
+                            GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Update of previous iteration Photos failed", sqlDbEx.ToString());
                     }
                     catch (Exception ex)
                     {
                         if (mDbProperties.LogErrors)
-                            Logger.LogEvent(mDbProperties.LogFileName, "Update of previous iteration Photos failed", ex.ToString());
+                            GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Update of previous iteration Photos failed", ex.ToString());
                     }
                 }
             }
@@ -299,12 +299,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     catch (SqlCeException sqlDbEx)
                     {
                         if (mDbProperties.LogErrors)
-                            Logger.LogEvent(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
+                            GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
                     }
                     catch (Exception ex)
                     {
                         if (mDbProperties.LogErrors)
-                            Logger.LogEvent(mDbProperties.LogFileName, "Error: ", ex.ToString());
+                            GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", ex.ToString());
                     }
                 }
             }
@@ -367,12 +367,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                         catch (SqlCeException sqlDbEx)
                         {
                             if (mDbProperties.LogErrors)
-                                Logger.LogEvent(mDbProperties.LogFileName, "Query for checkoouts to be synced failed", sqlDbEx.ToString());
+                                GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Query for checkoouts to be synced failed", sqlDbEx.ToString());
                         }
                         catch (Exception ex)
                         {
                             if (mDbProperties.LogErrors)
-                                Logger.LogEvent(mDbProperties.LogFileName, "Query for checkoouts to be synced failed", ex.ToString());
+                                GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Query for checkoouts to be synced failed", ex.ToString());
                         }
                     }
                 }
@@ -492,12 +492,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     catch (SqlCeException sqlDbEx)
                     {
                         if (mDbProperties.LogErrors)
-                            Logger.LogEvent(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
+                            GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
                     }
                     catch (Exception ex)
                     {
                         if (mDbProperties.LogErrors)
-                            Logger.LogEvent(mDbProperties.LogFileName, "Error: ", ex.ToString());
+                            GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", ex.ToString());
                     }
                 }
             }
@@ -552,12 +552,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                         catch (SqlCeException sqlDbEx)
                         {
                             if (mDbProperties.LogErrors)
-                                Logger.LogEvent(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
+                                GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
                         }
                         catch (Exception ex)
                         {
                             if (mDbProperties.LogErrors)
-                                Logger.LogEvent(mDbProperties.LogFileName, "Error: ", ex.ToString());
+                                GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", ex.ToString());
                         }
                     }
                 }
@@ -599,12 +599,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                         catch (SqlCeException sqlDbEx)
                         {
                             if (mDbProperties.LogErrors)
-                                Logger.LogEvent(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
+                                GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
                         }
                         catch (Exception ex)
                         {
                             if (mDbProperties.LogErrors)
-                                Logger.LogEvent(mDbProperties.LogFileName, "Error: ", ex.ToString());
+                                GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", ex.ToString());
                         }
                     }
                 }
@@ -663,12 +663,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                         catch (SqlCeException sqlDbEx)
                         {
                             if (mDbProperties.LogErrors)
-                                Logger.LogEvent(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
+                                GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
                         }
                         catch (Exception ex)
                         {
                             if (mDbProperties.LogErrors)
-                                Logger.LogEvent(mDbProperties.LogFileName, "Error: ", ex.ToString());
+                                GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", ex.ToString());
                         }
                     }
                 }
@@ -750,12 +750,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                         catch (SqlCeException sqlDbEx)
                         {
                             if (mDbProperties.LogErrors)
-                                Logger.LogEvent(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
+                                GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
                         }
                         catch (Exception ex)
                         {
                             if (mDbProperties.LogErrors)
-                                Logger.LogEvent(mDbProperties.LogFileName, "Error: ", ex.ToString());
+                                GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", ex.ToString());
                         }
                     }
                 }
@@ -810,12 +810,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     catch (SqlCeException sqlDbEx)
                     {
                         if (mDbProperties.LogErrors)
-                            Logger.LogEvent(mDbProperties.LogFileName, "Error: GetPreviousDayOtherLocationCheckOutsCount", sqlDbEx.ToString());
+                            GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: GetPreviousDayOtherLocationCheckOutsCount", sqlDbEx.ToString());
                     }
                     catch (Exception ex)
                     {
                         if (mDbProperties.LogErrors)
-                            Logger.LogEvent(mDbProperties.LogFileName, "Error: GetPreviousDayOtherLocationCheckOutsCount", ex.ToString());
+                            GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: GetPreviousDayOtherLocationCheckOutsCount", ex.ToString());
                     }
                 }
             }
@@ -824,7 +824,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 
         public VisitorName ParseVisitorName(string VisitorFullName)
         {
-            return Logger.ParseVisitorNameData(VisitorFullName);
+            return GalvatraVmLibrary.ParseVisitorName(VisitorFullName);
         }
 
         public string GetCheckInMethodString(LabelData.CheckInMethod MethodUsedToCompleteCheckIn)
@@ -855,12 +855,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                         catch (SqlCeException sqlDbEx)
                         {
                             if (mDbProperties.LogErrors)
-                                Logger.LogEvent(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
+                                GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
                         }
                         catch (Exception ex)
                         {
                             if (mDbProperties.LogErrors)
-                                Logger.LogEvent(mDbProperties.LogFileName, "Error: ", ex.ToString());
+                                GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", ex.ToString());
                         }
                     }
                 }
@@ -935,7 +935,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                     catch (Exception ex)
                                     {
                                         if (mDbProperties.LogErrors)
-                                            Logger.LogEvent(mDbProperties.LogFileName, "Error: ", ex.ToString());
+                                            GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", ex.ToString());
                                     }
                                 }
 
@@ -954,20 +954,20 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                         catch (Exception ex)
                         {
                             if (mDbProperties.LogErrors)
-                                Logger.LogEvent(mDbProperties.LogFileName, "Error: ", ex.ToString());
+                                GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", ex.ToString());
                         }
                     }
                 }
                 catch (SqlCeException sqlDbEx)
                 {
                     if (mDbProperties.LogErrors)
-                        Logger.LogEvent(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
+                        GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
                     throw;
                 }
                 catch (Exception ex)
                 {
                     if (mDbProperties.LogErrors)
-                        Logger.LogEvent(mDbProperties.LogFileName, "Error: ", ex.ToString());
+                        GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", ex.ToString());
                     throw;
                 }
             }
@@ -1003,7 +1003,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                 // TryExecute absorbs a failure on a single row, so one bad label
                                 // neither aborts the loop nor rolls back the transaction. Failed
                                 // rows are left out of the statistics.
-                                Logger.TryExecute(() => cmdLabel.ExecuteNonQuery(), out failed);
+                                GalvatraVmLibrary.TryExecute(() => cmdLabel.ExecuteNonQuery(), out failed);
                                 if (collectStatistics && !failed)
                                 {
                                     // Only labels past CheckOutUploadComplete count toward the
@@ -1038,13 +1038,13 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 catch (SqlCeException sqlDbEx)
                 {
                     if (mDbProperties.LogErrors)
-                        Logger.LogEvent(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
+                        GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
                     throw;
                 }
                 catch (Exception ex)
                 {
                     if (mDbProperties.LogErrors)
-                        Logger.LogEvent(mDbProperties.LogFileName, "Error: ", ex.ToString());
+                        GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", ex.ToString());
                     throw;
                 }
             }
@@ -1089,13 +1089,13 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 catch (SqlCeException sqlDbEx)
                 {
                     if (mDbProperties.LogErrors)
-                        Logger.LogEvent(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
+                        GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
                     throw;
                 }
                 catch (Exception ex)
                 {
                     if (mDbProperties.LogErrors)
-                        Logger.LogEvent(mDbProperties.LogFileName, "Error: ", ex.ToString());
+                        GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", ex.ToString());
                     throw;
                 }
             }
@@ -1139,12 +1139,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     catch (SqlCeException sqlDbEx)
                     {
                         if (mDbProperties.LogErrors)
-                            Logger.LogEvent(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
+                            GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
                     }
                     catch (Exception ex)
                     {
                         if (mDbProperties.LogErrors)
-                            Logger.LogEvent(mDbProperties.LogFileName, "Error: ", ex.ToString());
+                            GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", ex.ToString());
                     }
                 }
             }
@@ -1171,12 +1171,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     catch (SqlCeException sqlDbEx)
                     {
                         if (mDbProperties.LogErrors)
-                            Logger.LogEvent(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
+                            GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
                     }
                     catch (Exception ex)
                     {
                         if (mDbProperties.LogErrors)
-                            Logger.LogEvent(mDbProperties.LogFileName, "Error: ", ex.ToString());
+                            GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", ex.ToString());
                     }
                 }
             }
@@ -1205,12 +1205,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     catch (SqlCeException sqlDbEx)
                     {
                         if (mDbProperties.LogErrors)
-                            Logger.LogEvent(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
+                            GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
                     }
                     catch (Exception ex)
                     {
                         if (mDbProperties.LogErrors)
-                            Logger.LogEvent(mDbProperties.LogFileName, "Error: ", ex.ToString());
+                            GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", ex.ToString());
                     }
                 }
             }
@@ -1220,7 +1220,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
         public void WriteToLog(string ErrDescription, string ErrorMsg)
         {
             if (mDbProperties.LogErrors)
-                Logger.LogEvent(mDbProperties.LogFileName, ErrDescription, ErrorMsg);
+                GalvatraVmLibrary.LogError(mDbProperties.LogFileName, ErrDescription, ErrorMsg);
         }
 
         /// <summary>
@@ -1288,13 +1288,13 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     catch (SqlCeException sqlDbEx)
                     {
                         if (mDbProperties.LogErrors)
-                            Logger.LogEvent(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
+                            GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
                         CheckInRecorData.ErrMsg = sqlDbEx.Message;
                     }
                     catch (Exception ex)
                     {
                         if (mDbProperties.LogErrors)
-                            Logger.LogEvent(mDbProperties.LogFileName, "Error: ", ex.ToString());
+                            GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", ex.ToString());
                         CheckInRecorData.ErrMsg = ex.Message;
                     }
                 }
@@ -1337,13 +1337,13 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     catch (SqlCeException sqlDbEx)
                     {
                         if (mDbProperties.LogErrors)
-                            Logger.LogEvent(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
+                            GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
                         ErrorMessage = sqlDbEx.Message;
                     }
                     catch (Exception ex)
                     {
                         if (mDbProperties.LogErrors)
-                            Logger.LogEvent(mDbProperties.LogFileName, "Error: ", ex.ToString());
+                            GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", ex.ToString());
                         ErrorMessage = ex.Message;
                     }
                 }
@@ -1400,12 +1400,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
             catch (SqlCeException sqlDbEx)
             {
                 if (mDbProperties.LogErrors)
-                    Logger.LogEvent(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
+                    GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
             }
             catch (Exception ex)
             {
                 if (mDbProperties.LogErrors)
-                    Logger.LogEvent(mDbProperties.LogFileName, "Error: ", ex.ToString());
+                    GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", ex.ToString());
             }
         }
 
@@ -1472,18 +1472,18 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
             catch (SqlCeException sqlDbEx)
             {
                 if (mDbProperties.LogErrors)
-                    Logger.LogEvent(mDbProperties.LogFileName, "Error: AssignParameterValuesToInsertLabel ", sqlDbEx.ToString());
+                    GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: AssignParameterValuesToInsertLabel ", sqlDbEx.ToString());
             }
             catch (Exception ex)
             {
                 if (mDbProperties.LogErrors)
-                    Logger.LogEvent(mDbProperties.LogFileName, "Error: AssignParameterValuesToInsertLabel ", ex.ToString());
+                    GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: AssignParameterValuesToInsertLabel ", ex.ToString());
             }
         }
 
         internal bool TryExecuteSelectQryWithParams(string QryToExecute, ref SqlCEParam[] Prms, bool CheckFirstForExistence = false, string DatabaseName = null)
         {
-            return Logger.TryExecuteSelectCountAndInsertOrUpdateQry(mDbProperties, QryToExecute, CheckFirstForExistence, DatabaseName, Prms);
+            return GalvatraVmLibrary.SqlCEStoredProcedureExec(mDbProperties, QryToExecute, CheckFirstForExistence, DatabaseName, Prms);
         }
 
         /// <summary>
@@ -1509,12 +1509,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     catch (SqlCeException sqlDbEx)
                     {
                         if (LogErrors)
-                            Logger.LogEvent(LogFileName, "Error in GetSettingValue", sqlDbEx.ToString());
+                            GalvatraVmLibrary.LogError(LogFileName, "Error in GetSettingValue", sqlDbEx.ToString());
                     }
                     catch (Exception ex)
                     {
                         if (LogErrors)
-                            Logger.LogEvent(LogFileName, "Error in GetSettingValue", ex.ToString());
+                            GalvatraVmLibrary.LogError(LogFileName, "Error in GetSettingValue", ex.ToString());
                     }
 
                 }
@@ -1607,12 +1607,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
             catch (SqlCeException sqlDbEx)
             {
                 if (mDbProperties.LogErrors)
-                    Logger.LogEvent(mDbProperties.LogFileName, "Error: AssignParameterValuesToInsertLabel ", sqlDbEx.ToString());
+                    GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: AssignParameterValuesToInsertLabel ", sqlDbEx.ToString());
             }
             catch (Exception ex)
             {
                 if (mDbProperties.LogErrors)
-                    Logger.LogEvent(mDbProperties.LogFileName, "Error: AssignParameterValuesToInsertLabel ", ex.ToString());
+                    GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: AssignParameterValuesToInsertLabel ", ex.ToString());
             }
         }
         private void AddCheckoutUpdateParameters(SqlCeCommand cmd, int LabelID, DateTime LogoutTime, string LogoutLocationID, LabelData.LabelRecordState LabelState)
@@ -1696,7 +1696,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
             catch (Exception ex)
             {
                 if (mDbProperties.LogErrors)
-                    Logger.LogEvent(mDbProperties.LogFileName, "Exception occured while setting OLE Objects: ", ex.ToString());
+                    GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Exception occured while setting OLE Objects: ", ex.ToString());
             }
 
             return objLabPic;
@@ -1775,12 +1775,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
             catch (SqlCeException sqlDbEx)
             {
                 if (mDbProperties.LogErrors)
-                    Logger.LogEvent(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
+                    GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
             }
             catch (Exception ex)
             {
                 if (mDbProperties.LogErrors)
-                    Logger.LogEvent(mDbProperties.LogFileName, "Error: ", ex.ToString());
+                    GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", ex.ToString());
             }
 
             // A sequence of 0 covers a missing setting row, a failed update or any caught
@@ -1788,7 +1788,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
             if (DailySequenceVal == 0)
             {
                 if (mDbProperties.LogErrors)
-                    Logger.LogEvent(mDbProperties.LogFileName, "Error: ", "DailySequenceVal is 0 = CurrDateSettingValue: " + LabelRecord.LoginTime.ToShortDateString() + "  Value in seetings table is: " + CurrDate.ToShortDateString());
+                    GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", "DailySequenceVal is 0 = CurrDateSettingValue: " + LabelRecord.LoginTime.ToShortDateString() + "  Value in seetings table is: " + CurrDate.ToShortDateString());
                 PrintedLabelIDVal = null;
                 LoginTimeMilleniumValue = 0;
                 return 0;
@@ -1925,12 +1925,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
             catch (SqlCeException sqlDbEx)
             {
                 if (mDbProperties.LogErrors)
-                    Logger.LogEvent(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
+                    GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", sqlDbEx.ToString());
             }
             catch (Exception ex)
             {
                 if (mDbProperties.LogErrors)
-                    Logger.LogEvent(mDbProperties.LogFileName, "Error: ", ex.ToString());
+                    GalvatraVmLibrary.LogError(mDbProperties.LogFileName, "Error: ", ex.ToString());
             }
             return objLabel;
         }

@@ -134,14 +134,14 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                         {
                             if (_DBProperties.LogErrors)
                             {
-                                Helpers.LOG_ERROR(_DBProperties.LogFileName, "Called from LabelsSettings.CompleteSyncProcess", e.ToString());
+                                GalvatraVmLibrary.LogError(_DBProperties.LogFileName, "Called from LabelsSettings.CompleteSyncProcess", e.ToString());
                             }
                         }
                         catch (Exception e)
                         {
                             if (_DBProperties.LogErrors)
                             {
-                                Helpers.LOG_ERROR(_DBProperties.LogFileName, "Called from LabelsSettings.CompleteSyncProcess", e.ToString());
+                                GalvatraVmLibrary.LogError(_DBProperties.LogFileName, "Called from LabelsSettings.CompleteSyncProcess", e.ToString());
                             }
                         }
                     }
@@ -208,14 +208,14 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                         {
                             if (_DBProperties.LogErrors)
                             {
-                                Helpers.LOG_ERROR(_DBProperties.LogFileName, "Called from LabelsSettings.GetLLabelAdditionalInfoAnswersToSyncist", e.ToString());
+                                GalvatraVmLibrary.LogError(_DBProperties.LogFileName, "Called from LabelsSettings.GetLLabelAdditionalInfoAnswersToSyncist", e.ToString());
                             }
                         }
                         catch (Exception e)
                         {
                             if (_DBProperties.LogErrors)
                             {
-                                Helpers.LOG_ERROR(_DBProperties.LogFileName, "Called from LabelsSettings.GetLLabelAdditionalInfoAnswersToSyncist", e.ToString());
+                                GalvatraVmLibrary.LogError(_DBProperties.LogFileName, "Called from LabelsSettings.GetLLabelAdditionalInfoAnswersToSyncist", e.ToString());
                             }
                         }
                     }
@@ -298,14 +298,14 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 {
                     if (_DBProperties.LogErrors)
                     {
-                        Helpers.LOG_ERROR(_DBProperties.LogFileName, "Called from LabelsSettings.SetAdditionalInfoAnswersToSync", e.ToString());
+                        GalvatraVmLibrary.LogError(_DBProperties.LogFileName, "Called from LabelsSettings.SetAdditionalInfoAnswersToSync", e.ToString());
                     }
                 }
                 catch (Exception e)
                 {
                     if (_DBProperties.LogErrors)
                     {
-                        Helpers.LOG_ERROR(_DBProperties.LogFileName, "Called from LabelsSettings.SetAdditionalInfoAnswersToSync", e.ToString());
+                        GalvatraVmLibrary.LogError(_DBProperties.LogFileName, "Called from LabelsSettings.SetAdditionalInfoAnswersToSync", e.ToString());
                     }
                 }
             }
@@ -363,7 +363,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                     versionList.Add(sqldr.GetInt32(0));
                                 }
 
-                                Helpers.LOG_ERROR(_DBProperties.LogFileName, "LabelsSettings.GetLabelTitles", string.Format("Failed to get Label Titles. Current License ID = {0}. Versions = {1}",
+                                GalvatraVmLibrary.LogError(_DBProperties.LogFileName, "LabelsSettings.GetLabelTitles", string.Format("Failed to get Label Titles. Current License ID = {0}. Versions = {1}",
                                     _DBProperties._CurrentLicenseID, string.Join(", ", versionList)));
                             }
                         }
@@ -372,14 +372,14 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     {
                         if (_DBProperties.LogErrors)
                         {
-                            Helpers.LOG_ERROR(_DBProperties.LogFileName, "LabelsSettings.GetLabelTitles", e.ToString());
+                            GalvatraVmLibrary.LogError(_DBProperties.LogFileName, "LabelsSettings.GetLabelTitles", e.ToString());
                         }
                     }
                     catch (Exception e)
                     {
                         if (_DBProperties.LogErrors)
                         {
-                            Helpers.LOG_ERROR(_DBProperties.LogFileName, "LabelsSettings.GetLabelTitles", e.ToString());
+                            GalvatraVmLibrary.LogError(_DBProperties.LogFileName, "LabelsSettings.GetLabelTitles", e.ToString());
                         }
                     }
 
@@ -453,14 +453,14 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     {
                         if (_DBProperties.LogErrors)
                         {
-                            Helpers.LOG_ERROR(_DBProperties.LogFileName, "Called from LabelsSettings.GetLabelsSettingsToSync", e.ToString());
+                            GalvatraVmLibrary.LogError(_DBProperties.LogFileName, "Called from LabelsSettings.GetLabelsSettingsToSync", e.ToString());
                         }
                     }
                     catch (Exception e)
                     {
                         if (_DBProperties.LogErrors)
                         {
-                            Helpers.LOG_ERROR(_DBProperties.LogFileName, "Called from LabelsSettings.GetLabelsSettingsToSync", e.ToString());
+                            GalvatraVmLibrary.LogError(_DBProperties.LogFileName, "Called from LabelsSettings.GetLabelsSettingsToSync", e.ToString());
                         }
                     }
                 }
@@ -523,14 +523,14 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     {
                         if (_DBProperties.LogErrors)
                         {
-                            Helpers.LOG_ERROR(_DBProperties.LogFileName, "Called from LabelsSettings.SetSettingsToSync", e.ToString());
+                            GalvatraVmLibrary.LogError(_DBProperties.LogFileName, "Called from LabelsSettings.SetSettingsToSync", e.ToString());
                         }
                     }
                     catch (Exception e)
                     {
                         if (_DBProperties.LogErrors)
                         {
-                            Helpers.LOG_ERROR(_DBProperties.LogFileName, "Called from LabelsSettings.SetSettingsToSync", e.ToString());
+                            GalvatraVmLibrary.LogError(_DBProperties.LogFileName, "Called from LabelsSettings.SetSettingsToSync", e.ToString());
                         }
                     }
                 }
@@ -565,7 +565,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 _LabelsSettingsLoadedStatus = new bool[_SupportedLabels];
             }
 
-            string LicenseID = Helpers.RetreiveMacAddress(MacAddr, _DBProperties.InstallationIDString, _DBProperties.InstallationIDString + SupLabels.ToString());
+            string LicenseID = GalvatraVmLibrary.RetreiveMacAddress(MacAddr, _DBProperties.InstallationIDString, _DBProperties.InstallationIDString + SupLabels.ToString());
             using (SqlCeCommand CmdOwnerCheck = new SqlCeCommand("SELECT LicenseID FROM LabelsSettings WHERE LabelTypeID = @LabelTypeID", (SqlCeConnection)transaction.Connection, transaction))
             {
                 using (SqlCeCommand cmdInsertIntoTable = new SqlCeCommand(BuildInsertLabelsSqlCommand(), (SqlCeConnection)transaction.Connection, transaction))
@@ -660,7 +660,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 
             // The same license derivation as LoadSettings is used, so both paths stamp identical
             // LicenseIDs.
-            string LicenseID = Helpers.RetreiveMacAddress(MacAddr, _DBProperties.InstallationIDString, _DBProperties.InstallationIDString + SupLabels.ToString());
+            string LicenseID = GalvatraVmLibrary.RetreiveMacAddress(MacAddr, _DBProperties.InstallationIDString, _DBProperties.InstallationIDString + SupLabels.ToString());
             using (SqlCeCommand CmdOwnerCheck = new SqlCeCommand("SELECT LicenseID FROM LabelsSettings WHERE LabelTypeID = @LabelTypeID", (SqlCeConnection)transaction.Connection, transaction))
             {
                 using (SqlCeCommand cmTrysToUpdate = new SqlCeCommand(BuildInsertLabelsSqlCommand(), (SqlCeConnection)transaction.Connection, transaction))
@@ -735,7 +735,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
             // and change nothing.
             if (_SupportedLabels == 0)
             {
-                _SupportedLabels = (byte)Helpers.GetSupportedLabelCount(_DBProperties);
+                _SupportedLabels = (byte)GalvatraVmLibrary.GetSupportedLabelCount(_DBProperties);
                 _IncludeAddInfo = ConfigMode_Sync;
 
                 // The supported count comes from the database. Arrays are built only when the
@@ -844,14 +844,14 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 {
                     if (_DBProperties.LogErrors)
                     {
-                        Helpers.LOG_ERROR(_DBProperties.LogFileName, "Called from LabelsSettings.SetSettingsToSync", e.ToString());
+                        GalvatraVmLibrary.LogError(_DBProperties.LogFileName, "Called from LabelsSettings.SetSettingsToSync", e.ToString());
                     }
                 }
                 catch (Exception e)
                 {
                     if (_DBProperties.LogErrors)
                     {
-                        Helpers.LOG_ERROR(_DBProperties.LogFileName, "Called from LabelsSettings.SetSettingsToSync", e.ToString());
+                        GalvatraVmLibrary.LogError(_DBProperties.LogFileName, "Called from LabelsSettings.SetSettingsToSync", e.ToString());
                     }
                 }
             }
@@ -907,14 +907,14 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     {
                         if (_DBProperties.LogErrors)
                         {
-                            Helpers.LOG_ERROR(_DBProperties.LogFileName, "LabelsSettings.LoadLabelSettings", e.ToString());
+                            GalvatraVmLibrary.LogError(_DBProperties.LogFileName, "LabelsSettings.LoadLabelSettings", e.ToString());
                         }
                     }
                     catch (Exception e)
                     {
                         if (_DBProperties.LogErrors)
                         {
-                            Helpers.LOG_ERROR(_DBProperties.LogFileName, "LabelsSettings.LoadLabelSettings", e.ToString());
+                            GalvatraVmLibrary.LogError(_DBProperties.LogFileName, "LabelsSettings.LoadLabelSettings", e.ToString());
                         }
                     }
                 }
@@ -966,14 +966,14 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
             {
                 if (_DBProperties.LogErrors)
                 {
-                    Helpers.LOG_ERROR(_DBProperties.LogFileName, "LabelsSettings.SetLabelSettingsAddParametersFromLabelSettings", e.ToString());
+                    GalvatraVmLibrary.LogError(_DBProperties.LogFileName, "LabelsSettings.SetLabelSettingsAddParametersFromLabelSettings", e.ToString());
                 }
             }
             catch (Exception e)
             {
                 if (_DBProperties.LogErrors)
                 {
-                    Helpers.LOG_ERROR(_DBProperties.LogFileName, "LabelsSettings.SetLabelSettingsAddParametersFromLabelSettings", e.ToString());
+                    GalvatraVmLibrary.LogError(_DBProperties.LogFileName, "LabelsSettings.SetLabelSettingsAddParametersFromLabelSettings", e.ToString());
                 }
             }
         }
@@ -1047,14 +1047,14 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
             {
                 if (_DBProperties.LogErrors)
                 {
-                    Helpers.LOG_ERROR(_DBProperties.LogFileName, "LabelsSettings.SetSettingsToSync", e.ToString());
+                    GalvatraVmLibrary.LogError(_DBProperties.LogFileName, "LabelsSettings.SetSettingsToSync", e.ToString());
                 }
             }
             catch (Exception e)
             {
                 if (_DBProperties.LogErrors)
                 {
-                    Helpers.LOG_ERROR(_DBProperties.LogFileName, "LabelsSettings.SetSettingsToSync", e.ToString());
+                    GalvatraVmLibrary.LogError(_DBProperties.LogFileName, "LabelsSettings.SetSettingsToSync", e.ToString());
                 }
             }
         }
@@ -1224,14 +1224,14 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
             {
                 if (_DBProperties.LogErrors)
                 {
-                    Helpers.LOG_ERROR(_DBProperties.LogFileName, "LabelsSettings.LoadSqlLabelSettingsFromReader", e.ToString());
+                    GalvatraVmLibrary.LogError(_DBProperties.LogFileName, "LabelsSettings.LoadSqlLabelSettingsFromReader", e.ToString());
                 }
             }
             catch (Exception e)
             {
                 if (_DBProperties.LogErrors)
                 {
-                    Helpers.LOG_ERROR(_DBProperties.LogFileName, "LabelsSettings.LoadSqlLabelSettingsFromReader", e.ToString());
+                    GalvatraVmLibrary.LogError(_DBProperties.LogFileName, "LabelsSettings.LoadSqlLabelSettingsFromReader", e.ToString());
                 }
             }
 
@@ -1282,14 +1282,14 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
             {
                 if (_DBProperties.LogErrors)
                 {
-                    Helpers.LOG_ERROR(_DBProperties.LogFileName, "Called from LabelsSettings.Load_assocaiated_additional_info", e.ToString());
+                    GalvatraVmLibrary.LogError(_DBProperties.LogFileName, "Called from LabelsSettings.Load_assocaiated_additional_info", e.ToString());
                 }
             }
             catch (Exception e)
             {
                 if (_DBProperties.LogErrors)
                 {
-                    Helpers.LOG_ERROR(_DBProperties.LogFileName, "Called from LabelsSettings.Load_assocaiated_additional_info", e.ToString());
+                    GalvatraVmLibrary.LogError(_DBProperties.LogFileName, "Called from LabelsSettings.Load_assocaiated_additional_info", e.ToString());
                 }
             }
         }
@@ -1407,7 +1407,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                                 // rather than executed inline. It shares
                                                 // cmdInsertAnswer, and therefore the transaction,
                                                 // with the rest of this method.
-                                                Helpers.PlatformMessageBoxSchedular(InsertMissingAnswer, out Scheduled);
+                                                GalvatraVmLibrary.PlatformMessageBoxSchedular(InsertMissingAnswer, out Scheduled);
                                             }
                                             break;
 
@@ -1426,7 +1426,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                             // Same hand-off as for missing answers. New answers
                                             // keep their own sync state, whereas missing ones are
                                             // forced to 1.
-                                            Helpers.PlatformMessageBoxSchedular(InsertNewAnswer, out Scheduled);
+                                            GalvatraVmLibrary.PlatformMessageBoxSchedular(InsertNewAnswer, out Scheduled);
                                             break;
 
                                         case Validate.eStatus.eToDelete:
@@ -1466,14 +1466,14 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     {
                         if (_DBProperties.LogErrors)
                         {
-                            Helpers.LOG_ERROR(_DBProperties.LogFileName, "LabelsSettings.SaveLabelAdditionalInfo", e.ToString());
+                            GalvatraVmLibrary.LogError(_DBProperties.LogFileName, "LabelsSettings.SaveLabelAdditionalInfo", e.ToString());
                         }
                     }
                     catch (Exception e)
                     {
                         if (_DBProperties.LogErrors)
                         {
-                            Helpers.LOG_ERROR(_DBProperties.LogFileName, "LabelsSettings.SaveLabelAdditionalInfo", e.ToString());
+                            GalvatraVmLibrary.LogError(_DBProperties.LogFileName, "LabelsSettings.SaveLabelAdditionalInfo", e.ToString());
                         }
                     }
                 }

@@ -81,7 +81,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 		/// </summary>
 		public PreloadedCategories()
 		{
-			listComparer=new ListItemComp();
+			listComparer=new PreloadedCategorySortAscending();
 		}
 
 		/// <summary>
@@ -170,7 +170,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 						{
 							if (_dbProps.LogErrors)
 							{
-								GalroRiaFileIo.appendStringToFile(_dbProps.LogFileName,
+								GalvatraVmLibrary.LogError(_dbProps.LogFileName,
 									EventLogType.PreLoadCategoryDataAccert, sqlExc.ToString());
 							}
 						}
@@ -178,7 +178,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 						{
 							if (_dbProps.LogErrors)
 							{
-								GalroRiaFileIo.appendStringToFile(_dbProps.LogFileName,
+								GalvatraVmLibrary.LogError(_dbProps.LogFileName,
 									EventLogType.PreLoadCategoryDataAccert, exc.ToString());
 							}
 						}
@@ -358,7 +358,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 
 							if(deleted)
 							{
-								GalroRiaFileIo.appendStringToFile(_dbProps.LogFileName,
+								GalvatraVmLibrary.LogError(_dbProps.LogFileName,
 									EventLogType.PreLoadCategoryDeleteAccert, "Pre-loaded Category Record Removed Completely");
 
 								// Associations are re-pointed only when bit 1 was part of the
@@ -391,7 +391,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 				{
 					if (_dbProps.LogErrors)
 					{
-						GalroRiaFileIo.appendStringToFile(_dbProps.LogFileName,
+						GalvatraVmLibrary.LogError(_dbProps.LogFileName,
 							EventLogType.PreLoadCategoryDeleteErrorAccert, sqlExc.ToString());
 					}
 				}
@@ -399,7 +399,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 				{
 					if (_dbProps.LogErrors)
 					{
-						GalroRiaFileIo.appendStringToFile(_dbProps.LogFileName,
+						GalvatraVmLibrary.LogError(_dbProps.LogFileName,
 							EventLogType.PreLoadCategoryDeleteErrorAccert, exc.ToString());
 					}
 				}
@@ -490,7 +490,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 						{
 							if (_dbProps.LogErrors)
 							{
-								GalroRiaFileIo.appendStringToFile(_dbProps.LogFileName,
+								GalvatraVmLibrary.LogError(_dbProps.LogFileName,
 									EventLogType.PreLoadCategoryGetToSyncAccert, sqlExc.ToString());
 							}
 						}
@@ -498,7 +498,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 						{
 							if (_dbProps.LogErrors)
 							{
-								GalroRiaFileIo.appendStringToFile(_dbProps.LogFileName,
+								GalvatraVmLibrary.LogError(_dbProps.LogFileName,
 									EventLogType.PreLoadCategoryGetToSyncAccert, exc.ToString());
 							}
 						}
@@ -603,7 +603,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 												// Only the values change on each pass.
 												updateInsertPreloadParameters(ins, category, paramInsertCategoryIndexes, true);
 
-												GalroRiaFileIo.doActionOnceMemHeap(() =>
+												GalvatraVmLibrary.doActionOnceMemHeap(() =>
 												{
 													ins.ExecuteNonQuery();
 												}, out executed);
@@ -629,7 +629,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 												{
 													updateInsertPreloadParameters(ins, category, paramInsertCategoryIndexes, true);
 
-													GalroRiaFileIo.doActionOnceMemHeap(() =>
+													GalvatraVmLibrary.doActionOnceMemHeap(() =>
 													{
 														ins.ExecuteNonQuery();
 													}, out executed);
@@ -648,7 +648,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 													// pass true.
 													updateInsertPreloadParameters(ins, category, paramInsertCategoryIndexes, false);
 
-													GalroRiaFileIo.doActionOnceMemHeap(() =>
+													GalvatraVmLibrary.doActionOnceMemHeap(() =>
 													{
 														ins.ExecuteNonQuery();
 													}, out executed);
@@ -676,7 +676,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 				{
 					if (_dbProps.LogErrors)
 					{
-						GalroRiaFileIo.appendStringToFile(_dbProps.LogFileName,
+						GalvatraVmLibrary.LogError(_dbProps.LogFileName,
 							EventLogType.PreLoadCategoryDataThreadAccert, sqlExc.ToString());
 					}
 					throw;
@@ -685,7 +685,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 				{
 					if (_dbProps.LogErrors)
 					{
-						GalroRiaFileIo.appendStringToFile(_dbProps.LogFileName,
+						GalvatraVmLibrary.LogError(_dbProps.LogFileName,
 							EventLogType.PreLoadCategoryDataThreadAccert, exc.ToString());
 					}
 					throw;
@@ -735,7 +735,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 			using(var cmd=new SqlCeCommand(galvatra_sql.getDbVarLastPreloadCategory, cn, tran))
 			{
 				cmd.CommandType=CommandType.Text;
-				cmd.Parameters.Add("@VarName", SqlDbType.NVarChar, 50).Value=PreloadedList.DbVar.LastCategoryID.ToString();
+				cmd.Parameters.Add("@VarName", SqlDbType.NVarChar, 50).Value=PreloadedList.SQLParserParts.LastCategoryID.ToString();
 
 				try
 				{
@@ -774,7 +774,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 				{
 					if (_dbProps.LogErrors)
 					{
-						GalroRiaFileIo.appendStringToFile(_dbProps.LogFileName,
+						GalvatraVmLibrary.LogError(_dbProps.LogFileName,
 							EventLogType.CategoryNamesTableDataAccert, sqlExc.ToString());
 					}
 				}
@@ -782,7 +782,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 				{
 					if (_dbProps.LogErrors)
 					{
-						GalroRiaFileIo.appendStringToFile(_dbProps.LogFileName,
+						GalvatraVmLibrary.LogError(_dbProps.LogFileName,
 							EventLogType.CategoryNamesTableDataAccert, exc.ToString());
 					}
 				}
@@ -872,7 +872,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 
 							//4) Save the new or updated record.
 							bool executed;
-							GalroRiaFileIo.doActionOnceMemHeap(() =>
+							GalvatraVmLibrary.doActionOnceMemHeap(() =>
 							{
 								cmd.ExecuteNonQuery();
 							}, out executed);
@@ -912,7 +912,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 				{
 					if (_dbProps.LogErrors)
 					{
-						GalroRiaFileIo.appendStringToFile(_dbProps.LogFileName,
+						GalvatraVmLibrary.LogError(_dbProps.LogFileName,
 							EventLogType.PreLoadCategoryCreateAccert, sqlExc.ToString());
 					}
 					throw;
@@ -921,7 +921,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 				{
 					if (_dbProps.LogErrors)
 					{
-						GalroRiaFileIo.appendStringToFile(_dbProps.LogFileName,
+						GalvatraVmLibrary.LogError(_dbProps.LogFileName,
 							EventLogType.PreLoadCategoryCreateAccert, exc.ToString());
 					}
 					throw;
@@ -1033,7 +1033,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 					{
 						if (_dbProps.LogErrors)
 						{
-							GalroRiaFileIo.appendStringToFile(_dbProps.LogFileName,
+							GalvatraVmLibrary.LogError(_dbProps.LogFileName,
 								EventLogType.PreloadListDataAccert, sqlExc.ToString());
 						}
 					}
@@ -1041,7 +1041,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 					{
 						if (_dbProps.LogErrors)
 						{
-							GalroRiaFileIo.appendStringToFile(_dbProps.LogFileName,
+							GalvatraVmLibrary.LogError(_dbProps.LogFileName,
 								EventLogType.PreloadListDataAccert, exc.ToString());
 						}
 					}
@@ -1308,7 +1308,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 						{
 							if (_dbProps.LogErrors)
 							{
-								GalroRiaFileIo.appendStringToFile(_dbProps.LogFileName,
+								GalvatraVmLibrary.LogError(_dbProps.LogFileName,
 									EventLogType.PreLoadCategoryUpdateAccert, sqlExc.ToString());
 							}
 						}
@@ -1316,7 +1316,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 						{
 							if (_dbProps.LogErrors)
 							{
-								GalroRiaFileIo.appendStringToFile(_dbProps.LogFileName,
+								GalvatraVmLibrary.LogError(_dbProps.LogFileName,
 									EventLogType.PreLoadCategoryUpdateAccert, exc.ToString());
 							}
 						}

@@ -10,6 +10,11 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
         UpdateToCloud = 2,
         NewRecWUpdateToCloud = 3,
         DeleteToCloud = 4,
-        SyncImagesFromS3 = 5
+        SyncImagesFromS3 = 5,
+        AssocRecsUnsingedCategoryID = 6,
+        // Names the global settings and preloaded lists use for the same states.
+        NoActionPending = Complete,
+        Synchronized = NewRecToCloud,
+        Modified = UpdateToCloud
     }
 }
