@@ -32,7 +32,7 @@ CREATE TABLE Label (
     OleObjSyncState tinyint NOT NULL DEFAULT 0,
     SyncState tinyint NOT NULL DEFAULT 0,
     InstallationID int NULL,
-    PreloadedCategoryID smallint NULL,
+    PreloadedCategoryID smallint NOT NULL DEFAULT 0,
     LoginMethod tinyint NOT NULL DEFAULT 0,
     LabelState tinyint NULL,
     PRIMARY KEY (LabelID, MilleniumDay)

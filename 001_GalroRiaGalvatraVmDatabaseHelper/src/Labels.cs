@@ -243,6 +243,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 {
                     cmd.CommandType = CommandType.Text;
                     cmd.Parameters.Add("PrevState", SqlDbType.TinyInt).Value = (byte)2;
+                    cmd.Parameters.Add("OldState", SqlDbType.TinyInt).Value = (byte)LabelData.LabelPicSyncState.InProgress;
 
                     try
                     {
@@ -276,6 +277,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 bool flgRes1 = UpdateSavedSignatureStateToSyncNextTime();
                 bool flgRes2 = UpdateSavedPictureStateToSyncNextTime();
                 bool flgRes3 = UpdateLabelsOleObjSyncState();
+                return flgRes1 || flgRes2 || flgRes3;
             }
             return false;
         }
@@ -641,8 +643,6 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                         objLstLabels = new List<LabelWithPicturesReadyToSyncFromS3>();
                                         objLabel.LabelID = dr.GetInt32(0);
                                         objLabel.MilleniumDay = dr.GetInt32(1);
-                                        // SyncState is set only on the first object; later objects
-                                        // keep the type's default value.
                                         objLabel.SyncState = 5;
                                         objLstLabels.Add(objLabel);
 
@@ -651,6 +651,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                             objLabel = new LabelWithPicturesReadyToSyncFromS3();
                                             objLabel.LabelID = dr.GetInt32(0);
                                             objLabel.MilleniumDay = dr.GetInt32(1);
+                                            objLabel.SyncState = 5;
                                             objLstLabels.Add(objLabel);
                                         }
                                     }
@@ -789,11 +790,13 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     try
                     {
                         SqlCeParameter param = XCmd.Parameters.Add("LogoutTime", SqlDbType.DateTime);
+                        SqlCeParameter dayEnd = XCmd.Parameters.Add("DayEnd", SqlDbType.DateTime);
                         Cn.Open();
                         int DaysSince = 1;
                         while (DaysSince < 4)
                         {
                             param.Value = currdate.AddDays(-DaysSince);
+                            dayEnd.Value = currdate.AddDays(-DaysSince).AddSeconds(ElevenFiftyNineSecsSubtractor);
                             object objResult = XCmd.ExecuteScalar();
                             if (objResult != null)
                             {
@@ -1734,10 +1737,10 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                             // The date is written with ToShortDateString and read back with
                             // Convert.ToDateTime. Both use the current culture, so changing the
                             // device culture between runs can make the stored date unreadable.
-                            XCmd.CommandText = @"UPDATE Setting SET value = '" + LabelRecord.LoginTime.ToShortDateString() + "' WHERE ([SyncState] = 'CurrentCheckInDate')";
+                            XCmd.CommandText = @"UPDATE Setting SET value = '" + LabelRecord.LoginTime.ToShortDateString() + "' WHERE (Description = 'CurrentCheckInDate')";
                             if (XCmd.ExecuteNonQuery() > 0)
                             {
-                                XCmd.CommandText = UpdateLastCheckInIDValueQry;
+                                XCmd.CommandText = ResetLastCheckInIDValueQry;
                                 // The single parameter is named SyncState but carries the Setting
                                 // key. GetSettingValueQry and UpdateLastCheckInIDValueQry both
                                 // bind it under that name, so it is reused here rather than
@@ -1912,6 +1915,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 objLabel.Field8 = dr.IsDBNull(objIndexes.Field8Index) ? null : dr.GetString(objIndexes.Field8Index);
                 objLabel.Field9 = dr.IsDBNull(objIndexes.Field9Index) ? null : dr.GetString(objIndexes.Field9Index);
                 objLabel.Field10 = dr.IsDBNull(objIndexes.Field10Index) ? null : dr.GetString(objIndexes.Field10Index);
+                objLabel.Archived = dr.GetBoolean(objIndexes.ArchivedIndex);
                 objLabel.NoGoListOverridedInitials = dr.IsDBNull(objIndexes.NoGoListOverridedInitialsIndex) ? null : dr.GetString(objIndexes.NoGoListOverridedInitialsIndex);
                 objLabel.SyncState = dr.GetByte(objIndexes.SyncStateIndex);
                 // OleObjSyncState is read as Int32 and narrowed. A column value above 255 keeps
@@ -2042,33 +2046,33 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
         private const double ElevenFiftyNineSecsSubtractor = 86399d;
         private static readonly DateTime AppBaseDateTime = new DateTime(2011, 1, 1);
         private const string CultureInfo = "";
-        private const string LabelIDMask = "";
+        private const string LabelIDMask = "{0}{1}{2:000}{3}";
 
-        private const string InsertLabelQry = "";
-        private const string InsertImportedLabelQry = "";
-        private const string CountLabelCheckOutsQry = "";
-        private const string CountLabelsToSyncQry = "";
-        private const string GetLabelsToSyncQry = "";
-        private const string GetPicsCountForSyncQryBase = "";
-        private const string PicsCountSyncStateClause = "";
-        private const string GetNextLabelPicturesToSyncQry = "";
-        private const string GetNextLabelIDsWithPicturesQry = "";
-        private const string CountLabelsWithPicsReadyToSyncQry = "";
-        private const string GetLabelsWithPicsReadyToSyncQry = "";
-        private const string SetLabelsWithPicsReadyToSyncQry = "";
-        private const string GetLabelOleObjSyncStateQry = "";
-        private const string SetLabelCheckOutsToSyncQry = "";
-        private const string UpdatePictureQryPrefix = "";
-        private const string UpdatePictureQrySuffix = "";
+        private const string InsertLabelQry = "INSERT INTO Label (LabelID, MilleniumDay, LabelTypeID, BadgeName, FirstName, MiddleName, LastName, PreloadedNameID, LoginTime, LoginLocationID, LogoutTime, LogoutLocationID, Field1, Field2, Field3, Field4, Field5, Field6, Field7, Field8, Field9, Field10, Archived, NoGoListOverridedInitials, OleObjSyncState, SyncState, InstallationID, PreloadedCategoryID, LoginMethod, LabelState, VisitorPhoto, Signature, PhotoID) VALUES (@LabelID, @MilleniumDay, @LabelTypeID, @BadgeName, @FirstName, @MiddleName, @LastName, @PreloadedNameID, @LoginTime, @LoginLocationID, @LogoutTime, @LogoutLocationID, @Field1, @Field2, @Field3, @Field4, @Field5, @Field6, @Field7, @Field8, @Field9, @Field10, @Archived, @NoGoListOverridedInitials, @OleObjSyncState, @SyncState, @InstallationID, @PreloadedCategoryID, @LoginMethod, @LabelState, @VisitorPhoto, @Signature, @PhotoID)";
+        private const string InsertImportedLabelQry = "INSERT INTO Label (LabelID, MilleniumDay, LabelTypeID, BadgeName, FirstName, MiddleName, LastName, PreloadedNameID, LoginTime, LoginLocationID, LogoutTime, LogoutLocationID, Field1, Field2, Field3, Field4, Field5, Field6, Field7, Field8, Field9, Field10, Archived, NoGoListOverridedInitials, OleObjSyncState, SyncState, InstallationID, PreloadedCategoryID, LoginMethod, LabelState) VALUES (@LabelID, @MilleniumDay, @LabelTypeID, @BadgeName, @FirstName, @MiddleName, @LastName, @PreloadedNameID, @LoginTime, @LoginLocationID, @LogoutTime, @LogoutLocationID, @Field1, @Field2, @Field3, @Field4, @Field5, @Field6, @Field7, @Field8, @Field9, @Field10, @Archived, @NoGoListOverridedInitials, @OleObjSyncState, @SyncState, @InstallationID, @PreloadedCategoryID, @LoginMethod, @LabelState)";
+        private const string CountLabelCheckOutsQry = "UPDATE LabelLog SET SyncState = @SyncState WHERE SyncState = @SyncState";
+        private const string CountLabelsToSyncQry = "UPDATE Label SET SyncState = @OldState WHERE SyncState < @PrevState";
+        private const string GetLabelsToSyncQry = "SELECT LabelID, MilleniumDay, LabelTypeID, BadgeName, FirstName, MiddleName, LastName, PreloadedNameID, LoginTime, LoginLocationID, LogoutTime, LogoutLocationID, Field1, Field2, Field3, Field4, Field5, Field6, Field7, Field8, Field9, Field10, Archived, NoGoListOverridedInitials, OleObjSyncState, SyncState, InstallationID, PreloadedCategoryID, LoginMethod, LabelState FROM Label WHERE SyncState = @OldState";
+        private const string GetPicsCountForSyncQryBase = "SELECT COUNT(*) FROM Label WHERE OleObjSyncState = {0}";
+        private const string PicsCountSyncStateClause = " AND SyncState = ";
+        private const string GetNextLabelPicturesToSyncQry = "SELECT TOP (1) LabelID, MilleniumDay, InstallationID, OleObjSyncState, LoginTime, VisitorPhoto, Signature, PhotoID FROM Label WHERE SyncState = 5 AND OleObjSyncState > 0 ORDER BY LoginTime";
+        private const string GetNextLabelIDsWithPicturesQry = "SELECT TOP (1) LabelID, MilleniumDay, InstallationID, OleObjSyncState, LoginTime FROM Label WHERE SyncState = @SyncState AND OleObjSyncState > 0 ORDER BY LoginTime";
+        private const string CountLabelsWithPicsReadyToSyncQry = "UPDATE Label SET SyncState = @SyncState WHERE SyncState = @SyncState";
+        private const string GetLabelsWithPicsReadyToSyncQry = "SELECT LabelID, MilleniumDay FROM Label WHERE SyncState = @SyncState";
+        private const string SetLabelsWithPicsReadyToSyncQry = "UPDATE Label SET SyncState = @SyncState WHERE LabelID = @LabelID AND MilleniumDay = @MilleniumDay";
+        private const string GetLabelOleObjSyncStateQry = "SELECT OleObjSyncState FROM Label WHERE SyncState = @SyncState AND LabelID = @LabelID AND MilleniumDay = @MilleniumDay";
+        private const string SetLabelCheckOutsToSyncQry = "UPDATE Label SET LogoutTime = @LogoutTime, LogoutLocationID = @LogoutLocationID, LabelState = @LabelState WHERE LabelID = @LabelID AND MilleniumDay = @MilleniumDay";
+        private const string UpdatePictureQryPrefix = "UPDATE Label SET ";
+        private const string UpdatePictureQrySuffix = " = @PictureBytes, OleObjSyncState = OleObjSyncState - @OleObjSyncState WHERE LabelID = @LabelID AND MilleniumDay = @MilleniumDay AND (OleObjSyncState & @OleObjSyncState) > 0";
 
         /// <summary>
         /// Every row with any pending picture bit is given the same state, whatever bits it had.
         /// </summary>
         private const string UpdateLabelOleObjState = @"UPDATE Label SET OleObjSyncState = @OleObjState WHERE OleObjSyncState <> 0";
-        private const string GetSettingValueQry = @"SELECT [Value] FROM [Setting] WHERE [SyncState] = @SyncState";
-        private const string GetPrevDayLocationCheckOutQry = @"SELECT COUNT(LabelID) FROM Label WHERE (LogoutTime BETWEEN  @LogoutTime AND @LogoutTime) AND (SyncState = 0 OR SyncState = 1 OR SyncState = 2 OR SyncState = 3) AND (LogoutLocationID <> LoginLocationID)";
-        private const string UpdateCheckOutForLabelIDQry = @"UPDATE Label SET LogoutTime = @LogoutTime, LogoutLocationID = @LogoutLocationID, SyncState = @SyncState WHERE (LabelID = @LabelID) AND (LogoutTime BETWEEN @CurrDate1 AND @CurrDate2)";
-        private const string UpdateCheckOutForEpidexRedirectedLabelsQry = @"UPDATE Label SET LogoutTime = @LogoutTime, LogoutLocationID = @LogoutLocationID, SyncState = @SyncState WHERE (LabelID = @LabelID) AND (MilleniumDay = @MilleniumDay) AND (LabelState = @LabelState)";
+        private const string GetSettingValueQry = @"SELECT [Value] FROM [Setting] WHERE Description = @SyncState";
+        private const string GetPrevDayLocationCheckOutQry = @"SELECT COUNT(LabelID) FROM Label WHERE (LogoutTime BETWEEN  @LogoutTime AND @DayEnd) AND (SyncState = 0 OR SyncState = 1 OR SyncState = 2 OR SyncState = 3) AND (LogoutLocationID <> LoginLocationID)";
+        private const string UpdateCheckOutForLabelIDQry = @"UPDATE Label SET LogoutTime = @LogoutTime, LogoutLocationID = @LogoutLocationID, SyncState = @SyncState, LabelState = @LabelState WHERE (LabelID = @LabelID) AND (LogoutTime BETWEEN @CurrDate1 AND @CurrDate2)";
+        private const string UpdateCheckOutForEpidexRedirectedLabelsQry = @"UPDATE Label SET LogoutTime = @LogoutTime, LogoutLocationID = @LogoutLocationID, SyncState = @SyncState, LabelState = @LabelState WHERE (LabelID = @LabelID) AND (MilleniumDay = @MilleniumDay)";
         /// <summary>
         /// Clears one picture bit after its upload. The bit is removed only from the state pairs
         /// listed here: 2 from 3, 1 from 5, 4 from 6, and 7 from 7. For example, state 5 with
@@ -2087,7 +2091,8 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 
         private const string deleteCheckInRecordQry = @"DELETE FROM Label WHERE LabelID = @LabelID AND MilleniumDay = @MilleniumDay";
         private const string deleteCheckInRecordWithSyncStatusQry = @"DELETE FROM Label WHERE LabelID = @LabelID AND MilleniumDay = @MilleniumDay AND SyncState = @state";
-        private const string UpdateLastCheckInIDValueQry = @"UPDATE Setting SET [Value] = [Value] +1 WHERE Description = @SyncState SELECT SCOPE_IDENTITY()";
+        private const string UpdateLastCheckInIDValueQry = @"UPDATE Setting SET [Value] = [Value] +1 WHERE Description = @SyncState";
+        private const string ResetLastCheckInIDValueQry = @"UPDATE Setting SET [Value] = '1' WHERE Description = @SyncState";
         private const string UpdateSettingValQry = @"UPDATE Setting SET [Value] = @value WHERE Description = @SyncState";
         #endregion
     }
