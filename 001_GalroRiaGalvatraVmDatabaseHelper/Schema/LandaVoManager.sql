@@ -274,6 +274,19 @@ CREATE TABLE DistrictNoGoList (
     SyncState tinyint NOT NULL DEFAULT 0
 );
 
+INSERT INTO src_tbl_location_table (LocationID, Abbreviation) VALUES (0, 'A');
+INSERT INTO src_tbl_device_settings (LocationID, WorkStationID, InstallartionPSC, LabelTypeID, GraphicOption, PrintingOption, LabelEnabled) VALUES (0, 0, 0, 0, 'Default', 'Default', 1);
+INSERT INTO src_tbl_device_settings (LocationID, WorkStationID, InstallartionPSC, LabelTypeID, GraphicOption, PrintingOption, LabelEnabled) VALUES (0, 0, 0, 1, 'Default', 'Default', 1);
+INSERT INTO src_tbl_device_settings (LocationID, WorkStationID, InstallartionPSC, LabelTypeID, GraphicOption, PrintingOption, LabelEnabled) VALUES (0, 0, 0, 2, 'Default', 'Default', 1);
+INSERT INTO src_tbl_device_settings (LocationID, WorkStationID, InstallartionPSC, LabelTypeID, GraphicOption, PrintingOption, LabelEnabled) VALUES (0, 0, 0, 3, 'Default', 'Default', 1);
+INSERT INTO src_tbl_device_settings (LocationID, WorkStationID, InstallartionPSC, LabelTypeID, GraphicOption, PrintingOption, LabelEnabled) VALUES (0, 0, 0, 4, 'Default', 'Default', 1);
+INSERT INTO src_tbl_device_settings (LocationID, WorkStationID, InstallartionPSC, LabelTypeID, GraphicOption, PrintingOption, LabelEnabled) VALUES (0, 0, 0, 5, 'Default', 'Default', 1);
+INSERT INTO src_tbl_device_settings (LocationID, WorkStationID, InstallartionPSC, LabelTypeID, GraphicOption, PrintingOption, LabelEnabled) VALUES (0, 0, 0, 6, 'Default', 'Default', 1);
+INSERT INTO src_tbl_device_settings (LocationID, WorkStationID, InstallartionPSC, LabelTypeID, GraphicOption, PrintingOption, LabelEnabled) VALUES (0, 0, 0, 7, 'Default', 'Default', 1);
+INSERT INTO src_tbl_device_settings (LocationID, WorkStationID, InstallartionPSC, LabelTypeID, GraphicOption, PrintingOption, LabelEnabled) VALUES (0, 0, 0, 8, 'Default', 'Default', 1);
+INSERT INTO src_tbl_device_settings (LocationID, WorkStationID, InstallartionPSC, LabelTypeID, GraphicOption, PrintingOption, LabelEnabled) VALUES (0, 0, 0, 9, 'Default', 'Default', 1);
+INSERT INTO src_tbl_device_settings (LocationID, WorkStationID, InstallartionPSC, LabelTypeID, GraphicOption, PrintingOption, LabelEnabled) VALUES (0, 0, 0, 10, 'Default', 'Default', 1);
+INSERT INTO src_tbl_device_settings (LocationID, WorkStationID, InstallartionPSC, LabelTypeID, GraphicOption, PrintingOption, LabelEnabled) VALUES (0, 0, 0, 11, 'Default', 'Default', 1);
 INSERT INTO ApplicationInfo (ApplicationDBVersion) VALUES (1);
 INSERT INTO COTApp_GlobalSettings (IntradutyLocationID, OrganizationName) VALUES (0, '');
 INSERT INTO Setting (Description, [Value]) VALUES ('CurrentCheckInDate', NULL);

@@ -58,7 +58,8 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
             set { _PlatForm = value; }
         }
 
-        public eDBMode _DBMode { get; set; }
+        /// <summary>How settings are kept: eCentral (the default) stores their sync states for the cloud.</summary>
+        public eDBMode _DBMode { get; set; } = eDBMode.eCentral;
         public int _CurrentLicenseID { get; set; }
         public DBStructVer DataStructVer { get; set; }
         public DbState SyncState { get; set; }
@@ -67,7 +68,16 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
         public string ProductNames { get; set; }
         public int LocationID { get; set; }
         public int DBLocationID { get; set; }
-        public int StationID { get; set; }
+        /// <summary>This installation's station code: its installation ID string read as hex, else 0.</summary>
+        public int StationID
+        {
+            get
+            {
+                int id;
+                return int.TryParse(InstallationIDString, System.Globalization.NumberStyles.HexNumber, null, out id) ? id : 0;
+            }
+        }
+
         public int Station { get; set; }
         public int LastSyncMasterSchoolSubmitId { get; set; }
 

@@ -82,6 +82,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 
                 command.Parameters.Add(ST, System.Data.SqlDbType.Int).Value = _dbProperties.LocationID;
                 SqlCeParameter l1 = command.Parameters.Add(LID, System.Data.SqlDbType.TinyInt);
+                command.Parameters.Add(IPSC, System.Data.SqlDbType.Int).Value = System.Convert.ToInt32(InstallationPSC, 16);
 
                 insertCommand.Parameters.Add(IPSC, System.Data.SqlDbType.Int).Value = System.Convert.ToInt32(InstallationPSC, 16);
                 insertCommand.Parameters.Add(WKP, System.Data.SqlDbType.Int).Value = System.Convert.ToInt32(psc, 16);
@@ -89,13 +90,13 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 SqlCeParameter l2 = insertCommand.Parameters.Add(LID, System.Data.SqlDbType.TinyInt);
 
                 updateCommand.Parameters.Add(ST, System.Data.SqlDbType.Int).Value = _dbProperties.LocationID;
-                updateCommand.Parameters.Add(WKP, System.Data.SqlDbType.Int).Value = _dbProperties.StationID;
+                updateCommand.Parameters.Add(IPSC, System.Data.SqlDbType.Int).Value = System.Convert.ToInt32(InstallationPSC, 16);
                 
                 for (byte i = 0; i < _supportedLabels; i++)
                 {
                     command.Parameters[LID].Value = i;
                     int count = (int)command.ExecuteScalar();
-                    if (count > 0)
+                    if (count == 0)
                     {
                         insertCommand.Parameters[LID].Value = i;
                         int results = insertCommand.ExecuteNonQuery();
@@ -165,7 +166,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
             if (_supportedLabels == 0)
             {
                 _supportedLabels = (byte)GalvatraVmLibrary.GetSupportedLabelCount(_dbProperties);
-                if (_supportedLabels > 0 && _supportedLabels < 12)
+                if (_supportedLabels > 0 && _supportedLabels <= 12)
                 {
                     _deviceSettings = new DeviceSettings[_supportedLabels];
                     _dsSet = new bool[_supportedLabels];
@@ -196,6 +197,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     {
                         hasRows = 0;
                         command.CommandText = GET_ALL_DS_FOR_STATION;
+                        command.Parameters.Add(ST, System.Data.SqlDbType.Int).Value = _dbProperties.LocationID;
                         List<DeviceSettings> ss = null;
                         using (SqlCeDataReader reader = command.ExecuteReader())
                         {
@@ -248,6 +250,8 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 try
                 {
                     SetDeviceSettingsValues(command, _deviceSettings[LabelTypeID]);
+                    command.Parameters.Add(ST, System.Data.SqlDbType.Int).Value = _dbProperties.LocationID;
+                    command.Parameters.Add(IPSC, System.Data.SqlDbType.Int).Value = _dbProperties.StationID;
 
                     connection.Open();
                     result = command.ExecuteNonQuery() > 0;
@@ -289,6 +293,8 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                         using (SqlCeCommand command = new SqlCeCommand(SAVE_LABEL_SETTINGS_SQL, conn, trans))
                         {
                             SetDeviceSettingsCommandParms(command);
+                            command.Parameters.Add(ST, System.Data.SqlDbType.Int).Value = _dbProperties.LocationID;
+                            command.Parameters.Add(IPSC, System.Data.SqlDbType.Int).Value = _dbProperties.StationID;
                             foreach (DeviceSettings labelToSync in DeviceSettingsToSync)
                             {
                                 labelToSet = labelToSync.LabelTypeID;
@@ -333,7 +339,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
             if (_dbProperties.Station == 0)
             {
                 using (SqlCeConnection connection = new SqlCeConnection(_dbProperties.GetDBConnectString()))
-                using (SqlCeCommand command = new SqlCeCommand(UPDATE_SP_LABEL_SQL, connection))
+                using (SqlCeCommand command = new SqlCeCommand(string.Format(UPDATE_SP_LABEL_SQL, _dbProperties.LocationID, _dbProperties.StationID), connection))
                 {
                     command.CommandType = System.Data.CommandType.Text;
                     try
@@ -462,7 +468,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 [RFIDCheckInOutMode] = @rfi,
 [SyncState] = @sync,
 [LabelEnabled]=@ena 
-WHERE( [LabelTypeID] = @lid)";
+WHERE( [LabelTypeID] = @lid) AND [LocationID] = @st AND [InstallartionPSC] = @ipsc";
 
         private DeviceSettings GetDefaultDeviceSettings(byte labelID)
         {
@@ -550,21 +556,10 @@ WHERE( [LabelTypeID] = @lid)";
 WHERE( [InstallartionPSC] = @ipsc)
     AND [LabelTypeID] = @lid";
 
-        private string GET_SYNC_SQL = @"BEGIN TRANSACTION
-    UPDATE dbo.src_tbl_device_settings SET
-             [SyncStateInBatch] = @sync, 
-             [SyncState] = @sync2
-    WHERE([LocationID] = {0}) AND [SyncState] = 2
-    SELECT ds.[InstallartionPSC],ds.[PrinterPaperRoll],ds.[PrinterPaperSize],ds.[AutoRFIDBadgePrinting],ds.[BadgeQtyToPrint],
-           ds.[WorkStationID],ds.[GraphicOption],ds.[LabelTypeID],ds.[LocationID],ds.[Printer],ds.[PrintingOption],
-           ds.[RFIDCheckInOutMode],ds.[ScannerMode],ds.[SignaturePadMode],ds.[SyncState],ds.[SyncStateInBatch],ds.[LabelEnabled],
-           ds.[WebCamMode],ds.[ScannerType],ds.[CheckSxOffender],ds.[AddApprovedVisitors],ds.[UseDefaultFrontScanSettings],
-           ds.[UseDefaultBackScanSettings],
-           s.[Abbreviation] 
-    FROM dbo.src_tbl_device_settings ds JOIN dbo.src_tbl_location_table s ON (s.LocationID = ds.LocationID) 
-    WHERE ds.[SyncStateInBatch] = @sync and (ds.[LocationID] = {1}) and ds.InstallartionPSC = ds.[WorkStationID]
-    UPDATE dbo.src_tbl_device_settings Set [SyncStateInBatch] = 0 WHERE [SyncStateInBatch] = 1
-COMMIT TRANSACTION";
+        private string GET_SYNC_SQL = @"UPDATE dbo.src_tbl_device_settings SET
+             [SyncStateInBatch] = 1, 
+             [SyncState] = 1
+    WHERE([LocationID] = {0}) AND [SyncState] = 2";
 
         private string GET_ALL_DS_FOR_STATION = @"SELECT ds.[InstallartionPSC],ds.[PrinterPaperRoll],ds.[PrinterPaperSize],ds.[AutoRFIDBadgePrinting],ds.[BadgeQtyToPrint],
            ds.[WorkStationID],ds.[GraphicOption],ds.[LabelTypeID],ds.[LocationID],ds.[Printer],ds.[PrintingOption],
@@ -582,9 +577,9 @@ COMMIT TRANSACTION";
            ds.[UseDefaultBackScanSettings],
            s.[Abbreviation] 
     FROM dbo.src_tbl_device_settings ds JOIN dbo.src_tbl_location_table s ON (s.LocationID = ds.LocationID) 
-    WHERE (ds.[LocationID] = {0}) AND (ds.InstallartionPSC = {1})";
+    WHERE (ds.[LocationID] = {0}) AND (ds.InstallartionPSC = {2}) AND (ds.[LabelTypeID] = {1})";
 
-        private string CHECK = @"SELECT [InstallartionPSC] FROM dbo.src_tbl_device_settings
+        private string CHECK = @"SELECT COUNT(*) FROM dbo.src_tbl_device_settings
 WHERE ([InstallartionPSC] = @ipsc) AND [LabelTypeID] = @lid";
 
         private string INSERT_SP_DEV = @"INSERT INTO dbo.src_tbl_device_settings(
@@ -618,7 +613,7 @@ VALUES(@ipsc,
     (SELECT [LabelEnabled] FROM dbo.src_tbl_device_settings WHERE [LocationID] = @st AND [WorkStationID] = '00' AND [LabelTypeID] = @lid))
 ";
         private string UPDATE_SP_LABEL_SQL = @"UPDATE dbo.src_tbl_device_settings SET
-             [SyncState] = 0
+             [SyncState] = 0, [SyncStateInBatch] = 0
     WHERE([LocationID] = {0}) AND [SyncState] = 1 AND [InstallartionPSC] = {1}";
 
         private DeviceSettings MakeDeviceSettingsFromIDataReader(SqlCeDataReader reader)

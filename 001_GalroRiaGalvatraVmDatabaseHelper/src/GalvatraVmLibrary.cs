@@ -161,13 +161,20 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
             return Convert.ToHexString(hash, 0, 4).Substring(1);
         }
 
-        /// <summary>The number of badge types that the database holds settings for.</summary>
+        /// <summary>
+        /// The number of badge types the current licence holds settings for; a process that was
+        /// not told its licence takes the one the settings were stored under.
+        /// </summary>
         public static int GetSupportedLabelCount(DBProperties DbProperties)
         {
             using (SqlCeConnection cn = new SqlCeConnection(DbProperties.GetLabelsDBConnection()))
-            using (SqlCeCommand cmd = new SqlCeCommand("SELECT COUNT(DISTINCT LabelTypeID) FROM LabelsSettings", cn))
+            using (SqlCeCommand cmd = new SqlCeCommand("SELECT MAX(LicenseID) FROM LabelsSettings", cn))
             {
                 cn.Open();
+                if (DbProperties._CurrentLicenseID == 0)
+                    DbProperties._CurrentLicenseID = ToInt(cmd.ExecuteScalar());
+                cmd.CommandText = "SELECT COUNT(*) FROM LabelsSettings WHERE LicenseID = @LicenseID";
+                cmd.Parameters.Add("@LicenseID", SqlDbType.Int).Value = DbProperties._CurrentLicenseID;
                 return Convert.ToInt32(cmd.ExecuteScalar());
             }
         }

@@ -200,11 +200,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 
 			using (SqlCeConnection objDBConnection = new SqlCeConnection(this.m_DBProps.DBConnectionString))
 			{
-				using (SqlCeCommand objDBCommand = new SqlCeCommand(@"UPDATE COTApp_GlobalSettings Set OrganizationName = (@OrganizationName), SettingsSyncState = 2 WHERE IntradutyLocationID = 54", objDBConnection))
+				using (SqlCeCommand objDBCommand = new SqlCeCommand(@"UPDATE COTApp_GlobalSettings Set OrganizationName = (@OrganizationName), SettingsSyncState = 2 WHERE IntradutyLocationID = (@IntradutyLocationID)", objDBConnection))
 				{
 
 					objDBCommand.CommandType = CommandType.Text;
 					objDBCommand.Parameters.Add("@OrganizationName", SqlDbType.NVarChar, 70).Value = NewSettings.OrganizationName;
+					objDBCommand.Parameters.Add("@IntradutyLocationID", SqlDbType.Int).Value = this.m_DBProps.DBLocationID;
 					try
 					{
 						objDBConnection.Open();
@@ -308,9 +309,9 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 			using (SqlCeConnection objDBConnection = new SqlCeConnection(this.m_DBProps.DBConnectionString))
 			{
 
-				// The column name comes from the enum member name, so each GlobalLocalSetting
-				// member must be spelled exactly like its column.
-				using (SqlCeCommand objDBCommand = new SqlCeCommand("UPDATE COTApp_GlobalSettings SET " + SettingDescription.ToString() + " = (@SFValue) WHERE IntradutyLocationID = (@IntradutyLocationID)", objDBConnection))
+				// The column name comes from the enum member name; CheckOutDefaultSortBy is stored
+				// in DefaultCheckOutSortBy.
+				using (SqlCeCommand objDBCommand = new SqlCeCommand("UPDATE COTApp_GlobalSettings SET " + (SettingDescription == GlobalLocalSetting.CheckOutDefaultSortBy ? "DefaultCheckOutSortBy" : SettingDescription.ToString()) + " = (@SFValue) WHERE IntradutyLocationID = (@IntradutyLocationID)", objDBConnection))
 				{
 
 					try
@@ -356,6 +357,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 				// as SettingSyncState.Synchronized, which GetSettingsToSync compares against.
 				using (SqlCeCommand objDBCommand = new SqlCeCommand("UPDATE COTApp_GlobalSettings SET SettingsSyncState = 1 WHERE IntradutyLocationID = (@IntradutyLocationID)", objDBConnection))
 				{
+					objDBCommand.Parameters.Add("@IntradutyLocationID", SqlDbType.Int).Value = this.m_DBProps.DBLocationID;
 
 					objDBCommand.CommandType = CommandType.Text;
 					try
@@ -468,6 +470,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 				objDBCommand.Parameters.Add("@OleObjSyncInterval", SqlDbType.SmallInt).Value = (Int16)m_BasicGlobalSettings.OleObjSyncInterval;
 				// Only the central location writes its sync state into OleObjSyncState. Every
 				// other location always writes 0.
+				objDBCommand.Parameters.Add("@SettingsSyncState", SqlDbType.TinyInt).Value = m_BasicGlobalSettings.SyncState;
 				objDBCommand.Parameters.Add("@OleObjSyncState", SqlDbType.TinyInt).Value = (this.m_DBProps.LocationType == DBProperties.DBLocation.galvatraVM_Central) ? m_BasicGlobalSettings.SyncState : (byte)0;
 
 			}
@@ -487,8 +490,8 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 		{
 
 
-			// The settings sync state and the organization name are not in this statement. They
-			// change only through the sync-state methods and SetSpecialSettingsToSync.
+			// The organization name is not in this statement. It changes only through
+			// SetSpecialSettingsToSync.
 			return @"UPDATE COTApp_GlobalSettings Set CheckOutButtonTitle = (@CheckOutButtonTitle), Director = (@Director),
 DirectorPhoneNumber = (@DirectorPhoneNumber), DirectorEmail = (@DirectorEmail), ForceCase = (@ForceCase), 
 MainGraphic = (@MainGraphic), MainGraphicHTML = (@MainGraphicURI), ActivateInternetLinks = (@ActivateInternetLinks), 
@@ -496,7 +499,7 @@ ReportPrinter = (@ReportPrinter), ReportDefaultOrder = (@ReportDefaultOrder), De
 NameCaptureFormat = (@NameCaptureFormat), NotificationsEnabled = (@NotificationsEnabled), NoGoListOverrideInitials = (@NoGoListOverrideInitials),
 NoGoMatchMessage = (@NoGoMatchMessage), AutoSnap = (@AutoSnap), IncludeRFIDAtCheckIn = (@IncludeRFIDAtCheckIn),
 SkipQuickCheckOut = (@SkipQuickCheckOut), HideMiddleNamePlaceHolder = (@HideMiddleNamePlaceHolder), SyncInterval = (@SyncInterval), 
-OleObjSyncInterval = (@OleObjSyncInterval), OleObjSyncState = (@OleObjSyncState) WHERE IntradutyLocationID = (@IntradutyLocationID)";
+OleObjSyncInterval = (@OleObjSyncInterval), OleObjSyncState = (@OleObjSyncState), SettingsSyncState = (@SettingsSyncState) WHERE IntradutyLocationID = (@IntradutyLocationID)";
 
 		}//End GetSaveGSCommandText
 
@@ -545,8 +548,7 @@ OleObjSyncInterval = (@OleObjSyncInterval), OleObjSyncState = (@OleObjSyncState)
 				m_BasicGlobalSettings.IncludeRFIDAtCheckIn = Convert.ToBoolean(objSqlCeReader["IncludeRFIDAtCheckIn"]);
 				m_BasicGlobalSettings.SkipQuickCheckOut = Convert.ToBoolean(objSqlCeReader["SkipQuickCheckOut"]);
 				m_BasicGlobalSettings.HideMiddleNamePlaceHolder = Convert.ToBoolean(objSqlCeReader["HideMiddleNamePlaceHolder"]);
-				// The sync state comes from the SettingsSyncState column. It is not written by the
-				// general save and is changed only by the sync-state updates.
+				// The sync state comes from the SettingsSyncState column.
 				m_BasicGlobalSettings.SyncState = Convert.ToByte(objSqlCeReader["SettingsSyncState"]);
 				m_BasicGlobalSettings.ReportPrinter = (objSqlCeReader["ReportPrinter"] != DBNull.Value) ? objSqlCeReader["ReportPrinter"].ToString() : string.Empty;
 				m_BasicGlobalSettings.ReportDefaultOrder = Convert.ToByte(objSqlCeReader["ReportDefaultOrder"]);

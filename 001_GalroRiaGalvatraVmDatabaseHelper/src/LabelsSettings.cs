@@ -186,7 +186,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                         int LabelTypeIDInOrdinal = sqldr.GetOrdinal("LabelTypeID");
                                         int InfoNumberInOrdinal = sqldr.GetOrdinal("InfoNumber");
                                         int AnswerInOrdinal = sqldr.GetOrdinal("InfoAnswer");
-                                        int SyncStateInOrdinal = sqldr.GetOrdinal("SyncState");
+                                        int SyncStateInOrdinal = sqldr.GetOrdinal("AnswerSyncState");
 
                                         Answers.Add(new LabelInfoAnswer(new AddlInfoAnswer(sqldr.GetString(AnswerInOrdinal), (SettingSyncState)sqldr.GetByte(SyncStateInOrdinal)),
                                             sqldr.GetByte(LabelTypeIDInOrdinal), sqldr.GetByte(InfoNumberInOrdinal)));
@@ -401,7 +401,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
             }
 
             return string.Format("SELECT LabelTitle FROM LabelsSettings WHERE LabelTypeID < {0} {1} ORDER BY LabelTypeID ASC ",
-            _DBProperties._CurrentLicenseID,
+            _SupportedLabels,
             (RetrieveEnabledLabelsOnly ? " AND LabelEnabled = 1" : "")
             );
         }
@@ -426,7 +426,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                         // Only when the count is positive are full rows read and converted.
                         if (Count != null && Convert.ToInt32(Count) > 0)
                         {
-                            cmd.CommandText = "SELECT * FROM LabelsSettings WHERE SyncState IN(1, 3)";
+                            cmd.CommandText = "SELECT * FROM LabelsSettings WHERE SyncState IN(1, 3) AND LicenseID = " + _DBProperties._CurrentLicenseID;
 
                             List<LabelSettings> Retlist = null;
 
@@ -580,7 +580,8 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 
                         // The license string is parsed as hexadecimal, so "1A" becomes 26. A
                         // string that is not hex, or that does not fit in an int, throws here.
-                        cmdUpdateLicenseCmd.Parameters.Add("@LicenseID", SqlDbType.Int).Value = Convert.ToInt32(LicenseID, 16);
+                        _DBProperties._CurrentLicenseID = Convert.ToInt32(LicenseID, 16);
+                        cmdUpdateLicenseCmd.Parameters.Add("@LicenseID", SqlDbType.Int).Value = _DBProperties._CurrentLicenseID;
                         
                         SqlCeParameter prmLabelTypeID = cmdUpdateLicenseCmd.Parameters.Add("@LabelTypeID", SqlDbType.TinyInt);
 
@@ -592,7 +593,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                             // If a row for this type already exists, only its LicenseID is
                             // rewritten. Its settings are left as they are and nothing is
                             // inserted.
-                            if ((int)RetObj > 0)
+                            if (RetObj != null)
                             {
                                 prmLabelTypeID.Value = i;
                                 int RecordsAffected = cmdUpdateLicenseCmd.ExecuteNonQuery();
@@ -682,7 +683,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                             prmTableTypeID.Value = i;
                             object RetObj = CmdOwnerCheck.ExecuteScalar();
 
-                            if ((int)RetObj > 0)
+                            if (RetObj != null)
                             {
                                 prmLabelTypeID.Value = i;
 
@@ -741,7 +742,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 // The supported count comes from the database. Arrays are built only when the
                 // count lies in the accepted range checked here. Otherwise the method returns
                 // false with the arrays untouched.
-                if (_SupportedLabels > 0 && _SupportedLabels < 12)
+                if (_SupportedLabels > 0 && _SupportedLabels <= 12)
                 {
                     _LabelsSettings = new LabelSettings[(int) _SupportedLabels];
                     _LabelsSettingsLoadedStatus = new bool[(int) _SupportedLabels];
@@ -769,17 +770,17 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
         {
             bool bRetValue = false;
 
+            if (LabelTypeID < 0 || LabelTypeID >= _SupportedLabels)
+            {
+                throw new ArgumentException("index must be greater than zero and less than SupportedLabels");
+            }
+
             // An unloaded slot has never been changed or stored, so the save is reported as
             // succeeding.
             if (!_LabelsSettingsLoadedStatus[LabelTypeID])
             {
                 // We don't have this record in the DB yet.  So why are we calling to save?  Just return true since it was never changed
                 return true;
-            }
-
-            if (LabelTypeID < 0 || LabelTypeID >= _SupportedLabels)
-            {
-                throw new ArgumentException("index must be greater than zero and less than SupportedLabels");
             }
 
             using (SqlCeConnection cnn = new SqlCeConnection(_DBProperties._GetConnectionString()))
@@ -1262,7 +1263,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     if (sqldr.Read())
                     {
                         int AnswerTextInOrdinal = sqldr.GetOrdinal("InfoAnswer");
-                        int SyncStateInOrdinal = sqldr.GetOrdinal("SyncState");
+                        int SyncStateInOrdinal = sqldr.GetOrdinal("AnswerSyncState");
                         // Answers loaded from the database are tagged as original, so a later save
                         // neither inserts nor deletes them unless their status changes.
                         this._LabelsSettings[LabelTypeID].AdditionalInfo[InfoOffset].InfoAnswers.AddAnswer(new AddlInfoAnswer(sqldr[AnswerTextInOrdinal].ToString(), (SettingSyncState)sqldr.GetByte(SyncStateInOrdinal)), Validate.eStatus.eOriginal);
