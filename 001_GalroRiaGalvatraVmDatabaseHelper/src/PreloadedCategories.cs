@@ -372,7 +372,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 									cmd.Parameters.Add("@OldCategoryID", SqlDbType.SmallInt).Value=CategoryObj.CategoryID;
 									cmd.Parameters.Add("@LocationID", SqlDbType.Int).Value=_dbProps.LocationID;
 
-									deleted=(cmd.ExecuteNonQuery()>0);
+									cmd.ExecuteNonQuery();
 								}
 
 								// Entries are removed by ID, so any duplicate entries with that ID
@@ -394,6 +394,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 						GalvatraVmLibrary.LogError(_dbProps.LogFileName,
 							EventLogType.PreLoadCategoryDeleteErrorAccert, sqlExc.ToString());
 					}
+					deleted=false;
 				}
 				catch (Exception exc)
 				{
@@ -402,6 +403,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 						GalvatraVmLibrary.LogError(_dbProps.LogFileName,
 							EventLogType.PreLoadCategoryDeleteErrorAccert, exc.ToString());
 					}
+					deleted=false;
 				}
 			}
 
@@ -754,7 +756,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 							//rankByCategoryName is the vaue stored in the category's table's SortOrder
 							//field.
 							rankByCategoryName=Convert.ToInt16(String.Format("{0}{1:000}",
-								(byte)category[0] - (byte)'A', lastPreloadID));
+								Math.Max(0, Math.Min(char.ToUpperInvariant(category[0]) - 'A', 31)), lastPreloadID));
 
 							//Update the Db variable holding the LastPreloadedCategory ID value for
 							//future incremental use.
@@ -1208,8 +1210,10 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 			bool itemUpdated=false;
 			var currSyncState=category.SyncState;
 			// The sync state is set before the parameters are built so the update query carries
-			// UpdateToCloud. The saved state is restored when no row is updated.
-			category.SyncState=SettingSyncState.UpdateToCloud;
+			// UpdateToCloud, or NewRecWUpdateToCloud for a record the cloud has not had yet. The
+			// saved state is restored when no row is updated.
+			category.SyncState=(currSyncState==SettingSyncState.NewRecToCloud || currSyncState==SettingSyncState.NewRecWUpdateToCloud)
+				? SettingSyncState.NewRecWUpdateToCloud : SettingSyncState.UpdateToCloud;
 
 			//Validate our mandatory name field (per category record).
 			if(validateCategoryName(category.CategoryName))
@@ -1276,6 +1280,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 										if (String.Equals(currentItem.CategoryName, category.CategoryName, StringComparison.OrdinalIgnoreCase))
 										{
 											currentItem.CategoryName = category.CategoryName;
+											currentItem.SyncState = category.SyncState;
 										}
 										else
 										{
