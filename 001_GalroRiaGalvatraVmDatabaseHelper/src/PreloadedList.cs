@@ -172,20 +172,22 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                             if (mFilterScopeIsRFIDUsers)
                             {
                                 mPreloadedFilteredDataList = mPreloadedDataList
-                                    .Where(p => p.Filter.StartsWith(mFilter, StringComparison.OrdinalIgnoreCase))
-                                    .Select(p => p.Index).ToArray();
+                                    .Select((p, position) => new { p, position })
+                                    .Where(x => (x.p.Filter ?? string.Empty).StartsWith(mFilter, StringComparison.OrdinalIgnoreCase))
+                                    .Select(x => (short)x.position).ToArray();
                             }
                             else
                             {
                                 mPreloadedFilteredDataList = mPreloadedDataList
-                                    .Where(p => p.FullName.StartsWith(mFilter, StringComparison.OrdinalIgnoreCase))
-                                    .Select(p => p.Index).ToArray();
+                                    .Select((p, position) => new { p, position })
+                                    .Where(x => x.p.FullName.StartsWith(mFilter, StringComparison.OrdinalIgnoreCase))
+                                    .Select(x => (short)x.position).ToArray();
                             }
                             mFilterWasChanged = false;
                         }
 
-                        // Two lookups: filtered slot, then stored Index, then list item. This is
-                        // correct only while every item's Index equals its list position.
+                        // The filtered slots hold list positions, rebuilt whenever the list or the
+                        // filter changes.
                         return mPreloadedDataList[mPreloadedFilteredDataList[index]];
                     }
                     else if (index < mPreloadedDataList.Count)
@@ -220,14 +222,16 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                         if (mFilterScopeIsRFIDUsers)
                         {
                             mPreloadedFilteredDataList = mPreloadedDataList
-                                .Where(p => p.Filter.StartsWith(mFilter, StringComparison.OrdinalIgnoreCase))
-                                .Select(p => p.Index).ToArray();
+                                .Select((p, position) => new { p, position })
+                                .Where(x => (x.p.Filter ?? string.Empty).StartsWith(mFilter, StringComparison.OrdinalIgnoreCase))
+                                .Select(x => (short)x.position).ToArray();
                         }
                         else
                         {
                             mPreloadedFilteredDataList = mPreloadedDataList
-                                .Where(p => p.FullName.StartsWith(mFilter, StringComparison.OrdinalIgnoreCase))
-                                .Select(p => p.Index).ToArray();
+                                .Select((p, position) => new { p, position })
+                                .Where(x => x.p.FullName.StartsWith(mFilter, StringComparison.OrdinalIgnoreCase))
+                                .Select(x => (short)x.position).ToArray();
                         }
                         mFilterWasChanged = false;
                     }
@@ -350,9 +354,9 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
         /// <param name="DataFieldValue">A PreloadedDataField enum value</param>
         public string GetPreloadedDataFiedlName(PreloadedDataField DataFieldValue)
         {
-            // The enum member name is also the column name. Queries elsewhere splice
-            // ExtraDataField and AdditionalFieldToLoad into SQL the same way.
-            return DataFieldValue.ToString();
+            // The enum member name is also the column name, but for the student ID number, which
+            // the tables hold as StudentID.
+            return DataFieldValue == PreloadedDataField.IDNumber ? "StudentID" : DataFieldValue.ToString();
         }
 
         /// <summary>
@@ -411,26 +415,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                         {
                             if (mPreloadedDataList != null)
                             {
-                                string name;
-                                // Display name must match the SQL-built FullName format, for
-                                // example "Doe, Jane Ann". Otherwise BinarySearch places the entry
-                                // out of order.
-                                if (mPreloadedNameFormat == PreloadedNameFormat.Last_First_Middle)
-                                {
-                                    name = string.Format("{0}, {1}{2}",
-                                        existingPreloadedRecord.LastName,
-                                        existingPreloadedRecord.FirstName,
-                                        (String.IsNullOrEmpty(existingPreloadedRecord.MiddleName) ? string.Empty : " " + existingPreloadedRecord.MiddleName)
-                                    );
-                                }
-                                else
-                                {
-                                    name = string.Format("{0} {1}{2}",
-                                        existingPreloadedRecord.LastName,
-                                        existingPreloadedRecord.FirstName,
-                                        (String.IsNullOrEmpty(existingPreloadedRecord.MiddleName) ? string.Empty : " " + existingPreloadedRecord.MiddleName)
-                                    );
-                                }
+                                string name = getDisplayName(existingPreloadedRecord);
                                 int index = 0;
                                 int insertPosition = -1;
                                 PreloadedData newPreloadedData = new PreloadedData(0, existingPreloadedRecord.ID, name);
@@ -447,6 +432,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                 }
                                 newPreloadedData.Index = (short)insertPosition;
                                 mPreloadedDataList.Insert(insertPosition, newPreloadedData);
+                                mFilterWasChanged = true;
                                 // Every later item shifts one place right, so its stored Index
                                 // must grow by one to keep Index equal to position.
                                 if (insertPosition < (mPreloadedDataList.Count - 1))
@@ -629,23 +615,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                             // missing from the loaded list, so only then is it inserted.
                             if (mPreloadedDataList != null && !PreloadedRecordObj.Active)
                             {
-                                string name;
-                                if (mPreloadedNameFormat == PreloadedNameFormat.Last_First_Middle)
-                                {
-                                    name = string.Format("{0}, {1}{2}",
-                                        PreloadedRecordObj.LastName,
-                                        PreloadedRecordObj.FirstName,
-                                        (String.IsNullOrEmpty(PreloadedRecordObj.MiddleName) ? string.Empty : " " + PreloadedRecordObj.MiddleName)
-                                    );
-                                }
-                                else
-                                {
-                                    name = string.Format("{0} {1}{2}",
-                                        PreloadedRecordObj.LastName,
-                                        PreloadedRecordObj.FirstName,
-                                        (String.IsNullOrEmpty(PreloadedRecordObj.MiddleName) ? string.Empty : " " + PreloadedRecordObj.MiddleName)
-                                    );
-                                }
+                                string name = getDisplayName(PreloadedRecordObj);
                                 int index = 0;
                                 PreloadedData newPreloadedData = new PreloadedData(0, PreloadedRecordObj.ID, name);
                                 index = mPreloadedDataList.BinarySearch(newPreloadedData, preloadedDataComparer);
@@ -659,6 +629,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                 }
                                 newPreloadedData.Index = (short)newItemIndexInList;
                                 mPreloadedDataList.Insert(newItemIndexInList, newPreloadedData);
+                                mFilterWasChanged = true;
                                 // Keep each shifted item's Index equal to its new position.
                                 if (newItemIndexInList < (mPreloadedDataList.Count - 1))
                                 {
@@ -747,6 +718,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                         // is reloaded.
                                         PreloadedData itemToRemove = mPreloadedDataList.Where(p => p.ID == PreloadedRecordObj.ID).FirstOrDefault();
                                         bool rv = mPreloadedDataList.Remove(itemToRemove);
+                                        mFilterWasChanged = true;
                                         PreloadedRecordObj.ID = 0;
                                     }
                                 }
@@ -777,7 +749,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
         }
 
         /// <summary>
-        /// Marks every row of the category with Active &lt; 0 as deleted-to-cloud. For badge cards,
+        /// Marks every row of the category with Active &gt; 0 as deleted-to-cloud. For badge cards,
         /// a ScopeType above OutsideScope is written into Active instead of 0. The loaded list is
         /// emptied if it holds this category.
         /// </summary>
@@ -812,6 +784,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                             if (mPreloadedDataList.Count > 0 && mPreloadedCategoryID == CategoryID)
                             {
                                 mPreloadedDataList.Clear();
+                                mFilterWasChanged = true;
                             }
                         }
                     }
@@ -1105,6 +1078,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                         mLoadInactiveRecordsOnly != loadInactiveRecordsOnly)
                     {
                         mPreloadedDataList.Clear();
+                        mFilterWasChanged = true;
                     }
                     else
                     {
@@ -1323,7 +1297,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                             // ExecuteWithRetry reports success through execResult.
                                             // The zero passed above matches rows whose Active
                                             // equals 0.
-                                            GalvatraVmLibrary.ExecuteWithRetry(() => dbIfNotFoundUpdateCmd.ExecuteNonQuery(), out execResult);
+                                            updateSlotOrInsert(dbIfNotFoundUpdateCmd, preloadedRecordBeingUpdated.CategoryID, out execResult);
                                             if (execResult)
                                             {
                                                 assembleInfoForSqlCmdSetParamValues(dbSetToActiveCmd,
@@ -1352,7 +1326,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                                       parmsOrdinal_UpdateRecordCmd,
                                                       true);
 
-                                                GalvatraVmLibrary.ExecuteWithRetry(() => dbIfNotFoundUpdateCmd.ExecuteNonQuery(), out execResult);
+                                                updateSlotOrInsert(dbIfNotFoundUpdateCmd, preloadedRecordBeingUpdated.CategoryID, out execResult);
                                             }
                                             break;
                                         // The delete is matched on EntryID plus the
@@ -1362,7 +1336,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                         case SettingSyncState.DeleteToCloud:
                                             assembleInfoForSqlCmdSetParamValues_OneParm(dbSetToDelCmd,
                                                   preloadedRecordBeingUpdated.ID,
-                                                  recordsCategoryID,
+                                                  preloadedRecordBeingUpdated.CategoryID,
                                                   preloadedRecordBeingUpdated.SyncState,
                                                   parmsOrdinal_SetRecordToDelCmd);
 
@@ -1374,7 +1348,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                                       parmsOrdinal_UpdateRecordCmd,
                                                       false);
 
-                                                GalvatraVmLibrary.ExecuteWithRetry(() => dbIfNotFoundUpdateCmd.ExecuteNonQuery(), out execResult);
+                                                updateSlotOrInsert(dbIfNotFoundUpdateCmd, preloadedRecordBeingUpdated.CategoryID, out execResult);
                                             }
                                             break;
                                     }
@@ -1825,45 +1799,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                     searchByEntryID, parmsOrdinal_UpdateRecordCmd, true);
 
                                 bool execResult;
-                                GalvatraVmLibrary.ExecuteWithRetry(() => dbCesqlCmd.ExecuteNonQuery(), out execResult);
+                                updateSlotOrInsert(dbCesqlCmd, PreloadedRecordObj.CategoryID, out execResult);
 
                                 if (mPreloadedDataList != null)
                                 {
                                     int index = 0;
-                                    string nameSuffix = null;
-                                    // Pre-approved display names end with Field1 (DOB), so people
-                                    // with the same name show apart. For example: "Doe, Jane Ann
-                                    // 2001-05-04".
-                                    if (PreloadedRecordObj.CategoryID == PRE_APPROVED_CATEGORY_ID)
-                                    {
-                                        if (String.IsNullOrEmpty(PreloadedRecordObj.Field1))
-                                        {
-                                            nameSuffix = String.IsNullOrEmpty(PreloadedRecordObj.MiddleName) ? string.Empty : " " + PreloadedRecordObj.MiddleName;
-                                        }
-                                        else
-                                        {
-                                            nameSuffix = String.IsNullOrEmpty(PreloadedRecordObj.MiddleName)
-                                                ? " " + PreloadedRecordObj.Field1
-                                                : " " + PreloadedRecordObj.MiddleName + " " + PreloadedRecordObj.Field1;
-                                        }
-                                    }
-                                    else
-                                    {
-                                        nameSuffix = String.IsNullOrEmpty(PreloadedRecordObj.MiddleName) ? string.Empty : " " + PreloadedRecordObj.MiddleName;
-                                    }
-
-                                    PreloadedData newPreloadedData;
-                                    if (mPreloadedNameFormat == PreloadedNameFormat.Last_First_Middle)
-                                    {
-                                        newPreloadedData = new PreloadedData(0, PreloadedRecordObj.ID,
-                                            string.Format("{0}, {1}{2}", PreloadedRecordObj.LastName, PreloadedRecordObj.FirstName, nameSuffix));
-                                    }
-                                    else
-                                    {
-                                        newPreloadedData = new PreloadedData(0, PreloadedRecordObj.ID,
-                                            string.Format("{0} {1}{2}", PreloadedRecordObj.LastName, PreloadedRecordObj.FirstName, nameSuffix));
-                                    }
-
+                                    PreloadedData newPreloadedData = new PreloadedData(0, PreloadedRecordObj.ID, getDisplayName(PreloadedRecordObj));
                                     // A complement result gives the insertion point. An exact hit
                                     // inserts before the equal item.
                                     index = mPreloadedDataList.BinarySearch(newPreloadedData, preloadedDataComparer);
@@ -1877,6 +1818,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                     }
                                     newPreloadedData.Index = (short)newItemIndexInList;
                                     mPreloadedDataList.Insert(newItemIndexInList, newPreloadedData);
+                                    mFilterWasChanged = true;
                                     if (newItemIndexInList < (mPreloadedDataList.Count - 1))
                                     {
                                         for (int i = newItemIndexInList + 1; i < mPreloadedDataList.Count; i++)
@@ -2506,9 +2448,11 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
             bool retVal = false;
 
             // The state is set before assembling parameters because the helper reads SyncState
-            // from the record. It is kept so it can be restored on failure.
+            // from the record. It is kept so it can be restored on failure. A record the cloud has
+            // not had yet stays new.
             var holdIt = preloadedRecord.SyncState;
-            preloadedRecord.SyncState = (byte)SettingSyncState.UpdateToCloud;
+            preloadedRecord.SyncState = (byte)(holdIt == (byte)SettingSyncState.NewRecToCloud || holdIt == (byte)SettingSyncState.NewRecWUpdateToCloud
+                ? SettingSyncState.NewRecWUpdateToCloud : SettingSyncState.UpdateToCloud);
             using (SqlCeConnection dbCesqlConn = new SqlCeConnection(mDbProperties.SqlCeConnectionOpenString()))
             {
                 try
@@ -2575,6 +2519,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                 if (mPreloadedDataList.Count > 0)
                                 {
                                     var removedCount = mPreloadedDataList.RemoveAll(p => p.ID == preloadedRecord.ID);
+                                    mFilterWasChanged = true;
                                 }
                             }
                             else
@@ -2583,23 +2528,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 
                                 if (itemInListToBeUpdated != null)
                                 {
-                                    string name;
-                                    if (mPreloadedNameFormat == PreloadedNameFormat.Last_First_Middle)
-                                    {
-                                        name = string.Format("{0}, {1}{2}",
-                                            preloadedRecord.LastName,
-                                            preloadedRecord.FirstName,
-                                            (String.IsNullOrEmpty(preloadedRecord.MiddleName) ? string.Empty : " " + preloadedRecord.MiddleName)
-                                        );
-                                    }
-                                    else
-                                    {
-                                        name = string.Format("{0} {1}{2}",
-                                            preloadedRecord.LastName,
-                                            preloadedRecord.FirstName,
-                                            (String.IsNullOrEmpty(preloadedRecord.MiddleName) ? string.Empty : " " + preloadedRecord.MiddleName)
-                                        );
-                                    }
+                                    string name = getDisplayName(preloadedRecord);
 
                                     // The comparison ignores case. A name differing only in case
                                     // keeps its place and just takes the new spelling, because the
@@ -2627,6 +2556,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                         }
                                         newPreloadedData.Index = (short)updatedItemIndexInList;
                                         mPreloadedDataList.Insert(updatedItemIndexInList, newPreloadedData);
+                                        mFilterWasChanged = true;
                                         if (updatedItemIndexInList < (mPreloadedDataList.Count - 1))
                                         {
                                             for (int i = updatedItemIndexInList + 1; i < mPreloadedDataList.Count; i++)
@@ -3040,7 +2970,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                             {
                                 res.Add(new PreloadListImporterAgent.DB()
                                 {
-                                    DBCategoryID = dbReader.GetByte(0),
+                                    DBCategoryID = (byte)dbReader.GetInt32(0),
                                     DistrictName = dbReader.GetString(1)
                                 });
 
@@ -3048,7 +2978,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                 {
                                     res.Add(new PreloadListImporterAgent.DB()
                                     {
-                                        DBCategoryID = dbReader.GetByte(0),
+                                        DBCategoryID = (byte)dbReader.GetInt32(0),
                                         DistrictName = dbReader.GetString(1)
                                     });
                                 }
@@ -3136,7 +3066,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                     // The ordinal is 0 when no extra field is requested. The extra
                                     // column always comes after EntryID and FullName, so a
                                     // positive ordinal means it is present.
-                                    int field8NameOrdinal = (int)AdditionalFieldToLoad == 0 ? 0 : dbReader.GetOrdinal(AdditionalFieldToLoad.ToString());
+                                    int field8NameOrdinal = (int)AdditionalFieldToLoad == 0 ? 0 : dbReader.GetOrdinal(GetPreloadedDataFiedlName(AdditionalFieldToLoad));
 
                                     if (field8NameOrdinal > 0)
                                     {
@@ -3481,7 +3411,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                         break;
                     default:
                         dbCommand.CommandText =
-                            "UPDATE [buildings-locations].[preloaded-data].[OtherPreloadedLists] SET [Active] = 0 WHERE [EntryID] = @Parm_EntryID";
+                            "UPDATE [buildings-locations].[preloaded-data].[OtherPreloadedLists] SET [Active] = 0 WHERE [EntryID] = @Parm_EntryID AND [CategoryID] = @Parm_CategoryID";
                         dbCommand.Parameters.Add("Parm_CategoryID", SqlDbType.SmallInt).Value = PreloadedCategoryID;
                         break;
                 }
@@ -3510,7 +3440,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                             break;
                         default:
                             dbCommand.CommandText =
-                                "UPDATE [buildings-locations].[preloaded-data].[OtherPreloadedLists] SET SyncState = @Parm_SyncState WHERE [EntryID] = @Parm_EntryID";
+                                "UPDATE [buildings-locations].[preloaded-data].[OtherPreloadedLists] SET SyncState = @Parm_SyncState WHERE [EntryID] = @Parm_EntryID AND [CategoryID] = @Parm_CategoryID";
                             break;
                     }
                     return;
@@ -3530,7 +3460,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
         }
 
         /// <summary>
-        /// Builds the bulk "clear" update for rows with Active &lt; 0. For badge cards with a scope
+        /// Builds the bulk "clear" update for rows with Active &gt; 0. For badge cards with a scope
         /// above OutsideScope, that scope is written into Active.
         /// </summary>
         private void assembleSqlCmdClearWhereClause(SqlCeCommand dbCommand, short PreloadedCategoryID,
@@ -3545,25 +3475,25 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                         // The scopeType argument is passed but unused in this format string, since
                         // Active is set to 0.
                         dbCommand.CommandText = string.Format(
-                            "UPDATE [buildings-locations].[preloaded-data].[{0}] SET [Active] = 0, SyncState = @Parm_SyncState WHERE [Active] < 0",
+                            "UPDATE [buildings-locations].[preloaded-data].[{0}] SET [Active] = 0, SyncState = @Parm_SyncState WHERE [Active] > 0",
                             PreloadedList.RFID_USERS_TABLE_NAME,
                             scopeType);
                     }
                     else
                     {
                         dbCommand.CommandText = string.Format(
-                            "UPDATE [buildings-locations].[preloaded-data].[{0}] SET [Active] = {1}, SyncState = @Parm_SyncState WHERE [Active] < 0",
+                            "UPDATE [buildings-locations].[preloaded-data].[{0}] SET [Active] = {1}, SyncState = @Parm_SyncState WHERE [Active] > 0",
                             PreloadedList.RFID_USERS_TABLE_NAME,
                             scopeType);
                     }
                     break;
                 case (short)SettingRecordType.StudentsDB:
                     dbCommand.CommandText =
-                        "UPDATE [buildings-locations].[preloaded-data].[PreloadedStudents] SET [Active] = 0, SyncState = @Parm_SyncState WHERE [Active] < 0" ;
+                        "UPDATE [buildings-locations].[preloaded-data].[PreloadedStudents] SET [Active] = 0, SyncState = @Parm_SyncState WHERE [Active] > 0" ;
                     break;
                 default:
                     dbCommand.CommandText =
-                        "UPDATE [buildings-locations].[preloaded-data].[OtherPreloadedLists] SET [Active] = 0, SyncState = @Parm_SyncState WHERE [Active] < 0" ;
+                        "UPDATE [buildings-locations].[preloaded-data].[OtherPreloadedLists] SET [Active] = 0, SyncState = @Parm_SyncState WHERE [Active] > 0 AND [CategoryID] = @Parm_CategoryID" ;
 
                     dbCommand.Parameters.Add("Parm_CategoryID", SqlDbType.SmallInt).Value = PreloadedCategoryID;
                     break;
@@ -3579,6 +3509,66 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
             return string.Format(
                 "SELECT [EntryID], [FirstName] FROM [buildings-locations].[preloaded-data].[{0}] WHERE [EntryID] <= {1} AND [Active] > 0",
                 PreloadedList.OTHER_PRELOADED_LISTS_TABLE_NAME, (int)SettingRecordType.DistrictsDB);
+        }
+
+        /// <summary>
+        /// The display name of a record as the names-list SQL builds it in the loaded format, so
+        /// that a record added in memory takes its sorted place.
+        /// </summary>
+        private string getDisplayName(PreloadedRecord record)
+        {
+            string middle = record.MiddleName ?? string.Empty;
+            string field8 = record.Field8 ?? string.Empty;
+            if (field8.Contains("#"))
+                field8 = field8.Substring(field8.IndexOf('#') + 1);
+            switch (mPreloadedNameFormat)
+            {
+                case PreloadedNameFormat.Last_First:
+                    return record.LastName + "<LF>" + record.FirstName + "<LF>" + middle + "<LF>" + field8;
+                case PreloadedNameFormat.First_Last:
+                    return record.FirstName + " " + record.LastName + "<LF>" + field8;
+                case PreloadedNameFormat.First_Middle_Last:
+                    return record.FirstName + " " + middle + " " + record.LastName + "<LF>" + field8;
+                default:
+                    return record.LastName + ", " + record.FirstName + " " + middle + "<LF>" + field8;
+            }
+        }
+
+        /// <summary>
+        /// Inserts a record with the slot update's parameters, for a record whose slot the table
+        /// does not hold.
+        /// </summary>
+        private string getSqlQuery_InsertRecord(int preloadedCategoryID)
+        {
+            const string insert = @"INSERT INTO [buildings-locations].[preloaded-data].[{0}] 
+                ([EntryID], [FirstName], [MiddleName], [LastName], [Field1], [Field2], [Field3], [Field4], [Field5], [Field6], [Field7], [Field8], [SyncState], [Active], {1})
+                VALUES (@Parm_EntryID, @Parm_FirstName, @Parm_MiddleName, @Parm_LastName, @Parm_Field1, @Parm_Field2, @Parm_Field3, @Parm_Field4, 
+                @Parm_Field5, @Parm_Field6, @Parm_Field7, @Parm_Field8, @Parm_SyncState, @Parm_Active, {2})";
+            switch (preloadedCategoryID)
+            {
+                case (short)SettingRecordType.StaffUsersDB:
+                    return string.Format(insert, PreloadedList.RFID_USERS_TABLE_NAME, "[LabelTypeID], [RFCardID]", "@Parm_LabelTypeID, @Parm_RFCardID");
+                case (short)SettingRecordType.StudentsDB:
+                    return string.Format(insert, PreloadedList.PRELOADED_STUDENTS_TABLE_NAME, "[StudentID]", "@Parm_StudentID");
+                default:
+                    return string.Format(insert, PreloadedList.OTHER_PRELOADED_LISTS_TABLE_NAME, "[CategoryID]", "@Parm_CategoryID");
+            }
+        }
+
+        /// <summary>
+        /// Runs the slot update; when the table holds no slot for the record, the record is
+        /// inserted with the same values. execResult tells that a row was written.
+        /// </summary>
+        private void updateSlotOrInsert(SqlCeCommand dbUpdateCmd, short preloadedCategoryID, out bool execResult)
+        {
+            string slotUpdate = dbUpdateCmd.CommandText;
+            GalvatraVmLibrary.ExecuteWithRetry(() => dbUpdateCmd.ExecuteNonQuery(), out execResult);
+            if (!execResult)
+            {
+                dbUpdateCmd.CommandText = getSqlQuery_InsertRecord(preloadedCategoryID);
+                GalvatraVmLibrary.ExecuteWithRetry(() => dbUpdateCmd.ExecuteNonQuery(), out execResult);
+                dbUpdateCmd.CommandText = slotUpdate;
+            }
         }
 
         private string getSqlQuery_UpdateRecord(int preloadedCategoryID)
@@ -3617,7 +3607,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
         }
 
         /// <summary>
-        /// Marks pending rows (SyncState &gt; 0) with Active &lt; 0 as state 3, which
+        /// Marks pending rows (SyncState &gt; 0) with Active &gt; 0 as state 3, which
         /// getSqlQuery_SelectRecordsWhereToSyncBitSet then selects.
         /// </summary>
         private string getSqlQuery_SetRecordsToBeSync(short preloadedCategoryID)
@@ -3625,13 +3615,13 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
             switch (preloadedCategoryID)
             {
                 case (short)SettingRecordType.StaffUsersDB:
-                    return string.Format("UPDATE [buildings-locations].[preloaded-data].[{0}] SET [SyncState] = 3 WHERE [SyncState] > 0 AND [Active] < 0",
+                    return string.Format("UPDATE [buildings-locations].[preloaded-data].[{0}] SET [SyncState] = 3 WHERE [SyncState] > 0 AND [Active] > 0",
                         PreloadedList.RFID_USERS_TABLE_NAME);
                 case (short)SettingRecordType.StudentsDB:
-                    return string.Format("UPDATE [buildings-locations].[preloaded-data].[{0}] SET [SyncState] = 3 WHERE [SyncState] > 0 AND [Active] < 0",
+                    return string.Format("UPDATE [buildings-locations].[preloaded-data].[{0}] SET [SyncState] = 3 WHERE [SyncState] > 0 AND [Active] > 0",
                         PreloadedList.PRELOADED_STUDENTS_TABLE_NAME);
                 default:
-                    return string.Format("UPDATE [buildings-locations].[preloaded-data].[{0}] SET [SyncState] = 3 WHERE [SyncState] > 0 AND [Active] < 0",
+                    return string.Format("UPDATE [buildings-locations].[preloaded-data].[{0}] SET [SyncState] = 3 WHERE [SyncState] > 0 AND [Active] > 0",
                         PreloadedList.OTHER_PRELOADED_LISTS_TABLE_NAME);
             }
         }
@@ -3695,7 +3685,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
             {
                 if (!String.IsNullOrEmpty(ExtraFieldValue))
                 {
-                    whereClause = whereClause + ExtraDataField.ToString() + " = @Parm_ExtraFieldValue AND ";
+                    whereClause = whereClause + GetPreloadedDataFiedlName(ExtraDataField) + " = @Parm_ExtraFieldValue AND ";
                     dbCmd.Parameters.Add("Parm_ExtraFieldValue", SqlDbType.NVarChar, 50).Value = ExtraFieldValue;
                 }
             }
@@ -3909,16 +3899,16 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     // A Field8 holding '#' is cut to the text after the first '#', which drops any
                     // "scope," prefix. The built-in formats separate parts with the literal text
                     // "<LF>".
-                    sqlQuery = "CASE WHEN [Field8] LIKE '%#%' THEN [LastName] + '<LF>' + [FirstName] + '<LF>' + [MiddleName] + '<LF>' + SUBSTRING([Field8],CHARINDEX('#', [Field8])+1,LEN([Field8])-1) ELSE [LastName] + '<LF>' +  [FirstName] + '<LF>' + [MiddleName] + '<LF>' + [Field8] END";
+                    sqlQuery = "CASE WHEN [Field8] LIKE '%#%' THEN [LastName] + '<LF>' + [FirstName] + '<LF>' + ISNULL([MiddleName], '') + '<LF>' + SUBSTRING([Field8],CHARINDEX('#', [Field8])+1,LEN([Field8])-1) ELSE [LastName] + '<LF>' +  [FirstName] + '<LF>' + ISNULL([MiddleName], '') + '<LF>' + ISNULL([Field8], '') END";
                     break;
                 case PreloadedNameFormat.Last_First_Middle:
-                    sqlQuery = "CASE WHEN [Field8] LIKE '%#%' THEN [LastName] + ', ' + [FirstName] + ' ' + [MiddleName] + '<LF>' + SUBSTRING([Field8],CHARINDEX('#', [Field8])+1,LEN([Field8])-1) ELSE [LastName] + ', ' +  [FirstName] + ' ' + [MiddleName] + '<LF>' + [Field8] END";
+                    sqlQuery = "CASE WHEN [Field8] LIKE '%#%' THEN [LastName] + ', ' + [FirstName] + ' ' + ISNULL([MiddleName], '') + '<LF>' + SUBSTRING([Field8],CHARINDEX('#', [Field8])+1,LEN([Field8])-1) ELSE [LastName] + ', ' +  [FirstName] + ' ' + ISNULL([MiddleName], '') + '<LF>' + ISNULL([Field8], '') END";
                     break;
                 case PreloadedNameFormat.First_Last:
-                    sqlQuery = "CASE WHEN [Field8] LIKE '%#%' THEN [FirstName]+' ' + [LastName] + '<LF>' + SUBSTRING([Field8],CHARINDEX('#', [Field8])+1,LEN([Field8])-1) ELSE [FirstName]+' '+ [LastName] + '<LF>' + [Field8] END";
+                    sqlQuery = "CASE WHEN [Field8] LIKE '%#%' THEN [FirstName]+' ' + [LastName] + '<LF>' + SUBSTRING([Field8],CHARINDEX('#', [Field8])+1,LEN([Field8])-1) ELSE [FirstName]+' '+ [LastName] + '<LF>' + ISNULL([Field8], '') END";
                     break;
                 case PreloadedNameFormat.First_Middle_Last:
-                    sqlQuery = "CASE WHEN [Field8] LIKE '%#%' THEN [FirstName] + ' ' + [MiddleName]+' '+ [LastName] + '<LF>' + SUBSTRING([Field8],CHARINDEX('#', [Field8])+1,LEN([Field8])-1) ELSE [FirstName] + ' ' + [MiddleName] +' '+ [LastName] + '<LF>' + [Field8] END";
+                    sqlQuery = "CASE WHEN [Field8] LIKE '%#%' THEN [FirstName] + ' ' + ISNULL([MiddleName], '')+' '+ [LastName] + '<LF>' + SUBSTRING([Field8],CHARINDEX('#', [Field8])+1,LEN([Field8])-1) ELSE [FirstName] + ' ' + ISNULL([MiddleName], '') +' '+ [LastName] + '<LF>' + ISNULL([Field8], '') END";
                     break;
                 // PreloadedNameFormat.CustomFormat
                 default:
@@ -3938,11 +3928,11 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                         {
                             // Single quotes in literal parts are doubled so they stay inside the
                             // SQL string.
-                            sqlQuery += string.Format("[{1}] + '{0}' + ", customFormatParts[i].Replace("'", "''"), ((PreloadedDataField)customFormatField[i]));
+                            sqlQuery += string.Format("ISNULL([{1}], '') + '{0}' + ", customFormatParts[i].Replace("'", "''"), GetPreloadedDataFiedlName((PreloadedDataField)customFormatField[i]));
                         }
                         else
                         {
-                            sqlQuery += string.Format("[{1}] + '{0}'", customFormatParts[i].Replace("'", "''"), ((PreloadedDataField)customFormatField[i]));
+                            sqlQuery += string.Format("ISNULL([{1}], '') + '{0}'", customFormatParts[i].Replace("'", "''"), GetPreloadedDataFiedlName((PreloadedDataField)customFormatField[i]));
                         }
                     }
                     // One leftover part beyond the fields is appended as a final literal. More
@@ -3960,7 +3950,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 
             if (AdditionalFieldToLoad != PreloadedDataField.None)
             {
-                additionalFieldColumn = string.Format(", [{0}]", AdditionalFieldToLoad);
+                additionalFieldColumn = string.Format(", [{0}]", GetPreloadedDataFiedlName(AdditionalFieldToLoad));
                 mFilterScopeIsRFIDUsers = FilterListByAdditionalField;
             }
             else
