@@ -356,7 +356,118 @@ namespace System.Data.SqlServerCe
             }
         }
 
+        /// <summary>Tells whether the file is a sound database (SQLite's integrity check).</summary>
+        public bool Verify()
+        {
+            try
+            {
+                using (SqliteConnection c = Open(SqlCeConnection.DataSourceOf(LocalConnectionString)))
+                    return "ok".Equals(Scalar(c, "PRAGMA integrity_check"));
+            }
+            catch (SqliteException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Rebuilds the database from the rows it can read, in place or into the file that
+        /// connectionString names. RecoverAllOrFail fails when a row can't be read; the other
+        /// options keep the rows read before a damaged one.
+        /// </summary>
+        public void Repair(string connectionString, RepairOption options)
+        {
+            string source = SqlCeConnection.DataSourceOf(LocalConnectionString);
+            string target = connectionString == null ? source + ".repair" : SqlCeConnection.DataSourceOf(connectionString);
+            File.Delete(target);
+            try
+            {
+                using (SqliteConnection from = Open(source))
+                using (SqliteConnection to = Open(target))
+                {
+                    List<string[]> tables = new List<string[]>();
+                    using (SqliteCommand cmd = new SqliteCommand("SELECT name, sql FROM sqlite_master WHERE type = 'table' AND sql IS NOT NULL", from))
+                    using (SqliteDataReader r = cmd.ExecuteReader())
+                        while (r.Read())
+                            tables.Add(new[] { r.GetString(0), r.GetString(1) });
+                    foreach (string[] table in tables)
+                    {
+                        new SqliteCommand(table[1], to).ExecuteNonQuery();
+                        CopyRows(from, to, table[0], options);
+                    }
+                }
+            }
+            catch (SqliteException e)
+            {
+                File.Delete(target);
+                throw SqlCeException.From(e);
+            }
+            if (connectionString == null)
+                File.Move(target, source, true);
+        }
+
+        static void CopyRows(SqliteConnection from, SqliteConnection to, string table, RepairOption options)
+        {
+            using (SqliteTransaction t = to.BeginTransaction())
+            {
+                try
+                {
+                    using (SqliteCommand read = new SqliteCommand("SELECT * FROM \"" + table + "\"", from))
+                    using (SqliteDataReader r = read.ExecuteReader())
+                        while (r.Read())
+                        {
+                            SqliteCommand insert = new SqliteCommand("", to, t);
+                            List<string> names = new List<string>();
+                            for (int i = 0; i < r.FieldCount; i++)
+                            {
+                                names.Add("@p" + i);
+                                insert.Parameters.AddWithValue("@p" + i, r.GetValue(i));
+                            }
+                            insert.CommandText = "INSERT INTO \"" + table + "\" VALUES (" + string.Join(", ", names) + ")";
+                            insert.ExecuteNonQuery();
+                        }
+                }
+                catch (SqliteException) when (options != RepairOption.RecoverAllOrFail)
+                {
+                }
+                t.Commit();
+            }
+        }
+
+        /// <summary>Compacts the database in place, or into the file that connectionString names.</summary>
+        public void Compact(string connectionString)
+        {
+            using (SqliteConnection c = Open(SqlCeConnection.DataSourceOf(LocalConnectionString)))
+            using (SqliteCommand cmd = new SqliteCommand(connectionString == null ? "VACUUM" : "VACUUM INTO @target", c))
+            {
+                if (connectionString != null)
+                    cmd.Parameters.AddWithValue("@target", SqlCeConnection.DataSourceOf(connectionString));
+                try { cmd.ExecuteNonQuery(); }
+                catch (SqliteException e) { throw SqlCeException.From(e); }
+            }
+        }
+
+        static SqliteConnection Open(string file)
+        {
+            SqliteConnection c = new SqliteConnection("Data Source=" + file + ";Pooling=False");
+            c.Open();
+            return c;
+        }
+
+        static object Scalar(SqliteConnection c, string sql)
+        {
+            using (SqliteCommand cmd = new SqliteCommand(sql, c))
+                return cmd.ExecuteScalar();
+        }
+
         public void Dispose() { }
+    }
+
+    public enum RepairOption
+    {
+        DeleteCorruptedRows,
+        RecoverAllPossibleRows,
+        RecoverAllOrFail
     }
 
     /// <summary>Maps SQL CE's dialect to SQLite's outside string literals.</summary>
