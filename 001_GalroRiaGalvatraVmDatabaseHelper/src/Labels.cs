@@ -1987,7 +1987,15 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 
             NotificationUri = 26,
 
-            AcctAuthenticationUri = 27
+            AcctAuthenticationUri = 27,
+
+            // The cloud sync manager's settings: the service endpoint and pickup URL, the object
+            // storage as "serviceUrl,bucket", the encrypted storage credentials and the last sync.
+            SyncVmServiceEndpoint = 28,
+            SyncVmPickupUrl = 29,
+            AwsObjectStorageService = 30,
+            ManagerAWSCredentialShards = 31,
+            LastSyncDateTime = 32
         }
 
         #region Table Columns Index Structures

@@ -25,6 +25,14 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
         private byte _SyncState;
         private bool _Active;
 
+        /// <summary>The kinds of preloaded list, by category ID: badge users, students, and the other lists.</summary>
+        public enum PreloadedListTypes : short
+        {
+            RFIDUser = -1,
+            Others = 0,
+            Student = 1
+        }
+
         /// <summary>
         /// Leaves ID at 0, SyncState at 0 and Active false, unlike the category-only overload,
         /// which sets SyncState to 1.

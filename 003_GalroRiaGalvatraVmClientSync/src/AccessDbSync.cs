@@ -51,15 +51,7 @@ namespace GalroRia.GalvatraVm.Client.Sync
             {
                 throw new ArgumentException("Access Database in invalid.", "accessDbs");
             }
-            using (var s3Client = Amazon.AWSClientFactory.CreateAmazonS3Client(this.AWSAccessKey, this.AWSSecretKey, this.S3Config))
-            {
-                var request = new GetObjectRequest().WithBucketName(this.BucketName).WithKey(accessDbs.getObjectKey());
-
-                using (GetObjectResponse response = s3Client.GetObject(request))
-                {
-                    return response;
-                }
-            }
+            return this.Download(accessDbs.getObjectKey());
         }
 
         public GetObjectResponse Download(string objectKey)
@@ -67,11 +59,9 @@ namespace GalroRia.GalvatraVm.Client.Sync
             using (var s3Client = Amazon.AWSClientFactory.CreateAmazonS3Client(this.AWSAccessKey, this.AWSSecretKey, this.S3Config))
             {
 
+                // The caller reads the response and disposes it.
                 var request = new GetObjectRequest().WithBucketName(this.BucketName).WithKey(objectKey);
-                using (GetObjectResponse response = s3Client.GetObject(request))
-                {
-                    return response;
-                }
+                return s3Client.GetObject(request);
 
             }
         }
@@ -107,6 +97,28 @@ namespace GalroRia.GalvatraVm.Client.Sync
                     else
                         throw s3ex;
                 }
+            }
+        }
+
+        /// <summary>
+        /// The object's bytes; after an S3 error over HTTPS the download is tried again over HTTP,
+        /// as Download(objectKey, filePath) does.
+        /// </summary>
+        protected byte[] DownloadBytes(string objectKey)
+        {
+            try
+            {
+                using (GetObjectResponse response = this.Download(objectKey))
+                using (MemoryStream bytes = new MemoryStream())
+                {
+                    response.ResponseStream.CopyTo(bytes);
+                    return bytes.ToArray();
+                }
+            }
+            catch (Amazon.S3.AmazonS3Exception) when (this.S3Config.CommunicationProtocol == Amazon.S3.Model.Protocol.HTTPS)
+            {
+                this.S3Config.CommunicationProtocol = Amazon.S3.Model.Protocol.HTTP;
+                return this.DownloadBytes(objectKey);
             }
         }
 

@@ -247,6 +247,7 @@ namespace GalroRia.GalvatraVm.Client.Sync
                 }
                 else
                 {
+                    this._isStoped = false;
                     _syncTimer.Interval = this.syncTimerInterval;
                     _syncTimer.Start();
                     _imgSyncTimer.Interval = this.syncImageTimerInterval;
@@ -474,7 +475,8 @@ namespace GalroRia.GalvatraVm.Client.Sync
                 {
                     this.EventOnError(new ResponseErrorMsg() { Code = 0, Message = ex.ToString(), Status = 500 });
                 }
-                this.ForceToStop();
+                SetInProcess(0, false);
+                this.StartSyncTimer();
             }
         }
 
@@ -500,6 +502,10 @@ namespace GalroRia.GalvatraVm.Client.Sync
                                 this.EventSyncCompleted(ex, dt.ToLocalTime(), (resMgs.Data != null) ? Convert.ToInt32(resMgs.Data.Sum(x => (decimal)x.Rows.Count())) : 0);
                             }
                         }
+                    }
+                    else
+                    {
+                        this.EventSyncCompleted(ex);
                     }
                 }
                 else
@@ -777,6 +783,7 @@ namespace GalroRia.GalvatraVm.Client.Sync
                         set.ReportPrinter = x.ReportPrinter;
                         set.SyncInterval = x.SyncInterval;
                         set.CheckOutButtonTitle = x.CheckOutButtonTitle;
+                        set.CheckOutDefaultSortBy = (byte)x.CheckOutDefaultSortBy;
                         set.SkipQuickCheckOut = x.SkipQuickCheckOut;
                         set.HideMiddleNamePlaceHolder = x.HideMiddleNamePlaceHolder;
                         set.NotificationsEnabled = x.NotificationsEnabled;
@@ -1003,7 +1010,7 @@ namespace GalroRia.GalvatraVm.Client.Sync
             lists.Add(ETableName.PreloadedStudents, getPreloadedStudents().ToList<IRow>());
             lists.Add(ETableName.RFIDUsers, getRFIDUsers().ToList<IRow>());
             lists.Add(ETableName.Updater, getUpdaters().ToList<IRow>());
-            lists.Add(ETableName.LocalAction, LocalActionsObj.ToList<IRow>());
+            lists.Add(ETableName.LocalAction, (LocalActionsObj ?? new LocalAction[0]).ToList<IRow>());
             request.Data = ClientSync.getSyncData(lists);
             return request;
         }
@@ -1406,7 +1413,8 @@ namespace GalroRia.GalvatraVm.Client.Sync
                 {
                     this.EventOnError(new ResponseErrorMsg() { Code = 0, Message = ex.ToString(), Status = 500 });
                 }
-                this.ForceToStop();
+                SetInProcess(1, false);
+                this.StartImageSyncTimer();
             }
         }
         #endregion

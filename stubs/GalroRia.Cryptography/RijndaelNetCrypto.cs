@@ -25,5 +25,22 @@ namespace GalroRia.Cryptography
             using (Aes aes = Create(password, salt))
                 return aes.EncryptCbc(data, aes.IV);
         }
+
+        /// <summary>Decrypts base64 text that EncryptStringWithPassword made with the same password and salt.</summary>
+        public string DecryptStringWithPassword(string data, string password, string salt, bool utf8)
+        {
+            using (Aes aes = Create(password, salt))
+                return Text(utf8).GetString(aes.DecryptCbc(Convert.FromBase64String(data), aes.IV));
+        }
+
+        public string EncryptStringWithPassword(string text, string password, string salt, bool utf8)
+        {
+            return Convert.ToBase64String(EncryptBytesWithPassword(Text(utf8).GetBytes(text), password, salt));
+        }
+
+        static Encoding Text(bool utf8)
+        {
+            return utf8 ? Encoding.UTF8 : Encoding.Unicode;
+        }
     }
 }
