@@ -1425,6 +1425,7 @@ namespace GalroRia.GalvatraVm.Client.Sync
             ServerSyncData s3 = new ServerSyncData();
             s3.AwsAccessKey = awsAccessKey;
             s3.AwsSecurityKey = awsSecurityKey;
+            s3.BucketName = this._BucketName;
             s3.S3Config = new Amazon.S3.AmazonS3Config { ServiceURL = awsServiceUrl, CommunicationProtocol = Amazon.S3.Model.Protocol.HTTPS };
             foreach (var key in objectKeys)
             {
@@ -1442,7 +1443,9 @@ namespace GalroRia.GalvatraVm.Client.Sync
                     case EAccessDbType.Label:
                         filePath = string.Format(filePath, "Labels", guid);
                         break;
-                    default: break;
+                    default:
+                        filePath = string.Format(filePath, dbType, guid);
+                        break;
                 }
                 if (!File.Exists(this.AppDataPath + filePath))
                 {
@@ -1502,7 +1505,9 @@ namespace GalroRia.GalvatraVm.Client.Sync
                     case EAccessDbType.Label:
                         filePath = string.Format(filePath, "Labels", guid);
                         break;
-                    default: break;
+                    default:
+                        filePath = string.Format(filePath, dbType, guid);
+                        break;
                 }
                 if (!File.Exists(this.AppDataPath + filePath))
                 {

@@ -11,6 +11,7 @@ using Xunit;
 
 namespace GalvatraVm.Tests
 {
+    [Collection("Cloud managers")]
     public class ManagerSyncTests : IDisposable
     {
         readonly Cloud cloud = new Cloud();
