@@ -437,7 +437,10 @@ namespace GalroRia.GalvatraVm.HttpManagerHelper
             bool OSIs64bit;
             if (AppIfo.LocalIPAddress.Length == 0)
                 AppIfo.LocalIPAddress = HttpCallTracker.GetLocalIpAddress(NetworkInterfaceType.Wireless80211);
-            AppIfo.OSFriendlyName = HttpCallTracker.QueryHardwareInfo(null, out OsVersion, out OsServicePackVersion, out OSIs64bit);
+            string hostUUID, productName;
+            OsVersion = HttpCallTracker.QueryHardwareInfo(null, out hostUUID, out productName, out OSIs64bit);
+            AppIfo.OSFriendlyName = productName;
+            OsServicePackVersion = null;
             if (!string.IsNullOrEmpty(OsVersion))
             {
                 AppIfo.OSVersion = GetOSVersionCode(OsVersion);
@@ -562,14 +565,14 @@ namespace GalroRia.GalvatraVm.HttpManagerHelper
             objLicenseInfo = new ComLicenseInfo3();
             objLicense = new LicenseInfo2[1];
             objLicense[0] = default(LicenseInfo2);
-            objLicenseInfo.Licenses = objLicense;
+            objLicenseInfo.LicenseInfos = objLicense;
             objLicenseInfo.DeviceSerialNumbers = null;
             objLicenseInfo.Count = 1;
-            objLicenseInfo.Licenses[0].LicenseStatus = -2;
+            objLicenseInfo.LicenseInfos[0].LicenseStatus = -2;
 
             if (task.IsFaulted)
             {
-                objLicenseInfo.Licenses[0].ErrMsg = HttpCallTracker.ProcessAggregateException(AppDataPath + nLogFileName,Properties.Resources.strProcessing, ManagerMethod, task.Exception, IsnLogFileNameSet , Properties.Resources.httpProcessWebServiceTaskResult_IsFaulted);
+                objLicenseInfo.LicenseInfos[0].ErrMsg = HttpCallTracker.ProcessAggregateException(AppDataPath + nLogFileName,Properties.Resources.strProcessing, ManagerMethod, task.Exception, IsnLogFileNameSet , Properties.Resources.httpProcessWebServiceTaskResult_IsFaulted);
                 ProcessLicenseEvents(objLicenseInfo, OnLicenseInfoReadyy);
                 return;
             }           
@@ -580,9 +583,9 @@ namespace GalroRia.GalvatraVm.HttpManagerHelper
                     response = task.Result;
                     if (response.IsSuccessStatusCode)
                     {
-                        if (!IntegrityIsValid(response.Headers, httpClient.DefaultRequestHeaders.Authorization.Parameter, CredUtcNow, out erroMessage))
+                        if (!IntegrityIsValid(response.Headers, httpClient.DefaultRequestHeaders.Authorization?.Parameter, CredUtcNow, out erroMessage))
                         {
-                            objLicenseInfo.Licenses[0].ErrMsg = erroMessage;
+                            objLicenseInfo.LicenseInfos[0].ErrMsg = erroMessage;
                             ProcessLicenseEvents(objLicenseInfo, OnLicenseInfoReadyy);
                             return;
                         }
@@ -593,11 +596,11 @@ namespace GalroRia.GalvatraVm.HttpManagerHelper
                                 
                                 if (i.IsFaulted)
                                 {
-                                    objLicenseInfo.Licenses[0].ErrMsg = HttpCallTracker.ProcessAggregateException(AppDataPath + nLogFileName, Properties.Resources.strProcessing, ManagerMethod, i.Exception, IsnLogFileNameSet, Properties.Resources.httpProcessWebServiceTaskResult_Result_IsFaulted);
+                                    objLicenseInfo.LicenseInfos[0].ErrMsg = HttpCallTracker.ProcessAggregateException(AppDataPath + nLogFileName, Properties.Resources.strProcessing, ManagerMethod, i.Exception, IsnLogFileNameSet, Properties.Resources.httpProcessWebServiceTaskResult_Result_IsFaulted);
                                     ProcessLicenseEvents(objLicenseInfo, OnLicenseInfoReadyy);
                                     return;
                                 }
-                                objLicenseInfo.Licenses = i.Result.Licenses;
+                                objLicenseInfo.LicenseInfos = i.Result.Licenses;
                                 objLicenseInfo.DeviceSerialNumbers = i.Result.DeviceSerialNumbers;
                                 objLicenseInfo.Count = (short)i.Result.Licenses.Length;
                                 ProcessLicenseEvents(objLicenseInfo, OnLicenseInfoReadyy);
@@ -607,14 +610,14 @@ namespace GalroRia.GalvatraVm.HttpManagerHelper
                     }
                     else
                     {
-                        objLicenseInfo.Licenses[0].ErrMsg = HttpCallTracker.ParseErrorResponse(AppDataPath + nLogFileName, IsnLogFileNameSet, response, ManagerMethod);
+                        objLicenseInfo.LicenseInfos[0].ErrMsg = HttpCallTracker.ParseErrorResponse(AppDataPath + nLogFileName, IsnLogFileNameSet, response, ManagerMethod);
                         ProcessLicenseEvents(objLicenseInfo, OnLicenseInfoReadyy);
                         return;
                     }
                 }
             }
 
-            objLicenseInfo.Licenses[0].ErrMsg = HttpCallTracker.ProcessAggregateException(AppDataPath + nLogFileName, task.Status == System.Threading.Tasks.TaskStatus.Canceled ? Properties.Resources.strHttpRequestCanceled : Properties.Resources.strUnHandledException, ManagerMethod, task.Exception, IsnLogFileNameSet, Properties.Resources.httpProcessWebServiceTaskResultElse);
+            objLicenseInfo.LicenseInfos[0].ErrMsg = HttpCallTracker.ProcessAggregateException(AppDataPath + nLogFileName, task.Status == System.Threading.Tasks.TaskStatus.Canceled ? Properties.Resources.strHttpRequestCanceled : Properties.Resources.strUnHandledException, ManagerMethod, task.Exception, IsnLogFileNameSet, Properties.Resources.httpProcessWebServiceTaskResultElse);
             ProcessLicenseEvents(objLicenseInfo, OnLicenseInfoReadyy);
 
         }//End ProcessWebServiceTaskResult
@@ -721,7 +724,7 @@ namespace GalroRia.GalvatraVm.HttpManagerHelper
                     response = task.Result;
                     if (response.IsSuccessStatusCode)
                     {
-                        if (!IntegrityIsValid(response.Headers, httpClient.DefaultRequestHeaders.Authorization.Parameter, CredUtcNow, out erroMessage))
+                        if (!IntegrityIsValid(response.Headers, httpClient.DefaultRequestHeaders.Authorization?.Parameter, CredUtcNow, out erroMessage))
                         {
                             accountStatusData.Accounts = new AccountInfoData[1];
                             accountStatusData.Accounts[0] = new AccountInfoData()
@@ -802,17 +805,25 @@ namespace GalroRia.GalvatraVm.HttpManagerHelper
             IEnumerable<string> headerValues;
             if (responseHeaders.TryGetValues("Authorization-Integrity", out headerValues))
             {
-                string strparameter = System.Text.Encoding.Default.GetString(System.Convert.FromBase64String(headerValues.FirstOrDefault().Split(' ')[1]));
-                SHA256NETHash SHA256Fact = new SHA256NETHash();
-                string psstw, generatedIntegrity;
-                psstw = SHA256Fact.GetStringMD5Hash(Admins_ReceptionPoint + parameter.Substring(12, 25));
-                psstw = psstw + HexadecimalCRC32(psstw.Substring(15) + Admins_ReceptionPoint.Substring(2, 10));
-          
-                generatedIntegrity = SHA256Fact.GetStringHash(parameter + Admins_ReceptionPoint, psstw);
-                if (string.Equals(strparameter, generatedIntegrity))
-                    bIntegrity = true;
-                else
+                try
+                {
+                    string strparameter = System.Text.Encoding.Default.GetString(System.Convert.FromBase64String(headerValues.FirstOrDefault().Split(' ')[1]));
+                    SHA256NETHash SHA256Fact = new SHA256NETHash();
+                    string psstw, generatedIntegrity;
+                    psstw = SHA256Fact.GetStringMD5Hash(Admins_ReceptionPoint + parameter.Substring(12, 25));
+                    psstw = psstw + HexadecimalCRC32(psstw.Substring(15) + Admins_ReceptionPoint.Substring(2, 10));
+
+                    generatedIntegrity = SHA256Fact.GetStringHash(parameter + Admins_ReceptionPoint, psstw);
+                    if (string.Equals(strparameter, generatedIntegrity))
+                        bIntegrity = true;
+                    else
+                        erroMessage = Properties.Resources.GetErrorCodeMessage(0x10000005);
+                }
+                catch (Exception)
+                {
+                    // Credentials, a registration ID or a header too short to check fail the check.
                     erroMessage = Properties.Resources.GetErrorCodeMessage(0x10000005);
+                }
             }
             else
                 erroMessage = Properties.Resources.GetErrorCodeMessage(0x10000000);
@@ -834,11 +845,9 @@ namespace GalroRia.GalvatraVm.HttpManagerHelper
             InstallLDSync.EventOnError = (ErrMessage, inputParameters) =>
             {
                 if (IsnLogFileNameSet)
-                {
                     HttpCallTracker.WriteLogEntry(AppDataPath + nLogFileName, Properties.Resources.ErroOccuredWhenDownloadingDataBase, ErrMessage.Message);
-                    strError = Properties.Resources.ErroOccuredWhenDownloadingDataBase;
-                    strInstallationID = string.Empty;
-                }
+                strError = Properties.Resources.ErroOccuredWhenDownloadingDataBase;
+                strInstallationID = string.Empty;
             };
             InstallLDSync.DownloadAccessDbs(new string[] { RespObj.Value.DBLabelsObjKey },
                                             DBDecode[0],
@@ -907,7 +916,7 @@ namespace GalroRia.GalvatraVm.HttpManagerHelper
 
         private void ProcessAccessDbSyncDataCompleted(ResponseErrorMsg Obj, object[] inputParameters)
         {
-            if (Obj == null)
+            if (Obj != null)
             {
                 HttpCallTracker.WriteLogEntry(AppDataPath + nLogFileName, Properties.Resources.jsonStringError_ProcessDBDownload, Properties.Resources.ErrorCode2_001);
             }

@@ -1569,6 +1569,7 @@ namespace GalroRia.GalvatraVm.Client.Sync
             {
                 this._EventOnStopInternally = (x, param) =>
                 {
+                    this._EventOnStopInternally = null;
                     try
                     {
                         if (this.EventOnNewUpdate != null)

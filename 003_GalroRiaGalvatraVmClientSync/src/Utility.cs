@@ -13,7 +13,7 @@ namespace GalroRia.GalvatraVm.Client.Sync
         public static string GetStringID(string registrationId)
         {
             using (CRC32 crc = new CRC32())
-                return StringExtensions.PadToEightDigits(crc.GetHashedString(registrationId.Replace("#", string.Empty)));
+                return crc.GetHashedString(registrationId.Replace("#", string.Empty)).PadLeft(8, '0');
         }
 
         /// <summary>

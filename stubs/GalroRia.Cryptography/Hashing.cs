@@ -37,12 +37,4 @@ namespace GalroRia.Cryptography
 
         public void Dispose() { }
     }
-
-    public static class StringExtensions
-    {
-        public static string PadToEightDigits(string hex)
-        {
-            return hex.PadLeft(8, '0');
-        }
-    }
 }

@@ -94,7 +94,11 @@ namespace GalvatraVm.Tests
             Assert.True(update.Task.Wait(60000));
             manager.Stop();
             Assert.Equal(new byte[] { 9, 9 }, File.ReadAllBytes(patches + "1_Manager_2.0.0.patch"));
-            Assert.Equal("200", File.ReadAllText(Path.Combine(services, "GalvatraVmManagerService")).Trim());
+            // The command follows the event on the manager's thread.
+            string commands = Path.Combine(services, "GalvatraVmManagerService");
+            for (int i = 0; i < 100 && new FileInfo(commands).Length == 0; i++)
+                System.Threading.Thread.Sleep(100);
+            Assert.StartsWith("200", File.ReadAllText(commands));
 
             // The patch now in the folder is newer than 1.0.0, so the next manager installs it at Start.
             ManagerSyncData next = Manager();

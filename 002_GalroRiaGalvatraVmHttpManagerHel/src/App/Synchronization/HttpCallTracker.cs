@@ -309,6 +309,7 @@ namespace App.Synchronization
             {
                 // .Result blocks the calling thread until the whole body has been read.
                 string responseJson = response.Content.ReadAsStringAsync().Result;
+                errorMessage = "StatusCode: " + response.StatusCode.ToString();
                 if (!string.IsNullOrEmpty(responseJson))
                 {
                     try
