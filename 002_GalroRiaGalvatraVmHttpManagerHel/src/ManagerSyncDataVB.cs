@@ -468,7 +468,7 @@ namespace GalroRia.GalvatraVm.HttpManagerHelper
             {
                 // On error the client gets hasError true with no statistics, an empty time string
                 // and a count of 0, whatever dataObj holds.
-                _eventSyncCompleted.Invoke(true, null, "", 0);
+                _eventSyncCompleted?.Invoke(true, null, "", 0);
             }
             else
             {
@@ -495,28 +495,28 @@ namespace GalroRia.GalvatraVm.HttpManagerHelper
                                     if (dataObj.Length > 2 && dataObj[2] is DatabaseHelpers.LabelPicturesStatistics)
                                     {
                                         defaultIndex++;
-                                        _eventSyncCompleted.Invoke(false, (DatabaseHelpers.LabelPicturesStatistics)dataObj[2], completedDateTime.ToString("U"),
+                                        _eventSyncCompleted?.Invoke(false, (DatabaseHelpers.LabelPicturesStatistics)dataObj[2], completedDateTime.ToString("U"),
                                             downloadLabelCount);
                                     }
                                     else
                                     {
-                                        _eventSyncCompleted.Invoke(false, null, completedDateTime.ToString("U"), downloadLabelCount);
+                                        _eventSyncCompleted?.Invoke(false, null, completedDateTime.ToString("U"), downloadLabelCount);
                                     }
                                 }
                                 else
                                 {
-                                    _eventSyncCompleted.Invoke(false, null, completedDateTime.ToString("U"), 0);
+                                    _eventSyncCompleted?.Invoke(false, null, completedDateTime.ToString("U"), 0);
                                 }
                             }
                             else
                             {
-                                _eventSyncCompleted.Invoke(false, null, completedDateTime.ToString("U"), 0);
+                                _eventSyncCompleted?.Invoke(false, null, completedDateTime.ToString("U"), 0);
                             }
 
                         }
                         else // only date
                         {
-                            _eventSyncCompleted.Invoke(false, null, completedDateTime.ToString("U"), 0);
+                            _eventSyncCompleted?.Invoke(false, null, completedDateTime.ToString("U"), 0);
                         }
                     }
                     catch
@@ -537,7 +537,7 @@ namespace GalroRia.GalvatraVm.HttpManagerHelper
         {
             if (errorObj != null)
             {
-                _eventImageSyncCompleted.Invoke(true, errorObj.Message);
+                _eventImageSyncCompleted?.Invoke(true, errorObj.Message);
             }
             else
             {
@@ -545,7 +545,7 @@ namespace GalroRia.GalvatraVm.HttpManagerHelper
                 {
                     // Item [0] must be a boxed int, the number of images not downloaded, which is
                     // passed on as a string. No error and an empty payload raise nothing.
-                    _eventImageSyncCompleted.Invoke(false, ((int)dataObj[0]).ToString());
+                    _eventImageSyncCompleted?.Invoke(false, ((int)dataObj[0]).ToString());
                 }
             }
         }
@@ -582,13 +582,13 @@ namespace GalroRia.GalvatraVm.HttpManagerHelper
             if (getUpdatedTable.Contains(Client.Sync.Models.ETableName.Location))
             {
                 string newLicenseCode = dataObj[1].ToString();
-                if (newLicenseCode.StartsWith("\\") || newLicenseCode == "1")
+                if (newLicenseCode.StartsWith("\\") || newLicenseCode == "1" || newLicenseCode.StartsWith("INVALID:"))
                 {
-                    this._eventOnLicenseCodeChanged(true, newLicenseCode);
+                    this._eventOnLicenseCodeChanged?.Invoke(true, newLicenseCode);
                 }
                 else
                 {
-                    this._eventOnLicenseCodeChanged(false, newLicenseCode);
+                    this._eventOnLicenseCodeChanged?.Invoke(false, newLicenseCode);
                 }
             }
         }
@@ -607,7 +607,7 @@ namespace GalroRia.GalvatraVm.HttpManagerHelper
                 if (!string.IsNullOrEmpty(errorObj.Message))
                 {
                     //Need replace to avoid ocx null value error
-                    _eventOnError.Invoke(errorObj.Message.Replace("null exception", "Exception"));
+                    _eventOnError?.Invoke(errorObj.Message.Replace("null exception", "Exception"));
                 }
             }
         }
@@ -626,7 +626,7 @@ namespace GalroRia.GalvatraVm.HttpManagerHelper
                 if (_logFlag)
                     HttpCallTracker.TrackCall($"{_appDataPath}{_logFileName}", "Internet connection lost.", "No Internet", HttpManagerMethods.OnInternetConnectionChanged);
 
-                _eventOnInternetConnectionChanged.Invoke(!IsInternetAvaialable, null);
+                _eventOnInternetConnectionChanged?.Invoke(!IsInternetAvaialable, null);
             }
         }
         /// <summary>
@@ -640,11 +640,11 @@ namespace GalroRia.GalvatraVm.HttpManagerHelper
             string newRequestData = null;
             if (reservedDataObj != null && reservedDataObj[0] is int)
             {
-                this._eventOnCredentialsChange.Invoke(ref newRequestData, (int)reservedDataObj[0]);
+                this._eventOnCredentialsChange?.Invoke(ref newRequestData, (int)reservedDataObj[0]);
             }
             else
             {
-                this._eventOnCredentialsChange.Invoke(ref newRequestData, 0);
+                this._eventOnCredentialsChange?.Invoke(ref newRequestData, 0);
             }
 
             // A null answer is logged even when LogFileName was never set, and null is returned to
@@ -668,10 +668,10 @@ namespace GalroRia.GalvatraVm.HttpManagerHelper
             // The client receives only the error flag; error details are not passed on.
             if (errorObj != null)
             {
-                this._eventOnStop(true, null);
+                this._eventOnStop?.Invoke(true, null);
             }
             else
-                this._eventOnStop(false, null);
+                this._eventOnStop?.Invoke(false, null);
         }
         #endregion
         #endregion

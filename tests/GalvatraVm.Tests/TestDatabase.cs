@@ -9,11 +9,11 @@ namespace GalvatraVm.Tests
     /// <summary>A fresh database made from the shipped schema in its own temporary folder.</summary>
     public sealed class TestDatabase : IDisposable
     {
-        public TestDatabase()
+        public TestDatabase(string fileName = "LandaVoManager.sdf")
         {
             Folder = Path.Combine(Path.GetTempPath(), "galvatravm-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(Folder);
-            Properties = new DBProperties { DBName = Folder + "LandaVoManager.sdf", DBAccessKey = "key", LogFileName = Folder + "test.log" };
+            Properties = new DBProperties { DBName = Folder + fileName, DBAccessKey = "key", LogFileName = Folder + "test.log" };
             new SqlCeEngine(Properties.GetLabelsDBConnection()).CreateDatabase();
             string schema = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "LandaVoManager.sql"));
             using (SqlCeConnection cn = new SqlCeConnection(Properties.GetLabelsDBConnection()))
