@@ -14,12 +14,19 @@ namespace GalvatraVm.Tests
     {
         public Cloud()
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            Port = FreePort();
             DataFolder = Path.Combine(Path.GetTempPath(), "galvatravm-cloud-" + Guid.NewGuid().ToString("N"));
             Server = new CloudServer(Port, DataFolder);
+        }
+
+        /// <summary>A port of 127.0.0.1 that nothing listens on.</summary>
+        public static int FreePort()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
 
         public int Port { get; private set; }

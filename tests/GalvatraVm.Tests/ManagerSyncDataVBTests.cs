@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using GalroRia.GalvatraVm.DatabaseHelpers;
 using GalroRia.GalvatraVm.HttpManagerHelper;
@@ -105,10 +103,7 @@ namespace GalvatraVm.Tests
             Assert.True(Await(failed));
             wrapper.Stop();
 
-            TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
-            closed.Start();
-            int port = ((IPEndPoint)closed.LocalEndpoint).Port;
-            closed.Stop();
+            int port = Cloud.FreePort();
             new Labels { DbProperties = db.Properties }.UpdateSettingValue(Labels.SettingDescriptions.SyncVmServiceEndpoint, "http://127.0.0.1:" + port + "/sync/");
             ManagerSyncDataVB lost = new ManagerSyncDataVB { AppDataPath = db.Folder, RegistrationId = "REG-VB", AppVersion = "1.0.0" };
             lost.OnNewCredentialsRequest += (ref string answer, int rows) => answer = "user,right";

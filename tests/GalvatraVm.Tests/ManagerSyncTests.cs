@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using GalroRia.GalvatraVm.Client.Sync;
 using GalroRia.GalvatraVm.Client.Sync.Models;
@@ -113,10 +111,7 @@ namespace GalvatraVm.Tests
         public void AnUnreachableServiceIsReported()
         {
             ManagerSyncData manager = Manager(a, "REG-A", "user", "pw");
-            TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
-            closed.Start();
-            int port = ((IPEndPoint)closed.LocalEndpoint).Port;
-            closed.Stop();
+            int port = Cloud.FreePort();
             new Labels { DbProperties = a.Properties }.UpdateSettingValue(Labels.SettingDescriptions.SyncVmServiceEndpoint, "http://127.0.0.1:" + port + "/sync/");
 
             TaskCompletionSource<bool> connection = new TaskCompletionSource<bool>();

@@ -47,7 +47,7 @@ namespace GalvatraVm.Tests
         {
             Assert.Equal(32, client.GetRegistrationToken(Api("registration-token")).Length);
             Assert.Equal("", client.GetRegistrationToken(Api("no-such-route")));
-            Assert.Equal("", client.GetRegistrationToken("http://127.0.0.1:" + new Cloud().Port + "/closed"));
+            Assert.Equal("", client.GetRegistrationToken("http://127.0.0.1:" + Cloud.FreePort() + "/closed"));
         }
 
         [Fact]
