@@ -878,10 +878,11 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 							{
 								cmd.ExecuteNonQuery();
 							}, out executed);
+							newItemAdded=executed;
 
 							//Update our local list to hold the new record, but only if it already was loaded.
 							//BinarySearch to find position and insert there to maintain sorting by category name.
-							if (preloadedList != null)
+							if (executed && preloadedList != null)
 							{
 								int position = 0;
 								var cat = new PreloadedCategory(ID, CategoryName, syncState);
@@ -905,9 +906,6 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 						}
 
 						trans.Commit();
-						// True is reported even when the database save was skipped by
-						// doActionOnceMemHeap, since executed is not checked here.
-						newItemAdded=true;
 					}
 				}
 				catch (SqlCeException sqlExc)
