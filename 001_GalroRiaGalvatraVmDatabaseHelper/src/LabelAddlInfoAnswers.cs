@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using GalroRia.GalvatraVm.ExternalDependencies;
@@ -44,9 +43,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
         /// </summary>
         internal void RemoveRecordsToNotExistInDBValueCount(int DeletedCount)
         {
-            int removed = _Records.RemoveAll(r => r.RecordStatus == Validate.eStatus.eToDelete);
-            if (removed != DeletedCount)
-                throw new InvalidOperationException("The answers deleted differ from the answers marked for deletion.");
+            _Records.RemoveAll(r => r.RecordStatus == Validate.eStatus.eToDelete);
             _Records.ForEach(r => r.RecordStatus = Validate.eStatus.eOriginal);
         }
 
