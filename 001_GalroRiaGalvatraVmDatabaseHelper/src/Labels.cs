@@ -1676,22 +1676,22 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
             try
             {
                 int ObjectsCounter = 0;
-                if (File.Exists(BasePath + "VisitorPhoto.jpg"))
+                if (File.Exists(BasePath + LabelData._VisitorPhotoFileName))
                 {
                     if (objLabPic == null)
                         objLabPic = new LabelPictures();
 
-                    objLabPic.VisitorPhoto = File.ReadAllBytes(BasePath + "VisitorPhoto.jpg");
+                    objLabPic.VisitorPhoto = File.ReadAllBytes(BasePath + LabelData._VisitorPhotoFileName);
                     ObjectsCounter++;
                     OleObjSyncState += 1;
                 }
-                if (File.Exists(BasePath + "PhotoID.jpg"))
+                if (File.Exists(BasePath + LabelData._PhotoIDFileName))
                 {
                     if (objLabPic == null)
                         objLabPic = new LabelPictures();
 
                     RijndaelNetCrypto oEncryption = new RijndaelNetCrypto();
-                    objLabPic.PhotoID = oEncryption.EncryptBytesWithPassword(File.ReadAllBytes(BasePath + "PhotoID.jpg"), EncryptKey, UniqueString);
+                    objLabPic.PhotoID = oEncryption.EncryptBytesWithPassword(File.ReadAllBytes(BasePath + LabelData._PhotoIDFileName), EncryptKey, UniqueString);
                     ObjectsCounter++;
                     OleObjSyncState += 4;
                 }

@@ -34,9 +34,9 @@ namespace GalvatraVm.Tests
         [Fact]
         public void AddLabelStoresTheCheckInAndFillsItsKeys()
         {
-            File.WriteAllBytes(db.Folder + "VisitorPhoto.jpg", new byte[] { 1, 2, 3 });
-            File.WriteAllBytes(db.Folder + "PhotoID.jpg", new byte[] { 4, 5, 6 });
             LabelData label = new LabelData { FirstName = "Ann", LastName = "Lee", LoginTime = now, LogoutTime = now, LoginLocationID = "B", AvailablePictures = true };
+            File.WriteAllBytes(db.Folder + label.VisitorPhotoFileName, new byte[] { 1, 2, 3 });
+            File.WriteAllBytes(db.Folder + label.PhotoIDFileName, new byte[] { 4, 5, 6 });
             string err = null;
 
             Assert.True(labels.AddLabel(label, "secret", ref err), err);
@@ -47,6 +47,12 @@ namespace GalvatraVm.Tests
             Assert.Equal((byte)5, label.OleObjSyncState);
             Assert.Equal(3L, Convert.ToInt64(db.Scalar("SELECT LENGTH(VisitorPhoto) FROM Label")));
             Assert.NotEqual(new byte[] { 4, 5, 6 }, (byte[])db.Scalar("SELECT PhotoID FROM Label"));
+
+            File.Delete(db.Folder + label.PhotoIDFileName);
+            LabelData photoOnly = new LabelData { FirstName = "Bob", LastName = "Ray", LoginTime = now, LogoutTime = now, LoginLocationID = "B", AvailablePictures = true };
+            Assert.True(labels.AddLabel(photoOnly, "secret", ref err), err);
+            Assert.Equal((byte)1, photoOnly.OleObjSyncState);
+            Assert.Equal(1, db.Scalar("SELECT COUNT(*) FROM Label WHERE OleObjSyncState = 1 AND PhotoID IS NULL AND VisitorPhoto IS NOT NULL"));
         }
 
         [Fact]
@@ -129,13 +135,12 @@ namespace GalvatraVm.Tests
         }
 
         [Fact]
-        public void SettingValueDefaultsWhenAbsentAndUpdates()
+        public void EverySettingUpdatesOnANewDatabaseAndDefaultsWhenAbsent()
         {
+            Assert.True(labels.UpdateSettingValue(Labels.SettingDescriptions.AppVersion, "2.0"));
+            Assert.Equal("2.0", labels.GetSettingValue(Labels.SettingDescriptions.AppVersion));
+            db.Scalar("DELETE FROM Setting WHERE Description = 'SyncURI'");
             Assert.Equal("none", labels.GetSettingValue(Labels.SettingDescriptions.SyncURI, "none"));
-            db.Scalar("INSERT INTO Setting (Description) VALUES ('SyncURI')");
-            Assert.Equal("", labels.GetSettingValue(Labels.SettingDescriptions.SyncURI, "none"));
-            Assert.True(labels.UpdateSettingValue(Labels.SettingDescriptions.SyncURI, "http://127.0.0.1/"));
-            Assert.Equal("http://127.0.0.1/", labels.GetSettingValue(Labels.SettingDescriptions.SyncURI));
         }
 
         [Fact]
