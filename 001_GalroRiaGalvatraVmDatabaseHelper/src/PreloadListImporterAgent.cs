@@ -44,7 +44,9 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 }
                 m_PendingRow = ReadRow();
             }
-            if (m_PendingRow != null && m_PendingRow.Count > 0 && m_PendingRow[0].Equals("EntryID", StringComparison.OrdinalIgnoreCase))
+            // A title row, the column names or the export's own titles, has no EntryID number.
+            int entryID;
+            if (m_PendingRow != null && m_PendingRow.Count > 0 && !int.TryParse(m_PendingRow[0], out entryID))
                 m_PendingRow = ReadRow();
             AvailableColumns = m_PendingRow == null ? 0 : m_PendingRow.Count;
         }

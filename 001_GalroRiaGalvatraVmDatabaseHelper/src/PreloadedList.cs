@@ -468,8 +468,8 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
         }
 
         /// <summary>
-        /// Final step of a sync round. Rows with Active &gt; 0 go back to SyncState 0, except those
-        /// in state 4. Returns true only if at least one row changed. Errors are logged and
+        /// Final step of a sync round. Rows with Active &gt; 0 and removed rows (state 4) go back
+        /// to SyncState 0. Returns true only if at least one row changed. Errors are logged and
         /// reported as false.
         /// </summary>
         public bool CompleteSyncProcess(short PreloadedCategoryID)
@@ -977,9 +977,9 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     try
                     {
                         dbConnect.Open();
-                        // When the flag update touches no rows, the select is skipped, even if
-                        // rows already in state 3 remain from an earlier round.
-                        if (dbCommand.ExecuteNonQuery() > 0)
+                        // The select runs even when the flag update touches no rows, so rows
+                        // removed since the last round (state 4) go out on their own too.
+                        if (dbCommand.ExecuteNonQuery() >= 0)
                         {
                             dbCommand.CommandText = getSqlQuery_SelectRecordsWhereToSyncBitSet(PreloadedCategoryID);
 
@@ -1288,6 +1288,10 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                         // that succeeds is the row rewritten with Active = 1.
                                         case SettingSyncState.NewRecToCloud:
                                         case SettingSyncState.NewRecWUpdateToCloud:
+                                            // A row the table already holds by EntryID is updated.
+                                            assembleInfoForSqlCmdSetParamValues(dbSetToActiveCmd, preloadedRecordBeingUpdated, parmsOrdinal_SetRecordToActiveCmd, false);
+                                            if (dbSetToActiveCmd.ExecuteNonQuery() > 0)
+                                                break;
                                             assembleInfoForSqlCmdSetParamValues(dbIfNotFoundUpdateCmd,
                                                 preloadedRecordBeingUpdated,
                                                 0,
@@ -3039,10 +3043,9 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     PreloadedNameFormat format = FullNameFormat;
                     int[] customFormatField = customFormatFields;
                     string customFormat = custonFormatExpression;
-                    // Active holds a positive day key for active rows and a negative value for
-                    // inactive ones. The filter is therefore just a sign test.
+                    // Active holds a positive value for active rows and 0 for removed ones.
                     string SQLbelongsToScopeOrOutsideFilter = (loadOnlyInactiveRecords)
-                        ? "< 0 "
+                        ? "= 0 "
                         : "> 0";
                     string selectQuery = 
                         assemblePrelodedNamesListQuery(categoryID, format, 
@@ -3254,8 +3257,8 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                         //if there is more text in Field8 (comma seperated) , assume 1st figure is scopetype!
                         byte scopeType = 0;
                         // Undoes the "scope,#text" encoding. For example, "2,#Gym" gives scope 2
-                        // and Field8 "#Gym", and a lone "2" gives scope 2 and Field8 null. Text
-                        // without a comma that is not a number stays as Field8, with scope 0.
+                        // and Field8 "Gym", and a lone "2" gives scope 2 and Field8 null. Other
+                        // text stays as Field8 after its '#' marker, with scope 0.
                         if (preloadedRecord.Field8 != null)
                         {
                             string[] i = preloadedRecord.Field8.Split(new char[] { ',' });
@@ -3268,6 +3271,8 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                             {
                                 preloadedRecord.Field8 = null;
                             }
+                            if (preloadedRecord.Field8 != null)
+                                preloadedRecord.Field8 = preloadedRecord.Field8.Substring(preloadedRecord.Field8.IndexOf('#') + 1);
                         }
                         ((RFIDUser)preloadedRecord).ScopeType = scopeType;
 
@@ -3384,16 +3389,17 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
         }
 
         /// <summary>
-        /// For records still in NewRecToCloud or NewRecWUpdateToCloud, the statement prepared is an
-        /// Active = 0 update or a SyncState update. Otherwise it is a DELETE matched on EntryID and
-        /// SyncState DeleteToCloud. The caller then executes whichever statement is in the command.
+        /// For records not yet in DeleteToCloud, the statement prepared is an Active = 0 update or a
+        /// SyncState update: new records keep their state, synced ones get DeleteToCloud. Otherwise
+        /// it is a DELETE matched on EntryID and SyncState DeleteToCloud. The caller then executes
+        /// whichever statement is in the command.
         /// </summary>
         private void assembleSqlCmdDeleteWhereClause(SqlCeCommand dbCommand, 
              int PreloadedRecordID, int PreloadedCategoryID, SettingSyncState uniqueValuesSyncState)
         {
             bool setNewSyncStateKey;
 
-            if (uniqueValuesSyncState == SettingSyncState.NewRecToCloud || uniqueValuesSyncState == SettingSyncState.NewRecWUpdateToCloud)
+            if (uniqueValuesSyncState != SettingSyncState.DeleteToCloud)
             {
                 // EntryID is the only parameter the first statement uses. CategoryID is added for
                 // other lists only.
@@ -3427,7 +3433,8 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 
                 if (!setNewSyncStateKey)
                 {
-                    dbCommand.Parameters.Add("Parm_SyncState", SqlDbType.TinyInt).Value = (byte)uniqueValuesSyncState;
+                    dbCommand.Parameters.Add("Parm_SyncState", SqlDbType.TinyInt).Value = (byte)(uniqueValuesSyncState == SettingSyncState.NewRecToCloud ||
+                        uniqueValuesSyncState == SettingSyncState.NewRecWUpdateToCloud ? uniqueValuesSyncState : SettingSyncState.DeleteToCloud);
                     switch (PreloadedCategoryID)
                     {
                         case (short)SettingRecordType.StaffUsersDB:
@@ -3735,7 +3742,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
         }
 
         /// <summary>
-        /// Returns rows flagged as 3 by getSqlQuery_SetRecordsToBeSync. The column order matches
+        /// Returns rows flagged as 3 by getSqlQuery_SetRecordsToBeSync and removed rows (4). The column order matches
         /// getRecordFieldNameOrdinals by name, not by position.
         /// </summary>
         private string getSqlQuery_SelectRecordsWhereToSyncBitSet(short preloadedCategoryID)
@@ -3746,22 +3753,22 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     return string.Format(@"SELECT [EntryID], [LabelTypeID], [RFCardID], [FirstName], [MiddleName], [LastName],
                        [Field1], [Field2], [Field3], [Field4], [Field5], [Field6], [Field7], [Field8], [SyncState], [Active]
 	                   FROM [buildings-locations].[preloaded-data].[{0}]
-		               WHERE [SyncState] = 3", PreloadedList.RFID_USERS_TABLE_NAME);
+		               WHERE [SyncState] IN (3, 4)", PreloadedList.RFID_USERS_TABLE_NAME);
                 case (short)SettingRecordType.StudentsDB:
                     return string.Format(@"SELECT [EntryID], [FirstName], [MiddleName], [LastName],
                        [Field1], [Field2], [Field3], [Field4], [Field5], [Field6], [Field7], [Field8], [StudentID], [SyncState], [Active]
 	                   FROM [buildings-locations].[preloaded-data].[{0}]
-		               WHERE [SyncState] = 3", PreloadedList.PRELOADED_STUDENTS_TABLE_NAME);
+		               WHERE [SyncState] IN (3, 4)", PreloadedList.PRELOADED_STUDENTS_TABLE_NAME);
                 default:
                     return string.Format(@"SELECT [EntryID], [CategoryID], [FirstName], [MiddleName], [LastName],
                        [Field1], [Field2], [Field3], [Field4], [Field5], [Field6], [Field7], [Field8], [SyncState], [Active]
 	                   FROM [buildings-locations].[preloaded-data].[{0}]
-		               WHERE [SyncState] = 3", PreloadedList.OTHER_PRELOADED_LISTS_TABLE_NAME);
+		               WHERE [SyncState] IN (3, 4)", PreloadedList.OTHER_PRELOADED_LISTS_TABLE_NAME);
             }
         }
 
         /// <summary>
-        /// Resets every active row to SyncState 0, except rows in state 4.
+        /// Resets every active row and every removed row (state 4) to SyncState 0.
         /// </summary>
         private string getSqlQuery_CompleteSyncProcess(short preloadeCategoryID)
         {
@@ -3769,17 +3776,17 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
             {
                 case (short)SettingRecordType.StaffUsersDB:
                     return string.Format(
-                        "UPDATE [buildings-locations].[preloaded-data].[{0}] SET [SyncState] = 0 WHERE [Active] > 0 AND [SyncState] != 4",
+                        "UPDATE [buildings-locations].[preloaded-data].[{0}] SET [SyncState] = 0 WHERE [Active] > 0 OR [SyncState] = 4",
                         PreloadedList.RFID_USERS_TABLE_NAME);
 
                 case (short)SettingRecordType.StudentsDB:
                     return string.Format(
-                        "UPDATE [buildings-locations].[preloaded-data].[{0}] SET [SyncState] = 0 WHERE [Active] > 0 AND [SyncState] != 4",
+                        "UPDATE [buildings-locations].[preloaded-data].[{0}] SET [SyncState] = 0 WHERE [Active] > 0 OR [SyncState] = 4",
                         PreloadedList.PRELOADED_STUDENTS_TABLE_NAME);
 
                 default:
                     return string.Format(
-                        "UPDATE [buildings-locations].[preloaded-data].[{0}] SET [SyncState] = 0 WHERE [Active] > 0 AND [SyncState] != 4",
+                        "UPDATE [buildings-locations].[preloaded-data].[{0}] SET [SyncState] = 0 WHERE [Active] > 0 OR [SyncState] = 4",
                         PreloadedList.OTHER_PRELOADED_LISTS_TABLE_NAME);
             }
         }

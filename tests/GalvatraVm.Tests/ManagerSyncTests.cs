@@ -48,13 +48,7 @@ namespace GalvatraVm.Tests
             noGo.SaveNoGoList();
             int index = 0;
             new PreloadedCategories { DbProperties = a.Properties }.CreatePreloadedCategory("Guests", "0", ref index);
-            PreloadedList list = new PreloadedList { DbProperties = a.Properties };
-            ComPreloadedStudent student = list.GetComPreloadedStudentObject();
-            student.PreloadedRec.FirstName = "Ann";
-            student.PreloadedRec.LastName = "Lee";
-            student.StudentID = "S-1";
-            bool noChanges = false;
-            list.CreateStudentRecord(student, "B", ref index, ref noChanges);
+            AddStudent(new PreloadedList { DbProperties = a.Properties }, "Ann", "Lee", "S-1");
             a.Scalar("UPDATE COTApp_GlobalSettings SET SettingsSyncState = 2, DefaultCheckOutSortBy = 3, Director = 'Pat'");
 
             object[] sent = SyncOnce(Manager(a, "REG-A", "user", "pw"));
@@ -72,6 +66,53 @@ namespace GalvatraVm.Tests
             Assert.Equal(1, b.Scalar("SELECT COUNT(*) FROM PreloadCategory WHERE CategoryName = 'Guests'"));
             Assert.Equal("S-1", b.Scalar("SELECT StudentID FROM PreloadedStudents"));
             Assert.Equal((byte)3, b.Scalar("SELECT DefaultCheckOutSortBy FROM COTApp_GlobalSettings"));
+        }
+
+        static void AddStudent(PreloadedList list, string first, string last, string studentID)
+        {
+            ComPreloadedStudent student = list.GetComPreloadedStudentObject();
+            student.PreloadedRec.FirstName = first;
+            student.PreloadedRec.LastName = last;
+            student.StudentID = studentID;
+            int index = 0;
+            bool noChanges = false;
+            Assert.True(list.CreateStudentRecord(student, "B", ref index, ref noChanges));
+        }
+
+        [Fact]
+        public void StudentChangesRemovalsAndClearsReachTheOtherInstallation()
+        {
+            PreloadedList atA = new PreloadedList { DbProperties = a.Properties };
+            PreloadedList atB = new PreloadedList { DbProperties = b.Properties };
+            AddStudent(atA, "Ann", "Lee", "S-100");
+            AddStudent(atA, "Bob", "Ray", "S-200");
+            ManagerSyncData managerA = Manager(a, "REG-A", "user", "pw");
+            ManagerSyncData managerB = Manager(b, "REG-B", "user", "pw");
+            Assert.Null(SyncOnce(managerA)[0]);
+            Assert.Null(SyncOnce(managerB)[0]);
+
+            ComPreloadedStudent renamed = atB.GetComPreloadedStudentRecord((int)b.Scalar("SELECT EntryID FROM PreloadedStudents WHERE StudentID = 'S-100'"), 1);
+            renamed.PreloadedRec.LastName = "Li";
+            int index = 0;
+            bool noChanges = false;
+            Assert.True(atB.UpdateComPreloadedStudent(renamed, ref index, ref noChanges));
+            AddStudent(atA, "Cy", "Day", "S-300");
+            Assert.Null(SyncOnce(managerB)[0]);
+            Assert.Null(SyncOnce(managerA)[0]);
+            Assert.Equal("Li", a.Scalar("SELECT LastName FROM PreloadedStudents WHERE StudentID = 'S-100'"));
+            Assert.Null(SyncOnce(managerB)[0]);
+            Assert.Equal(1, b.Scalar("SELECT COUNT(*) FROM PreloadedStudents WHERE StudentID = 'S-300' AND Active > 0"));
+
+            Assert.True(atA.DeletePreloadedComStudentRecord(atA.GetComPreloadedStudentRecord((int)a.Scalar("SELECT EntryID FROM PreloadedStudents WHERE StudentID = 'S-200'"), 1)));
+            Assert.Null(SyncOnce(managerA)[0]);
+            Assert.Null(SyncOnce(managerB)[0]);
+            Assert.Equal(2, b.Scalar("SELECT COUNT(*) FROM PreloadedStudents WHERE Active > 0"));
+
+            Assert.True(atA.ClearPreloadedList(1));
+            Assert.Null(SyncOnce(managerA)[0]);
+            Assert.Empty(atA.GetToSync(1));
+            Assert.Null(SyncOnce(managerB)[0]);
+            Assert.Equal(0, b.Scalar("SELECT COUNT(*) FROM PreloadedStudents WHERE Active > 0"));
         }
 
         [Fact]

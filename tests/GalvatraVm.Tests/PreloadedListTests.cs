@@ -149,6 +149,41 @@ namespace GalvatraVm.Tests
         }
 
         [Fact]
+        public void RemovedAndClearedNamesShowInTheInactiveView()
+        {
+            AddStudent("Ann", "Lee", "S-1");
+            AddStudent("Bob", "Ray", "S-2");
+            Assert.True(Load(1));
+            Assert.True(list.DeletePreloadedComStudentRecord(list.GetComPreloadedStudentRecord(list[0].ID, 1)));
+            Assert.True(list.ClearPreloadedList(1));
+            int[] custom = null;
+            Assert.True(list.LoadPreloadedNamesList(1, PreloadedNameFormat.Last_First_Middle, ref custom, null, true));
+            Assert.Equal(2, list.Count);
+        }
+
+        [Fact]
+        public void BadgeUserNoteKeepsItsTextOverUpdates()
+        {
+            ComRFIDUser user = list.GetComRFIDUserObject();
+            user.PreloadedRec.FirstName = "Cy";
+            user.PreloadedRec.LastName = "Staff";
+            user.PreloadedRec.Field8 = "Gym";
+            user.RFCardID = "CARD-9";
+            int index = -1;
+            bool noChanges = false;
+            Assert.True(list.CreateRFIDUserRecord(user, "B", ref index, ref noChanges));
+            for (int i = 0; i < 2; i++)
+            {
+                ComRFIDUser stored = list.GetComRFIDUser("CARD-9");
+                Assert.Equal("Gym", stored.PreloadedRec.Field8);
+                stored.PreloadedRec.FirstName += "y";
+                Assert.True(list.UpdateComRFIDUserRecord(stored, ref index, ref noChanges));
+            }
+            Assert.True(Load(-1, PreloadedNameFormat.First_Last));
+            Assert.Equal("Cyyy Staff<LF>Gym", list[0].FullName);
+        }
+
+        [Fact]
         public void ExportedListImportsBack()
         {
             AddStudent("Ann", "Lee", "S-1", "Q");
@@ -171,6 +206,34 @@ namespace GalvatraVm.Tests
                 Assert.True(end);
             }
             Assert.Throws<InvalidDataException>(() => list.ImportFromCvs(csv, 1, ref err, "OTHER"));
+        }
+
+        [Fact]
+        public void ListExportedWithTitlesImportsIntoANewDatabase()
+        {
+            AddStudent("Ann", "Lee", "S-1");
+            string csv = db.Folder + "students.csv";
+            int exported = 0;
+            string err = null;
+            Assert.True(list.ExportToCsv(csv, 1, ref exported, ref err, "ID,First,Middle,Last"));
+
+            using (TestDatabase other = new TestDatabase())
+            {
+                PreloadedList target = new PreloadedList { DbProperties = other.Properties };
+                using (PreloadListImporterAgent agent = target.ImportFromCvs(csv, 1, ref err))
+                {
+                    bool end = false;
+                    while (!end)
+                    {
+                        ComPreloadedStudent student = agent.NextComPreloadStudentRecord(ref end);
+                        int index = -1;
+                        bool noChanges = false;
+                        Assert.True(target.CreateStudentRecord(student, "B", ref index, ref noChanges));
+                    }
+                }
+                Assert.Equal("Ann Lee S-1", other.Scalar("SELECT FirstName || ' ' || LastName || ' ' || StudentID FROM PreloadedStudents"));
+                Assert.Equal(1, other.Scalar("SELECT COUNT(*) FROM PreloadedStudents"));
+            }
         }
 
         [Fact]
