@@ -32,9 +32,11 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
             set { _ChangesPendingForSaving = value; }
         }
 
+        /// <summary>A new answer whose text is already listed is not added again.</summary>
         internal void AddAnswer(AddlInfoAnswer Answer, Validate.eStatus Status)
         {
-            _Records.Add(new AddlInfoAnswerRecord(Answer, Status));
+            if (Status != Validate.eStatus.eNew || !_Records.Exists(r => r.InfoAnswer.AnswerText == Answer.AnswerText))
+                _Records.Add(new AddlInfoAnswerRecord(Answer, Status));
         }
 
         /// <summary>

@@ -245,7 +245,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 LabelTypeID = Answer.LabelTypeID;
 
                 // Before we update the answer, we make sure the label exists in our collection of labels
-                if (_LabelsSettings[LabelTypeID] == null)
+                if (this[LabelTypeID].AdditionalInfo == null)
                 {
                     _LabelsSettings[LabelTypeID] = new LabelSettings();
                     _LabelsSettings[LabelTypeID].AdditionalInfo = new LabelsAdditionalInfos();
@@ -292,6 +292,15 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                         }
 
                         transaction.Commit();
+
+                        // What was saved is now as stored, as SaveLabelSettings leaves it.
+                        for (LabelTypeID = 0; LabelTypeID < _SupportedLabels; LabelTypeID++)
+                            for (byte InfoOffset = 0; _LabelsSettings[LabelTypeID] != null && InfoOffset < NumberOfAddInfoPerLabel; InfoOffset++)
+                            {
+                                LabelAddlInfoAnswers SavedAnswers = _LabelsSettings[LabelTypeID].AdditionalInfo[InfoOffset].InfoAnswers;
+                                SavedAnswers.RemoveRecordsToNotExistInDBValueCount(TransactionCount[InfoOffset]);
+                                SavedAnswers.ChangesPendingForSaving = false;
+                            }
                     }
                 }
                 catch (SqlCeException e)

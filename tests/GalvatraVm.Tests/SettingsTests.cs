@@ -77,6 +77,20 @@ namespace GalvatraVm.Tests
         }
 
         [Fact]
+        public void AnswersReceivedBySyncAreStoredOnce()
+        {
+            LabelsSettings labels = settings.labelsSettings;
+            for (int sync = 0; sync < 3; sync++)
+            {
+                if (sync == 2)
+                    labels = new GalvatraVMSettings { DbProperties = db.Properties }.labelsSettings;
+                labels.SetAdditionalInfoAnswersToSync(new[] { new LabelInfoAnswer(new AddlInfoAnswer("Blue", SettingSyncState.NewRecToCloud), 2, 1) });
+            }
+            Assert.Equal(1, db.Scalar("SELECT COUNT(*) FROM LabelAddlInfoAnswers"));
+            Assert.Equal("Blue", labels[2].AdditionalInfo[1].InfoAnswers.GetAnswersSeparatedByNewLineChar());
+        }
+
+        [Fact]
         public void DeviceSettingsAreSavedForThisStation()
         {
             DevicesSettings devices = settings.devicesSettings;
