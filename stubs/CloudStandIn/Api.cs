@@ -10,30 +10,31 @@ namespace CloudStandIn
     public partial class CloudServer
     {
         /// <summary>
-        /// The registration and licence web API. Every request that asks the cloud to judge a licence
-        /// (trial, locations to replace, registration, licence information) is refused. The
-        /// installations are those of installations.json in the data folder, by installation ID:
+        /// The registration and licence web API. It answers only GET registration-token, GET
+        /// database/{ID} and GET installation/{ID}; every other request, and so every one that asks
+        /// the cloud to judge a licence (trial, locations to replace, registration, licence
+        /// information), is refused. The installations are those of installations.json in the data
+        /// folder, by installation ID:
         /// {"ID":{"RegistrationID","StorageKey","StorageSecret","DBUserName","LabelsDBName","DBLabelsObjKey","Info":{...}}}.
         /// </summary>
         void Api(HttpListenerContext context, string route)
         {
             string[] parts = route.Trim('/').Split('/');
-            switch (parts[0])
+            bool get = context.Request.HttpMethod == "GET";
+            if (get && parts.Length == 1 && parts[0] == "registration-token" && context.Request.Url.Query.Length == 0)
             {
-                case "registration-token":
-                    Reply(context.Response, 200, new JObject { ["RegistrationTokenID"] = Guid.NewGuid().ToString("N") }.ToString(), "application/json");
-                    return;
-                case "trial":
-                case "locations":
-                case "register":
-                case "license":
-                    Reply(context.Response, 401, new JObject { ["code"] = 401, ["message"] = "Licences are judged by the real cloud only; this stand-in refuses the " + parts[0] + " request." }.ToString(), "application/json");
-                    return;
+                Reply(context.Response, 200, new JObject { ["RegistrationTokenID"] = Guid.NewGuid().ToString("N") }.ToString(), "application/json");
+                return;
             }
-            JObject installation = parts.Length == 2 ? Installation(parts[1]) : null;
+            if (!get || parts.Length != 2 || (parts[0] != "database" && parts[0] != "installation"))
+            {
+                Reply(context.Response, 401, new JObject { ["code"] = 401, ["message"] = "Licences are judged by the real cloud only; this stand-in refuses the " + parts[0] + " request." }.ToString(), "application/json");
+                return;
+            }
+            JObject installation = Installation(parts[1]);
             if (installation == null || !Authorized(context.Request))
             {
-                Reply(context.Response, 404, new JObject { ["Value"] = parts.Length == 2 ? parts[1] : null, ["Message"] = "Unknown installation." }.ToString(), "application/json");
+                Reply(context.Response, 404, new JObject { ["Value"] = parts[1], ["Message"] = "Unknown installation." }.ToString(), "application/json");
                 return;
             }
             string registrationID = (string)installation["RegistrationID"];
@@ -48,7 +49,7 @@ namespace CloudStandIn
                 JObject value = new JObject { ["RegistrationID"] = registrationID, ["DailyCommentServ"] = credentials, ["DBLabelsObjKey"] = installation["DBLabelsObjKey"] };
                 Reply(context.Response, 200, new JObject { ["Value"] = value }.ToString(), "application/json");
             }
-            else if (parts[0] == "installation")
+            else
             {
                 context.Response.Headers["Authorization-Integrity"] = "Integrity " + Integrity(context.Request.Headers["Authorization"], registrationID);
                 JArray info = new JArray();
@@ -56,8 +57,6 @@ namespace CloudStandIn
                     info.Add(new JObject { ["Description"] = p.Name, ["Value"] = p.Value });
                 Reply(context.Response, 200, info.ToString(), "application/json");
             }
-            else
-                Reply(context.Response, 404, "Not found");
         }
 
         JObject Installation(string id)

@@ -66,7 +66,10 @@ namespace CloudStandIn
             }
             catch (Exception ex)
             {
-                Reply(response, 500, ex.Message);
+                // A reply that can no longer be sent (the client hung up, or the stand-in is
+                // disposed) ends this request only.
+                try { Reply(response, 500, ex.Message); }
+                catch (Exception) { }
             }
         }
 

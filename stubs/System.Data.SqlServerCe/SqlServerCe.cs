@@ -61,11 +61,18 @@ namespace System.Data.SqlServerCe
             throw new ArgumentException("The connection string has no Data Source.");
         }
 
-        public void Open()
+        /// <summary>The file of a connection string, which must exist, as SQL CE requires of a database it opens.</summary>
+        internal static string ExistingDataSourceOf(string connectionString)
         {
-            string file = DataSourceOf(ConnectionString);
+            string file = DataSourceOf(connectionString);
             if (!File.Exists(file))
                 throw new SqlCeException("The database file cannot be found. Check the path to the database. [ Data Source = " + file + " ]", 25046);
+            return file;
+        }
+
+        public void Open()
+        {
+            ExistingDataSourceOf(ConnectionString);
             try { Inner.Open(); }
             catch (SqliteException e) { throw SqlCeException.From(e); }
         }
@@ -361,7 +368,7 @@ namespace System.Data.SqlServerCe
         {
             try
             {
-                using (SqliteConnection c = Open(SqlCeConnection.DataSourceOf(LocalConnectionString)))
+                using (SqliteConnection c = Open(SqlCeConnection.ExistingDataSourceOf(LocalConnectionString)))
                     return "ok".Equals(Scalar(c, "PRAGMA integrity_check"));
             }
             catch (SqliteException)
@@ -377,7 +384,7 @@ namespace System.Data.SqlServerCe
         /// </summary>
         public void Repair(string connectionString, RepairOption options)
         {
-            string source = SqlCeConnection.DataSourceOf(LocalConnectionString);
+            string source = SqlCeConnection.ExistingDataSourceOf(LocalConnectionString);
             string target = connectionString == null ? source + ".repair" : SqlCeConnection.DataSourceOf(connectionString);
             File.Delete(target);
             try
@@ -437,7 +444,7 @@ namespace System.Data.SqlServerCe
         /// <summary>Compacts the database in place, or into the file that connectionString names.</summary>
         public void Compact(string connectionString)
         {
-            using (SqliteConnection c = Open(SqlCeConnection.DataSourceOf(LocalConnectionString)))
+            using (SqliteConnection c = Open(SqlCeConnection.ExistingDataSourceOf(LocalConnectionString)))
             using (SqliteCommand cmd = new SqliteCommand(connectionString == null ? "VACUUM" : "VACUUM INTO @target", c))
             {
                 if (connectionString != null)

@@ -1,5 +1,6 @@
 // Stand-in for WMI (System.Management), which is Windows-only: Win32_ComputerSystemProduct's UUID,
-// Version and Name are read from /sys/class/dmi/id/product_uuid, product_version and product_name.
+// Version and Name are read from /sys/class/dmi/id/product_uuid, product_version and product_name,
+// empty where a file is missing.
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -55,7 +56,7 @@ namespace System.Management
             { "UUID", "product_uuid" }, { "Version", "product_version" }, { "Name", "product_name" }
         };
 
-        /// <summary>The property, or null when this machine does not tell it.</summary>
+        /// <summary>The property, with an empty value when this machine does not tell it; null for another name.</summary>
         public PropertyData this[string name]
         {
             get
@@ -65,8 +66,8 @@ namespace System.Management
                 {
                     return Files.TryGetValue(name, out file) ? new PropertyData(File.ReadAllText("/sys/class/dmi/id/" + file).Trim()) : null;
                 }
-                catch (IOException) { return null; }
-                catch (UnauthorizedAccessException) { return null; }
+                catch (IOException) { return new PropertyData(""); }
+                catch (UnauthorizedAccessException) { return new PropertyData(""); }
             }
         }
     }

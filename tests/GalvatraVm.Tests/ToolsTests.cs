@@ -1,4 +1,5 @@
 using System;
+using System.Data.SqlServerCe;
 using System.IO;
 using GalroRia.GalvatraVm.DatabaseHelpers;
 using Xunit;
@@ -27,6 +28,16 @@ namespace GalvatraVm.Tests
         }
 
         [Fact]
+        public void MaintenanceOfAMissingDatabaseFailsAndCreatesNothing()
+        {
+            DBProperties missing = new DBProperties { DBName = db.Folder + "Missing.sdf", DBAccessKey = "key" };
+            Assert.Equal(25046, Assert.Throws<SqlCeException>(() => tools.VerifyDB(missing)).NativeError);
+            Assert.Throws<SqlCeException>(() => tools.RepairDB());
+            Assert.Throws<SqlCeException>(() => tools.CompactDB());
+            Assert.False(File.Exists(missing.DBName));
+        }
+
+        [Fact]
         public void ADamagedDatabaseIsReportedAndRepaired()
         {
             byte[] file = File.ReadAllBytes(db.Properties.DBName);
@@ -35,7 +46,7 @@ namespace GalvatraVm.Tests
             File.WriteAllBytes(db.Properties.DBName, file);
 
             Assert.False(tools.VerifyDB(db.Properties));
-            Assert.Throws<System.Data.SqlServerCe.SqlCeException>(() => tools.RepairDB());
+            Assert.Throws<SqlCeException>(() => tools.RepairDB());
             tools.RepairDB(DBRepairOption.DeleteCorruptedRows);
             Assert.True(tools.VerifyDB(db.Properties));
         }

@@ -53,7 +53,7 @@ namespace GalvatraVm.Tests
         [Fact]
         public void LicenceRequestsAreRefusedWithTheCloudsMessage()
         {
-            Assert.Equal("", client.GetTrialRegitrationToken(Api("trial"), 42, User, Password));
+            Assert.Equal("", client.GetTrialRegitrationToken(Api("registration-token"), 42, User, Password));
 
             LocationInfo[] locations = null;
             client.GetLocationsInfoToReplace(Api("locations"), "CODE", 7, ref locations, User, Password);
@@ -61,10 +61,10 @@ namespace GalvatraVm.Tests
 
             TaskCompletionSource<string[]> registered = new TaskCompletionSource<string[]>();
             client.OnClientRegistrationComplete += (value, error) => registered.TrySetResult(new[] { value, error });
-            client.RegisterManager(Api("register"), new RegistrationData { RegistrationID = "REG-1", RegistrationType = 1 }, new AccountRegistData(), new DBDownloadData(), User, Password);
+            client.RegisterManager(Api("database"), new RegistrationData { RegistrationID = "REG-1", RegistrationType = 1 }, new AccountRegistData(), new DBDownloadData(), User, Password);
             Assert.True(registered.Task.Wait(10000));
             Assert.Null(registered.Task.Result[0]);
-            Assert.Contains("refuses the register request", registered.Task.Result[1]);
+            Assert.Contains("refuses the database request", registered.Task.Result[1]);
 
             TaskCompletionSource<ComLicenseInfo3> licences = new TaskCompletionSource<ComLicenseInfo3>();
             client.OnLicenseInfoReady += info => licences.TrySetResult(info);
