@@ -295,12 +295,8 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 
                         // What was saved is now as stored, as SaveLabelSettings leaves it.
                         for (LabelTypeID = 0; LabelTypeID < _SupportedLabels; LabelTypeID++)
-                            for (byte InfoOffset = 0; _LabelsSettings[LabelTypeID] != null && InfoOffset < NumberOfAddInfoPerLabel; InfoOffset++)
-                            {
-                                LabelAddlInfoAnswers SavedAnswers = _LabelsSettings[LabelTypeID].AdditionalInfo[InfoOffset].InfoAnswers;
-                                SavedAnswers.RemoveRecordsToNotExistInDBValueCount(TransactionCount[InfoOffset]);
-                                SavedAnswers.ChangesPendingForSaving = false;
-                            }
+                            if (_LabelsSettings[LabelTypeID] != null)
+                                ResetSavedAnswers(LabelTypeID, TransactionCount);
                     }
                 }
                 catch (SqlCeException e)
@@ -835,17 +831,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 
                         // In-memory answer lists are trimmed only after the commit succeeds, using
                         // the delete counts gathered during the save.
-                        for (byte InfoIDOffset = 0; InfoIDOffset < NumberOfAddInfoPerLabel; InfoIDOffset++)
-                        {
-                            LabelAddlInfoAnswers addlInfoAnswers = _LabelsSettings[LabelTypeID].AdditionalInfo[InfoIDOffset].InfoAnswers;
-
-                            if (addlInfoAnswers.ChangesPendingForSaving)
-                            {
-                                addlInfoAnswers.RemoveRecordsToNotExistInDBValueCount(TransactionCount[InfoIDOffset]);
-
-                                addlInfoAnswers.ChangesPendingForSaving = false;
-                            }
-                        }
+                        ResetSavedAnswers(LabelTypeID, TransactionCount);
 
                         bRetValue = true;
                     }
@@ -1320,6 +1306,25 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 "AND LabelAddlInfoAnswers.InfoNumber = LabelsAdditionalInfo.InfoNumber " +
                 "WHERE LabelAddlInfoAnswers.InfoNumber = @InfoNumber AND LabelAddlInfoAnswers.LabelTypeID = " + LabelTypeID.ToString() + 
                 " ORDER BY LabelAddlInfoAnswers.InfoAnswer";
+        }
+
+        /// <summary>
+        /// After a committed save, the label's pending answer lists hold what is stored: deleted
+        /// answers leave them and the others are original.
+        /// </summary>
+        private void ResetSavedAnswers(short LabelTypeID, int[] TransactionCount)
+        {
+            for (byte InfoIDOffset = 0; InfoIDOffset < LabelsSettings.NUMBER_OF_ADD_INFO_PER_LABEL; InfoIDOffset++)
+            {
+                LabelAddlInfoAnswers addlInfoAnswers = _LabelsSettings[LabelTypeID].AdditionalInfo[InfoIDOffset].InfoAnswers;
+
+                if (addlInfoAnswers.ChangesPendingForSaving)
+                {
+                    addlInfoAnswers.RemoveRecordsToNotExistInDBValueCount(TransactionCount[InfoIDOffset]);
+
+                    addlInfoAnswers.ChangesPendingForSaving = false;
+                }
+            }
         }
 
         internal bool SaveLabelAdditionalInfo(short LabelTypeID, SqlCeCommand cmd, SqlCeTransaction transaction, bool AddOnly, ref int[] NumberOfRecordsUpdative)
