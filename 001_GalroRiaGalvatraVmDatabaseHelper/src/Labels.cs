@@ -1587,7 +1587,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     // The salt passed as UniqueString is first name + last name + label ID +
                     // seconds value. A decrypting side must build the same string, in the same
                     // order, to read PhotoID.
-                    LabelPictures objLabPics = SetLabelPictures(mDbProperties.DBPath, EncryptKey, LabelRecord.FirstName + LabelRecord.LastName + LabelRecord.LabelID.ToString() + LabelRecord.MilleniumDay.ToString(), out OleObjStateForSync);
+                    LabelPictures objLabPics = SetLabelPictures(mDbProperties.DBPath, EncryptKey, LabelRecord.FirstName + LabelRecord.LastName + LabelRecord.LabelID.ToString() + LabelRecord.MilleniumDay.ToString(), out OleObjStateForSync) ?? new LabelPictures();
                     LabelRecord.OleObjSyncState = OleObjStateForSync;
                     cmd.Parameters.Add("VisitorPhoto", SqlDbType.Image).Value = (objLabPics.VisitorPhoto != null) ? objLabPics.VisitorPhoto : (object)DBNull.Value;
                     cmd.Parameters.Add("Signature", SqlDbType.Image).Value = DBNull.Value;

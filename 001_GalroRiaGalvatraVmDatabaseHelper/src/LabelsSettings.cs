@@ -562,12 +562,17 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 
             this._SupportedLabels = SupLabels;
 
-            // Arrays are created only on the first call. A later call with a larger SupLabels
-            // reuses the existing arrays without resizing them.
+            // Arrays are created on the first call and grow on a later call with a larger
+            // SupLabels.
             if (_LabelsSettings == null)
             {
                 _LabelsSettings = new LabelSettings[_SupportedLabels];
                 _LabelsSettingsLoadedStatus = new bool[_SupportedLabels];
+            }
+            else if (_LabelsSettings.Length < _SupportedLabels)
+            {
+                Array.Resize(ref _LabelsSettings, _SupportedLabels);
+                Array.Resize(ref _LabelsSettingsLoadedStatus, _SupportedLabels);
             }
 
             string LicenseID = GalvatraVmLibrary.RetreiveMacAddress(MacAddr, _DBProperties.InstallationIDString, _DBProperties.InstallationIDString + SupLabels.ToString());
@@ -649,6 +654,11 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 throw new ArgumentException("SupLabels is not a valid value");
             }
 
+            if (LabelDefaultTitles == null)
+            {
+                LabelDefaultTitles = GetDefaultTitles(SupLabels);
+            }
+
             this._SupportedLabels = SupLabels;
             
             if (_LabelsSettings == null)
@@ -700,8 +710,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                             {
                                 if (LabelSettingConfig != null)
                                 {
-                                    LabelSettingConfig.LabelTypeID = i;
-                                    _LabelsSettings[i] = LabelSettingConfig;
+                                    _LabelsSettings[i] = CreateLabelsSettingTemplate(LabelSettingConfig, i, LabelDefaultTitles[i]);
                                 }
                                 else
                                 {

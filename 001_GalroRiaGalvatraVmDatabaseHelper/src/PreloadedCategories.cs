@@ -548,7 +548,9 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 			//Set the flag indicating how this records were loaded.
 			inactiveListFlagLoaded=loadInactiveRecordsOnly;
 
-			return retrieveCategoryTableRecords(loadInactiveRecordsOnly);
+			// A load that failed is not kept as filled, so the next call loads again.
+			listFilled=retrieveCategoryTableRecords(loadInactiveRecordsOnly);
+			return listFilled;
 		}
 
 		/// <summary>
@@ -1270,7 +1272,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 								{
 									//We loaded the active records; so we need to check to see if the list has a
 									//record with this ID which we now need to replace with the new one.
-									var currentItem = preloadedList.FirstOrDefault(x => x.CategoryID == category.CategoryID);
+									var currentItem = (preloadedList != null) ? preloadedList.FirstOrDefault(x => x.CategoryID == category.CategoryID) : null;
 
 									if (currentItem != null)
 									{

@@ -713,11 +713,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                     // not unique across tables.
                                     if (mPreloadedCategoryID == PreloadedRecordObj.CategoryID)
                                     {
-                                        // Items after the removed one keep their old Index values,
-                                        // so positions and Index differ from here until the list
-                                        // is reloaded.
+                                        // Items after the removed one move up, and their Index
+                                        // follows their new position.
                                         PreloadedData itemToRemove = mPreloadedDataList.Where(p => p.ID == PreloadedRecordObj.ID).FirstOrDefault();
                                         bool rv = mPreloadedDataList.Remove(itemToRemove);
+                                        for (int i = 0; i < mPreloadedDataList.Count; i++)
+                                            mPreloadedDataList[i].Index = (short)i;
                                         mFilterWasChanged = true;
                                         PreloadedRecordObj.ID = 0;
                                     }
@@ -1804,6 +1805,10 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 
                                 bool execResult;
                                 updateSlotOrInsert(dbCesqlCmd, PreloadedRecordObj.CategoryID, out execResult);
+                                // Nothing written: the transaction is left uncommitted and the
+                                // save is reported as failed.
+                                if (!execResult)
+                                    return retVal;
 
                                 if (mPreloadedDataList != null)
                                 {
@@ -2523,6 +2528,8 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                 if (mPreloadedDataList.Count > 0)
                                 {
                                     var removedCount = mPreloadedDataList.RemoveAll(p => p.ID == preloadedRecord.ID);
+                                    for (int i = 0; i < mPreloadedDataList.Count; i++)
+                                        mPreloadedDataList[i].Index = (short)i;
                                     mFilterWasChanged = true;
                                 }
                             }
@@ -2544,10 +2551,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                     else
                                     {
                                         int index = 0;
-                                        // Removal shifts later items left without lowering their
-                                        // Index. Those values are then raised again from the
-                                        // insertion point onward.
+                                        // Removal shifts later items left, and their Index follows.
+                                        // Those values are then raised again from the insertion
+                                        // point onward.
                                         int removedCount = mPreloadedDataList.RemoveAll(p => p.ID == preloadedRecord.ID);
+                                        for (int i = 0; i < mPreloadedDataList.Count; i++)
+                                            mPreloadedDataList[i].Index = (short)i;
                                         PreloadedData newPreloadedData = new PreloadedData(0, preloadedRecord.ID, name);
                                         index = mPreloadedDataList.BinarySearch(newPreloadedData, preloadedDataComparer);
                                         if (index < 0)
@@ -2572,7 +2581,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                 }
                             }
                         }
-                        else
+                        else if (!retVal)
                         {
                             preloadedRecord.SyncState = holdIt;
                         }
@@ -3261,10 +3270,9 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                         // text stays as Field8 after its '#' marker, with scope 0.
                         if (preloadedRecord.Field8 != null)
                         {
-                            string[] i = preloadedRecord.Field8.Split(new char[] { ',' });
-                            if (i.Length > 1)
+                            string[] i = preloadedRecord.Field8.Split(new char[] { ',' }, 2);
+                            if (i.Length > 1 && byte.TryParse(i[0], out scopeType))
                             {
-                                bool ff = byte.TryParse(i[0], out scopeType);
                                 preloadedRecord.Field8 = i[1];
                             }
                             else if (byte.TryParse(i[0], out scopeType))
@@ -3323,10 +3331,9 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 
             if (!String.IsNullOrEmpty(record[field8Ordinal]))
             {
-                string[] i = record[field8Ordinal].Split(new char[] { ',' });
-                if (i.Length > 1)
+                string[] i = record[field8Ordinal].Split(new char[] { ',' }, 2);
+                if (i.Length > 1 && byte.TryParse(i[0], out scopeType))
                 {
-                    bool ff = byte.TryParse(i[0], out scopeType);
                     record[field8Ordinal] = i[1];
                 }
                 else if (byte.TryParse(i[0], out scopeType))

@@ -245,12 +245,13 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
         /// <summary>
         /// Compares the names and Field1 to Field8 ordinally, and null and "" count as equal.
         /// CategoryID, ID, SyncState and Active are ignored. A null or non-PreloadedRecord argument
-        /// throws instead of returning false. GetHashCode is not overridden, so hash-based
-        /// collections will not group equal records.
+        /// is not equal.
         /// </summary>
         public override bool Equals(object obj)
         {
-            PreloadedRecord record = (PreloadedRecord)obj;
+            PreloadedRecord record = obj as PreloadedRecord;
+            if (record == null)
+                return false;
             if (!string.IsNullOrEmpty(this.FirstName))
             {
                 if (!this.FirstName.Equals(record.FirstName))
@@ -373,6 +374,14 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 return false;
             }
             return true;
+        }
+
+        /// <summary>
+        /// From the names that Equals compares, with null and "" alike, so equal records hash alike.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            return (this.FirstName ?? string.Empty).GetHashCode() ^ (this.LastName ?? string.Empty).GetHashCode();
         }
     }
 }

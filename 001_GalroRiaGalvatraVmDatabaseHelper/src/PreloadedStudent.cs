@@ -32,12 +32,14 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
         }
 
         /// <summary>
-        /// The cast throws for any argument that is not a PreloadedStudent, including a plain
-        /// PreloadedRecord.
+        /// Any argument that is not a PreloadedStudent, including a plain PreloadedRecord or null,
+        /// is not equal.
         /// </summary>
         public override bool Equals(object obj)
         {
-            PreloadedStudent student = (PreloadedStudent) obj;
+            PreloadedStudent student = obj as PreloadedStudent;
+            if (student == null)
+                return false;
             if (!string.IsNullOrEmpty(this.StudentID))
             {
                 if (!this.StudentID.Equals(student.StudentID))

@@ -39,9 +39,10 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 
         public override bool Equals(object obj)
         {
-            // A direct cast, so comparing with a non-RFIDUser throws InvalidCastException and
-            // comparing with null throws NullReferenceException.
-            RFIDUser O = (RFIDUser)obj;
+            // Null or anything that is not an RFIDUser is not equal.
+            RFIDUser O = obj as RFIDUser;
+            if (O == null)
+                return false;
             // Card IDs compare ordinally and case-sensitively; null and empty are treated as the
             // same "no card" value.
             if(!string.IsNullOrEmpty(this.RFCardID))
@@ -59,8 +60,8 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
             if (this.LabelTypeID != O.LabelTypeID)
                 return false;
 
-            // Remaining fields are compared by the PreloadedRecord base. GetHashCode is not
-            // overridden alongside, so hashed collections may miss equal users.
+            // Remaining fields are compared by the PreloadedRecord base, whose GetHashCode
+            // serves equal users too.
             return base.Equals(O);
         }
 

@@ -53,6 +53,11 @@ namespace GalvatraVm.Tests
             Assert.True(labels.AddLabel(photoOnly, "secret", ref err), err);
             Assert.Equal((byte)1, photoOnly.OleObjSyncState);
             Assert.Equal(1, db.Scalar("SELECT COUNT(*) FROM Label WHERE OleObjSyncState = 1 AND PhotoID IS NULL AND VisitorPhoto IS NOT NULL"));
+
+            File.Delete(db.Folder + label.VisitorPhotoFileName);
+            LabelData noPictures = new LabelData { FirstName = "Cy", LastName = "Ray", LoginTime = now, LogoutTime = now, LoginLocationID = "B", AvailablePictures = true };
+            Assert.True(labels.AddLabel(noPictures, "secret", ref err), err);
+            Assert.Equal((byte)0, noPictures.OleObjSyncState);
         }
 
         [Fact]

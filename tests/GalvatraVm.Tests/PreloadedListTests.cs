@@ -79,6 +79,8 @@ namespace GalvatraVm.Tests
             Assert.True(list.CreateStudentRecord(again, "B", ref index, ref noChanges));
             Assert.True(noChanges);
             Assert.Equal(1, db.Scalar("SELECT COUNT(*) FROM PreloadedStudents"));
+            Assert.False(again.PreloadedRec.Equals(null));
+            Assert.False(again.PreloadedRec.Equals("Ann Lee"));
         }
 
         [Fact]
@@ -98,6 +100,18 @@ namespace GalvatraVm.Tests
             Assert.Equal(2, found.LabelTypeID);
             Assert.Equal("Staff", list.GetComRFIDUserRecord(found.PreloadedRec.ID, -1).PreloadedRec.LastName);
             Assert.Null(list.GetComRFIDUser("CARD-0"));
+
+            // Badge users import with the districts the database holds.
+            db.Scalar("INSERT INTO OtherPreloadedLists (EntryID, CategoryID, FirstName) VALUES (3, 3, 'North')");
+            string csv = db.Folder + "cards.csv";
+            int exported = 0;
+            string err = null;
+            Assert.True(list.ExportToCsv(csv, -1, ref exported, ref err));
+            using (PreloadListImporterAgent agent = list.ImportFromCvs(csv, -1, ref err))
+            {
+                bool end = false;
+                Assert.Equal("CARD-9", agent.NextComRFIDRecord(ref end).RFCardID);
+            }
         }
 
         [Fact]
@@ -136,16 +150,20 @@ namespace GalvatraVm.Tests
         public void UpdateAndDeleteChangeTheStoredRecord()
         {
             AddStudent("Ann", "Lee", "S-1");
+            AddStudent("Bob", "Moss", "S-2");
+            AddStudent("Cy", "Nash", "S-3");
             Assert.True(Load(1));
             ComPreloadedStudent ann = list.GetComPreloadedStudentRecord(list[0].ID, 1);
-            ann.PreloadedRec.LastName = "Li";
+            ann.PreloadedRec.LastName = "Zu";
             int index = -1;
             bool noChanges = false;
             Assert.True(list.UpdateComPreloadedStudent(ann, ref index, ref noChanges));
-            Assert.Equal("Li", db.Scalar("SELECT LastName FROM PreloadedStudents"));
+            Assert.Equal("Zu", db.Scalar("SELECT LastName FROM PreloadedStudents WHERE StudentID = 'S-1'"));
+            Assert.Equal(new short[] { 0, 1, 2 }, new[] { list[0].Index, list[1].Index, list[2].Index });
 
-            Assert.True(list.DeletePreloadedComStudentRecord(list.GetComPreloadedStudentRecord(ann.PreloadedRec.ID, 1)));
-            Assert.Equal(0, list.Count);
+            Assert.True(list.DeletePreloadedComStudentRecord(list.GetComPreloadedStudentRecord(list[0].ID, 1)));
+            Assert.Equal(2, list.Count);
+            Assert.Equal(new short[] { 0, 1 }, new[] { list[0].Index, list[1].Index });
         }
 
         [Fact]
@@ -167,7 +185,7 @@ namespace GalvatraVm.Tests
             ComRFIDUser user = list.GetComRFIDUserObject();
             user.PreloadedRec.FirstName = "Cy";
             user.PreloadedRec.LastName = "Staff";
-            user.PreloadedRec.Field8 = "Gym";
+            user.PreloadedRec.Field8 = "Gym, hall";
             user.RFCardID = "CARD-9";
             int index = -1;
             bool noChanges = false;
@@ -175,12 +193,12 @@ namespace GalvatraVm.Tests
             for (int i = 0; i < 2; i++)
             {
                 ComRFIDUser stored = list.GetComRFIDUser("CARD-9");
-                Assert.Equal("Gym", stored.PreloadedRec.Field8);
+                Assert.Equal("Gym, hall", stored.PreloadedRec.Field8);
                 stored.PreloadedRec.FirstName += "y";
                 Assert.True(list.UpdateComRFIDUserRecord(stored, ref index, ref noChanges));
             }
             Assert.True(Load(-1, PreloadedNameFormat.First_Last));
-            Assert.Equal("Cyyy Staff<LF>Gym", list[0].FullName);
+            Assert.Equal("Cyyy Staff<LF>Gym, hall", list[0].FullName);
         }
 
         [Fact]

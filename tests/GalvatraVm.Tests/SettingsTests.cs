@@ -30,6 +30,9 @@ namespace GalvatraVm.Tests
             Assert.Equal(8, db.Scalar("SELECT COUNT(*) FROM src_tbl_device_settings WHERE InstallartionPSC = " + 0x5A17));
             Assert.Equal(8, settings.labelsSettings.SupportedLabels);
             Assert.Equal(8, settings.devicesSettings.SupportedLabels);
+
+            settings.UpdateInstallationInfo("STATION-1,10,CODE-9");
+            Assert.Equal(10, db.Scalar("SELECT COUNT(*) FROM LabelsSettings"));
         }
 
         [Fact]
