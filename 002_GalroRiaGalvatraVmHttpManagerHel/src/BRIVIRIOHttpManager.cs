@@ -63,7 +63,10 @@ namespace GalroRia.GalvatraVm.HttpManagerHelper
         private void Dispose(bool disposing)
         {
             if (!disposed)
+            {
+                httpClient.Dispose();
                 disposed = true;
+            }
         }
         #region IIDKHttpManager events
         public event BasicValueErrorEventHandler OnClientRegistrationComplete
@@ -343,6 +346,7 @@ namespace GalroRia.GalvatraVm.HttpManagerHelper
             lb.AppTypeID = 2;//Replace - Client app. 
 
             byte[] byteArray = System.Text.Encoding.UTF8.GetBytes(string.Format("{0}:{1}", UserName, Password));
+            httpClient.DefaultRequestHeaders.Clear();
             httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(byteArray));
             httpClient.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
             string strResponseError = null;
@@ -365,9 +369,11 @@ namespace GalroRia.GalvatraVm.HttpManagerHelper
                         catch (Exception xe)
                         {
                             HttpCallTracker.TrackCall(AppDataPath + nLogFileName, Properties.Resources.jsonStringError_LocationsInfo, xe.ToString(), HttpManagerMethods.GetLocationsInfoToReplace);
+                            strResponseError = xe.Message;
                         }
                     }
-                    return;
+                    if (strResponseError == null)
+                        return;
                 }
                 else
                 {
@@ -500,7 +506,7 @@ namespace GalroRia.GalvatraVm.HttpManagerHelper
 
         public void CancelRequest()
         {
-            httpClient.Dispose();
+            httpClient.CancelPendingRequests();
         }//End Cancelrequest
 
         public string GetOSFriendlyName()

@@ -141,7 +141,7 @@ namespace GalvatraVm.Tests
             client.GetRegistrationToken(Api("no-such-route-either"));
             client.FlushLogErrors();
             client.CancelRequest();
-            Assert.Equal("", client.GetRegistrationToken(Api("registration-token")));
+            Assert.Equal(32, client.GetRegistrationToken(Api("registration-token")).Length);
         }
     }
 }

@@ -223,12 +223,14 @@ namespace App.Synchronization
         /// <returns></returns>
         internal static string GetHardwareSummary()
         {
-            string serial, version;
+            string hostUUID, version;
             bool is64Architecture;
-            string hostUUID = QueryHardwareInfo("Unable to get VM Host UUID error proc: ", out serial, out version, out is64Architecture);
+            // The UUID comes back in the serial out value; the result is the error text when the
+            // query fails.
+            string queryResult = QueryHardwareInfo("Unable to get VM Host UUID error proc: ", out hostUUID, out version, out is64Architecture);
             // The hardware string gets a suffix from the OS bitness, for example "_64B".
             // Is64BitOperatingSystem stays false when the query fails early, which gives "_32B".
-            return hostUUID + (is64Architecture ? "_64B" : "_32B");
+            return (hostUUID ?? queryResult) + (is64Architecture ? "_64B" : "_32B");
         }
 
 
