@@ -213,7 +213,7 @@ namespace GalroRia.GalvatraVm.Client.Sync
         {
             try
             {
-                if (SettingsObj == null)
+                if (_syncTimer == null)
                 {
                     Init();
                     if (this.IsLocalHost)
