@@ -122,6 +122,14 @@ namespace GalvatraVm.Tests
             other.GetAppInstallationInfo(Api("installation"), 42, User, Password, DateTime.UtcNow);
             Assert.True(refused.Task.Wait(10000));
             Assert.Equal("ErrorMessage", refused.Task.Result[0].Description);
+
+            // Without a registration ID the check fails and the client is still answered.
+            TaskCompletionSource<ComAccountInfoData> unregistered = new TaskCompletionSource<ComAccountInfoData>();
+            BRIVIRIOHttpManager unset = new BRIVIRIOHttpManager();
+            unset.OnGalvatraVmAppInstallationInfoReady += data => unregistered.TrySetResult(data);
+            unset.GetAppInstallationInfo(Api("installation"), 42, User, Password, DateTime.UtcNow);
+            Assert.True(unregistered.Task.Wait(10000));
+            Assert.Equal("ErrorMessage", unregistered.Task.Result[0].Description);
         }
 
         [Fact]
