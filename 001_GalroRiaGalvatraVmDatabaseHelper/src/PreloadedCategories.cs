@@ -542,7 +542,6 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 				// The list is created on the first load only. Until then the indexer returns null
 				// and Count returns 0.
 				preloadedList = new List<PreloadedCategory>();
-				listFilled = true;
 			}
 
 			//Set the flag indicating how this records were loaded.
