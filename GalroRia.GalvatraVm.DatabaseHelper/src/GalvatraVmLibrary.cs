@@ -71,7 +71,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
         }
 
         /// <summary>Runs the action once; Executed tells that it ran to the end.</summary>
-        public static void doActionOnceMemHeap(Action Action, out bool Executed)
+        public static void ExecuteOnce(Action Action, out bool Executed)
         {
             bool failed;
             TryExecute(Action, out failed);
@@ -79,7 +79,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
         }
 
         /// <summary>Runs the action now, on the caller's thread, while its command is still open.</summary>
-        public static void PlatformMessageBoxSchedular(Action Action, out bool Scheduled)
+        public static void ScheduleAction(Action Action, out bool Scheduled)
         {
             Action();
             Scheduled = true;

@@ -1431,7 +1431,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                                 // rather than executed inline. It shares
                                                 // cmdInsertAnswer, and therefore the transaction,
                                                 // with the rest of this method.
-                                                GalvatraVmLibrary.PlatformMessageBoxSchedular(InsertMissingAnswer, out Scheduled);
+                                                GalvatraVmLibrary.ScheduleAction(InsertMissingAnswer, out Scheduled);
                                             }
                                             break;
 
@@ -1450,7 +1450,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                             // Same hand-off as for missing answers. New answers
                                             // keep their own sync state, whereas missing ones are
                                             // forced to 1.
-                                            GalvatraVmLibrary.PlatformMessageBoxSchedular(InsertNewAnswer, out Scheduled);
+                                            GalvatraVmLibrary.ScheduleAction(InsertNewAnswer, out Scheduled);
                                             break;
 
                                         case Validate.eStatus.eToDelete:

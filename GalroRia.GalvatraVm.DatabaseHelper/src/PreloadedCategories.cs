@@ -606,12 +606,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 												// Only the values change on each pass.
 												updateInsertPreloadParameters(ins, category, paramInsertCategoryIndexes, true);
 
-												GalvatraVmLibrary.doActionOnceMemHeap(() =>
+												GalvatraVmLibrary.ExecuteOnce(() =>
 												{
 													ins.ExecuteNonQuery();
 												}, out executed);
 
-												// When doActionOnceMemHeap reports that the insert
+												// When ExecuteOnce reports that the insert
 												// did not run, the sort-order update for that
 												// category is skipped as well.
 												if (!executed)
@@ -632,7 +632,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 												{
 													updateInsertPreloadParameters(ins, category, paramInsertCategoryIndexes, true);
 
-													GalvatraVmLibrary.doActionOnceMemHeap(() =>
+													GalvatraVmLibrary.ExecuteOnce(() =>
 													{
 														ins.ExecuteNonQuery();
 													}, out executed);
@@ -651,7 +651,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 													// pass true.
 													updateInsertPreloadParameters(ins, category, paramInsertCategoryIndexes, false);
 
-													GalvatraVmLibrary.doActionOnceMemHeap(() =>
+													GalvatraVmLibrary.ExecuteOnce(() =>
 													{
 														ins.ExecuteNonQuery();
 													}, out executed);
@@ -875,7 +875,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 
 							//4) Save the new or updated record.
 							bool executed;
-							GalvatraVmLibrary.doActionOnceMemHeap(() =>
+							GalvatraVmLibrary.ExecuteOnce(() =>
 							{
 								cmd.ExecuteNonQuery();
 							}, out executed);
