@@ -1561,7 +1561,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                         // With setCustomUserLogicFields true, EntryID, SyncState
                                         // and Active ordinals are not looked up. Only Field8's
                                         // ordinal is used below.
-                                        var leBdFields = getRecordFieldNameOrdinals(dbReader, PreloadedCategoryID, true);
+                                        var dbRecordFieldOrder = getRecordFieldNameOrdinals(dbReader, PreloadedCategoryID, true);
 
                                         List<string> data = new List<string>();
 
@@ -1604,7 +1604,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                         // The scope check also strips the scope prefix from Field8
                                         // in data, so exported rows hold only the text after the
                                         // comma.
-                                        if (mustFilterForRFIDAppOnly && filterRecordFoundInBelongsToScope(ref data, leBdFields.Parm_Field8))
+                                        if (mustFilterForRFIDAppOnly && filterRecordFoundInBelongsToScope(ref data, dbRecordFieldOrder.Parm_Field8))
                                         {
                                             // skip record
                                         }
@@ -1622,7 +1622,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                                 data.Add((dbReader.IsDBNull(i)) ? string.Empty : dbReader[i].ToString());
                                             }
 
-                                            if (!mustFilterForRFIDAppOnly || !filterRecordFoundInBelongsToScope(ref data, leBdFields.Parm_Field8))
+                                            if (!mustFilterForRFIDAppOnly || !filterRecordFoundInBelongsToScope(ref data, dbRecordFieldOrder.Parm_Field8))
                                             {
                                                 csvWriter.WriteRow(data);
                                                 TotalExportedRecords++;
