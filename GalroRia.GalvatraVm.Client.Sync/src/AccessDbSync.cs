@@ -127,7 +127,7 @@ namespace GalroRia.GalvatraVm.Client.Sync
             using (var s3Client = Amazon.AWSClientFactory.CreateAmazonS3Client(this.AWSAccessKey, this.AWSSecretKey, this.S3Config))
             {
                 S3FileInfo file = new S3FileInfo(s3Client, BucketName, accessDbs.getObjectKey());
-                return file.Exists ? true : false;
+                return file.Exists;
             }
         }
 

@@ -37,7 +37,7 @@ namespace GalroRia.GalvatraVm.Client.Sync
         private string AwsSecurityKey;
         private int InstallationId;
         private string InstallationIDString;
-        private string SyncDateTimeFormat = "yyyy-MM-dd HH:mm:ss";
+        private string SyncDateTimeFormat = LAST_SYNC_DATE_TIME_FORMAT;
 
         private System.Timers.Timer _syncTimer;
         private System.Timers.Timer _imgSyncTimer;
@@ -155,8 +155,8 @@ namespace GalroRia.GalvatraVm.Client.Sync
                 this.awsS3Config.CommunicationProtocol = Amazon.S3.Model.Protocol.HTTPS;
             }
 
-            this.syncTimerInterval = (double)((double)SettingsObj.GlobalSettings.BasicProperties.SyncInterval / (double)10) * 1000;
-            this.syncImageTimerInterval = (double)((double)SettingsObj.GlobalSettings.BasicProperties.OleObjSyncInterval / (double)10) * 1000;
+            this.syncTimerInterval = SettingsObj.GlobalSettings.BasicProperties.SyncInterval / 10.0 * 1000;
+            this.syncImageTimerInterval = SettingsObj.GlobalSettings.BasicProperties.OleObjSyncInterval / 10.0 * 1000;
             this._UpdaterDownloadPath = Utility.GetTempFolder(APP_ID);
 
             var syncUrl = LblsObj.GetSettingValue(Labels.SettingDescriptions.SyncVmPickupUrl);
@@ -172,7 +172,7 @@ namespace GalroRia.GalvatraVm.Client.Sync
 
         private double GetTimerInterval(short interval)
         {
-            return (double)((double)interval / (double)10) * 1000;
+            return interval / 10.0 * 1000;
         }
 
         private DBProperties GetGalvatraVmMngrSettingsDBProperties()
@@ -337,7 +337,7 @@ namespace GalroRia.GalvatraVm.Client.Sync
                     this._syncTimer.Interval = 1000;
                     this._isStopedInternally = false;
                     this._syncTimer.Start();
-                    bool result = this.StartImageSyncTimer();
+                    this.StartImageSyncTimer();
                 };
 
                 this.StopInternally(StopFlags.ForceSync);
@@ -385,7 +385,7 @@ namespace GalroRia.GalvatraVm.Client.Sync
                 {
                     if (EventOnInternetConnectionChanged!=null)EventOnInternetConnectionChanged(null, false);
                     SetInProcess(0, false);
-                    bool result = this.StartSyncTimer();
+                    this.StartSyncTimer();
                     return;
                 }
                 if (EventOnInternetConnectionChanged != null) EventOnInternetConnectionChanged(null, true);
@@ -410,7 +410,7 @@ namespace GalroRia.GalvatraVm.Client.Sync
                 else if (string.IsNullOrEmpty(this._clientSync.UserName) || string.IsNullOrEmpty(this._clientSync.Password))
                 {
                     SetInProcess(0, false);
-                    bool result = this.StartSyncTimer();
+                    this.StartSyncTimer();
                     return;
                 }
 
@@ -465,7 +465,7 @@ namespace GalroRia.GalvatraVm.Client.Sync
                     finally
                     {
                         SetInProcess(0, false);
-                        bool result = this.StartSyncTimer();
+                        this.StartSyncTimer();
                     }
                 });
             }
@@ -576,10 +576,10 @@ namespace GalroRia.GalvatraVm.Client.Sync
             LocalActionsObj = new LocalAction[0];
 
             SettingsObj.CompleteSync();
-            bool preloads1Result = PreldListObj.CompleteSyncProcess((short)PreloadedRecord.PreloadedListTypes.Others);
-            bool preloads2Result = PreldListObj.CompleteSyncProcess((short)PreloadedRecord.PreloadedListTypes.Student);
-            bool rfidUserResult = PreldListObj.CompleteSyncProcess((short)PreloadedRecord.PreloadedListTypes.RFIDUser);
-            bool categoriesResult = PrelCatsObj.CompleteSyncProcess();
+            PreldListObj.CompleteSyncProcess((short)PreloadedRecord.PreloadedListTypes.Others);
+            PreldListObj.CompleteSyncProcess((short)PreloadedRecord.PreloadedListTypes.Student);
+            PreldListObj.CompleteSyncProcess((short)PreloadedRecord.PreloadedListTypes.RFIDUser);
+            PrelCatsObj.CompleteSyncProcess();
         }
 
         private void AfterSyncCompletedSuccessfully(ResponseMsg r, LabelPicturesStatistics picsStadObj)
@@ -914,7 +914,7 @@ namespace GalroRia.GalvatraVm.Client.Sync
                     };
                     dataProcessingErrorHandling(() =>
                     {
-                        bool result = SettingsObj.GlobalSettings.SetSpecialSettingsToSync(toSet);
+                        SettingsObj.GlobalSettings.SetSpecialSettingsToSync(toSet);
                     });
                     syncedTables.Add(ETableName.SpecialSettings);
                 }
@@ -1298,7 +1298,7 @@ namespace GalroRia.GalvatraVm.Client.Sync
                 if (!this.hasInternetConnection)
                 {
                     SetInProcess(1, false);
-                    bool result = this.StartImageSyncTimer();
+                    this.StartImageSyncTimer();
                     return;
                 }
 
@@ -1360,8 +1360,8 @@ namespace GalroRia.GalvatraVm.Client.Sync
                             {
                                 if (ex == null)
                                 {
-                                    bool flag = LblsObj.SetLabelPictureBytesToSync(new LabelPictureIdentifiers { InstallationID = imgObj.InstallationId, LabelID = imgObj.LabelId, MilleniumDay = imgObj.MilleniumDay, LoginTime = imgObj.LoginTime }, imgObj.ImageByte, (DBObjects.LabelData.OleObjectTypes)(byte)imgObj.ImageType);
-                                    if (flag)
+                                    bool saved = LblsObj.SetLabelPictureBytesToSync(new LabelPictureIdentifiers { InstallationID = imgObj.InstallationId, LabelID = imgObj.LabelId, MilleniumDay = imgObj.MilleniumDay, LoginTime = imgObj.LoginTime }, imgObj.ImageByte, (DBObjects.LabelData.OleObjectTypes)(byte)imgObj.ImageType);
+                                    if (saved)
                                     {
                                         if (this.EventImageSyncCompleted != null)
                                         {
@@ -1391,20 +1391,20 @@ namespace GalroRia.GalvatraVm.Client.Sync
                             finally
                             {
                                 SetInProcess(1, false);
-                                bool result = this.StartImageSyncTimer();
+                                this.StartImageSyncTimer();
                             }
                         });
                     }
                     else
                     {
                         SetInProcess(1, false);
-                        bool result = this.StartImageSyncTimer();
+                        this.StartImageSyncTimer();
                     }
                 }
                 else
                 {
                     SetInProcess(1, false);
-                    bool result = this.StartImageSyncTimer();
+                    this.StartImageSyncTimer();
                 }
             }
             catch (Exception ex)
