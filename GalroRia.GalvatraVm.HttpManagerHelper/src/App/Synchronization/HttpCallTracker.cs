@@ -123,25 +123,24 @@ namespace App.Synchronization
                 try
                 {
                     // Open the file to write into it
-                    string l_logFilePath = filePath;
-                    StreamWriter newTask;
+                    StreamWriter logWriter;
                     // CreateText and AppendText both end up with a writer positioned at the end of
                     // the file. The existence check only chooses which call opens it.
-                    if (!System.IO.File.Exists(l_logFilePath))
+                    if (!System.IO.File.Exists(filePath))
                     {
-                        newTask = System.IO.File.CreateText(l_logFilePath);
+                        logWriter = System.IO.File.CreateText(filePath);
                     }
                     else
                     {
-                        newTask = System.IO.File.AppendText(l_logFilePath);
+                        logWriter = System.IO.File.AppendText(filePath);
                     }
                     // Write into the log file
-                    newTask.WriteLine(DateTime.Now.ToString() + " " + newMessage);
-                    newTask.WriteLine(exception);
-                    newTask.WriteLine(Environment.NewLine);
-                    newTask.Flush();
+                    logWriter.WriteLine(DateTime.Now.ToString() + " " + newMessage);
+                    logWriter.WriteLine(exception);
+                    logWriter.WriteLine(Environment.NewLine);
+                    logWriter.Flush();
                     // Close the writing file
-                    newTask.Close();
+                    logWriter.Close();
                     // The mutex is released on both the success path and the failure path, but a
                     // failed write is swallowed and the entry is lost.
                     l_lockManager.Release();
@@ -324,11 +323,11 @@ namespace App.Synchronization
                             // falls back to the status code when the message is empty.
                             if (jsonResult.code == 365425)
                             {
-                                errorMessage = (string)(ResourceLookup.C(530) + Convert.ToString(jsonResult.message).Replace(ResourceLookup.C(511), ""));
+                                errorMessage = ResourceLookup.C(530) + Convert.ToString(jsonResult.message).Replace(ResourceLookup.C(511), "");
                             }
                             else if (!string.IsNullOrEmpty(Convert.ToString(jsonResult.message)))
                             {
-                                errorMessage = (string)Convert.ToString(jsonResult.message);
+                                errorMessage = Convert.ToString(jsonResult.message);
                             }
                             else
                             {
