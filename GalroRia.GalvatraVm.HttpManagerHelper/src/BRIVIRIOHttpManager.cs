@@ -47,7 +47,7 @@ namespace GalroRia.GalvatraVm.HttpManagerHelper
         {
             httpClient = new HttpClient();
             IsnLogFileNameSet = false;
-            AppDataPath = default(System.String);
+            AppDataPath = null;
             RequestTimeOut = 0;
             stopWatch = new Stopwatch();
             bEnableTLS12Support = false;           
@@ -306,9 +306,7 @@ namespace GalroRia.GalvatraVm.HttpManagerHelper
                 HttpResponseMessage response = httpClient.GetAsync(ControllerUri).Result;
                 if (response.IsSuccessStatusCode)
                 {
-                    string rslt;
-                    var responseContent = response.Content.ReadAsStringAsync().Result;
-                    rslt = responseContent;
+                    string rslt = response.Content.ReadAsStringAsync().Result;
 
                     if (rslt != null)
                     {
@@ -326,7 +324,7 @@ namespace GalroRia.GalvatraVm.HttpManagerHelper
             }
             catch (AggregateException aggEx)
             {
-                string s = HttpCallTracker.ProcessAggregateException(AppDataPath + nLogFileName, null, HttpManagerMethods.GetRegistrationToken, aggEx, IsnLogFileNameSet, null);
+                HttpCallTracker.ProcessAggregateException(AppDataPath + nLogFileName, null, HttpManagerMethods.GetRegistrationToken, aggEx, IsnLogFileNameSet, null);
             }
             catch (Exception e1)
             {
@@ -511,9 +509,7 @@ namespace GalroRia.GalvatraVm.HttpManagerHelper
 
         public string GetOSFriendlyName()
         {
-            string OSName = string.Empty;
-            OSName = HttpCallTracker.GetHardwareSummary();
-            return OSName;
+            return HttpCallTracker.GetHardwareSummary();
         }
 
         public void ExecuteCommand(int Command)
