@@ -72,9 +72,9 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 System.Array.Resize(ref _dsSet, _supportedLabels);
             }
             string psc = GalvatraVmLibrary.RetreiveMacAddress(StationID, _dbProperties.InstallationIDString, _dbProperties.InstallationIDString + max_Labels.ToString());
-            using (SqlCeCommand command = new SqlCeCommand(CHECK, (SqlCeConnection)Transaction.Connection, Transaction))
-            using (SqlCeCommand updateCommand = new SqlCeCommand(UPDATE_SP_DEV, (SqlCeConnection)Transaction.Connection, Transaction))
-            using (SqlCeCommand insertCommand = new SqlCeCommand(INSERT_SP_DEV, (SqlCeConnection)Transaction.Connection, Transaction))
+            using (SqlCeCommand command = new SqlCeCommand(CHECK, Transaction.Connection, Transaction))
+            using (SqlCeCommand updateCommand = new SqlCeCommand(UPDATE_SP_DEV, Transaction.Connection, Transaction))
+            using (SqlCeCommand insertCommand = new SqlCeCommand(INSERT_SP_DEV, Transaction.Connection, Transaction))
             {
                 command.CommandType = System.Data.CommandType.Text;
                 updateCommand.CommandType = System.Data.CommandType.Text;
@@ -152,7 +152,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
             ds.UseDefaultFrontScanSettings = template.UseDefaultFrontScanSettings;
             ds.UseDefaultBackScanSettings = template.UseDefaultBackScanSettings;
             ds.SyncState = 0;
-            ds.SyncStateInBatch = (byte)0;
+            ds.SyncStateInBatch = 0;
             ds.WebCamMode = template.WebCamMode;
             ds.LabelEnabled = template.LabelEnabled;
 
@@ -392,13 +392,13 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
         private void SetDeviceSettingsValues(SqlCeCommand sqlCeCommand, DeviceSettings ds)
         {
             SqlCeParameter graphicOptPm = sqlCeCommand.Parameters.Add(GRA_OPT, System.Data.SqlDbType.NVarChar, 50);
-            graphicOptPm.Value = !String.IsNullOrEmpty(ds.GraphicOption) ? ds.GraphicOption : (object)DBNull.Value;
+            graphicOptPm.Value = !String.IsNullOrEmpty(ds.GraphicOption) ? ds.GraphicOption : DBNull.Value;
 
             SqlCeParameter printingOptPm = sqlCeCommand.Parameters.Add(PRI_OPT, System.Data.SqlDbType.NVarChar, 25);
-            printingOptPm.Value = !String.IsNullOrEmpty(ds.PrintingOption) ? ds.PrintingOption : (object)DBNull.Value;
+            printingOptPm.Value = !String.IsNullOrEmpty(ds.PrintingOption) ? ds.PrintingOption : DBNull.Value;
 
             SqlCeParameter printerPm = sqlCeCommand.Parameters.Add(PRI, System.Data.SqlDbType.NVarChar, 60);
-            printerPm.Value = !String.IsNullOrEmpty(ds.Printer) ? ds.Printer : (object)DBNull.Value;
+            printerPm.Value = !String.IsNullOrEmpty(ds.Printer) ? ds.Printer : DBNull.Value;
 
             SqlCeParameter prinPprRollPm = sqlCeCommand.Parameters.Add(PRI_ROL, System.Data.SqlDbType.TinyInt);
             prinPprRollPm.Value = ds.PrinterPaperRoll;
@@ -490,7 +490,7 @@ WHERE( [LabelTypeID] = @lid) AND [LocationID] = @st AND [InstallartionPSC] = @ip
             ds.UseDefaultFrontScanSettings = true;
             ds.UseDefaultBackScanSettings = true;
             ds.SyncState = 0;
-            ds.SyncStateInBatch = (byte)0;
+            ds.SyncStateInBatch = 0;
             ds.WebCamMode = 0;
             ds.LabelEnabled = true;
             return ds;
@@ -664,13 +664,13 @@ VALUES(@ipsc,
             sqlCeCommand.Parameters[LID].Value = ds.LabelTypeID;
 
             SqlCeParameter graphicOptPm = sqlCeCommand.Parameters[GRA_OPT];
-            graphicOptPm.Value = !String.IsNullOrEmpty(ds.GraphicOption) ? ds.GraphicOption : (object)DBNull.Value;
+            graphicOptPm.Value = !String.IsNullOrEmpty(ds.GraphicOption) ? ds.GraphicOption : DBNull.Value;
 
             SqlCeParameter printingOptPm = sqlCeCommand.Parameters[PRI_OPT];
-            printingOptPm.Value = !String.IsNullOrEmpty(ds.PrintingOption) ? ds.PrintingOption : (object)DBNull.Value;
+            printingOptPm.Value = !String.IsNullOrEmpty(ds.PrintingOption) ? ds.PrintingOption : DBNull.Value;
 
             SqlCeParameter printerPm = sqlCeCommand.Parameters[PRI];
-            printerPm.Value = !String.IsNullOrEmpty(ds.Printer) ? ds.Printer : (object)DBNull.Value;
+            printerPm.Value = !String.IsNullOrEmpty(ds.Printer) ? ds.Printer : DBNull.Value;
 
             SqlCeParameter prinPprRollPm = sqlCeCommand.Parameters[PRI_ROL];
             prinPprRollPm.Value = ds.PrinterPaperRoll;

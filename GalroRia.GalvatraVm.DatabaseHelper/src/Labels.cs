@@ -1198,7 +1198,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 using (SqlCeCommand cmd = new SqlCeCommand(UpdateSettingValQry, Cn))
                 {
                     cmd.CommandType = CommandType.Text;
-                    cmd.Parameters.Add("value", SqlDbType.NVarChar, 255).Value = (!string.IsNullOrEmpty(NewValue)) ? NewValue : (object)DBNull.Value;
+                    cmd.Parameters.Add("value", SqlDbType.NVarChar, 255).Value = (!string.IsNullOrEmpty(NewValue)) ? NewValue : DBNull.Value;
                     cmd.Parameters.Add("SyncState", SqlDbType.NVarChar, 50).Value = SettingDescription.ToString();
                     try
                     {
@@ -1271,7 +1271,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                         if (SearchBy == "LabelID")
                             cmd.Parameters.Add("SearchValue", SqlDbType.Int).Value = Convert.ToInt32(ValueToSearch);
                         else
-                            cmd.Parameters.Add("SearchValue", SqlDbType.NVarChar).Value = (ValueToSearch != null) ? ValueToSearch : (object)DBNull.Value;
+                            cmd.Parameters.Add("SearchValue", SqlDbType.NVarChar).Value = (ValueToSearch != null) ? ValueToSearch : DBNull.Value;
                         cmd.Parameters.Add("CurrDate1", SqlDbType.DateTime).Value = LogoutTime.Date;
                         cmd.Parameters.Add("CurrDate2", SqlDbType.DateTime).Value = LogoutTime.Date.AddSeconds(ElevenFiftyNineSecsSubtractor);
                         // Only the first row is read. With the descending order this is the
@@ -1424,29 +1424,29 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 cmdLabel.Parameters["LabelID"].Value = labelData.LabelID;
                 cmdLabel.Parameters["MilleniumDay"].Value = labelData.MilleniumDay;
                 cmdLabel.Parameters["LabelTypeID"].Value = labelData.LabelTypeID;
-                cmdLabel.Parameters["BadgeName"].Value = (!string.IsNullOrEmpty(labelData.BadgeName)) ? (object)labelData.BadgeName : DBNull.Value;
-                cmdLabel.Parameters["FirstName"].Value = (!string.IsNullOrEmpty(labelData.FirstName)) ? labelData.FirstName : (object)DBNull.Value;
-                cmdLabel.Parameters["MiddleName"].Value = (!string.IsNullOrEmpty(labelData.MiddleName)) ? labelData.MiddleName : (object)DBNull.Value;
-                cmdLabel.Parameters["LastName"].Value = (!string.IsNullOrEmpty(labelData.LastName)) ? labelData.LastName : (object)DBNull.Value;
+                cmdLabel.Parameters["BadgeName"].Value = (!string.IsNullOrEmpty(labelData.BadgeName)) ? labelData.BadgeName : DBNull.Value;
+                cmdLabel.Parameters["FirstName"].Value = (!string.IsNullOrEmpty(labelData.FirstName)) ? labelData.FirstName : DBNull.Value;
+                cmdLabel.Parameters["MiddleName"].Value = (!string.IsNullOrEmpty(labelData.MiddleName)) ? labelData.MiddleName : DBNull.Value;
+                cmdLabel.Parameters["LastName"].Value = (!string.IsNullOrEmpty(labelData.LastName)) ? labelData.LastName : DBNull.Value;
                 cmdLabel.Parameters["PreloadedNameID"].Value = labelData.PreloadedNameID;
                 cmdLabel.Parameters["LoginTime"].Value = labelData.LoginTime;
                 cmdLabel.Parameters["LoginLocationID"].Value = labelData.LoginLocationID;
                 // DateTime.MinValue marks "not checked out" and is stored as NULL.
                 // ReturnLabelObject maps NULL back to MinValue.
-                cmdLabel.Parameters["LogoutTime"].Value = labelData.LogoutTime > DateTime.MinValue ? (object)labelData.LogoutTime : DBNull.Value;
-                cmdLabel.Parameters["LogoutLocationID"].Value = (!string.IsNullOrEmpty(labelData.LogoutLocationID)) ? labelData.LogoutLocationID : (object)DBNull.Value;
-                cmdLabel.Parameters["Field1"].Value = (!string.IsNullOrEmpty(labelData.Field1)) ? labelData.Field1 : (object)DBNull.Value;
-                cmdLabel.Parameters["Field2"].Value = (!string.IsNullOrEmpty(labelData.Field2)) ? labelData.Field2 : (object)DBNull.Value;
-                cmdLabel.Parameters["Field3"].Value = (!string.IsNullOrEmpty(labelData.Field3)) ? labelData.Field3 : (object)DBNull.Value;
-                cmdLabel.Parameters["Field4"].Value = (!string.IsNullOrEmpty(labelData.Field4)) ? labelData.Field4 : (object)DBNull.Value;
-                cmdLabel.Parameters["Field5"].Value = (!string.IsNullOrEmpty(labelData.Field5)) ? labelData.Field5 : (object)DBNull.Value;
-                cmdLabel.Parameters["Field6"].Value = (!string.IsNullOrEmpty(labelData.Field6)) ? labelData.Field6 : (object)DBNull.Value;
-                cmdLabel.Parameters["Field7"].Value = (!string.IsNullOrEmpty(labelData.Field7)) ? labelData.Field7 : (object)DBNull.Value;
-                cmdLabel.Parameters["Field8"].Value = (!string.IsNullOrEmpty(labelData.Field8)) ? labelData.Field8 : (object)DBNull.Value;
-                cmdLabel.Parameters["Field9"].Value = (!string.IsNullOrEmpty(labelData.Field9)) ? labelData.Field9 : (object)DBNull.Value;
-                cmdLabel.Parameters["Field10"].Value = (!string.IsNullOrEmpty(labelData.Field10)) ? labelData.Field10 : (object)DBNull.Value;
+                cmdLabel.Parameters["LogoutTime"].Value = labelData.LogoutTime > DateTime.MinValue ? labelData.LogoutTime : DBNull.Value;
+                cmdLabel.Parameters["LogoutLocationID"].Value = (!string.IsNullOrEmpty(labelData.LogoutLocationID)) ? labelData.LogoutLocationID : DBNull.Value;
+                cmdLabel.Parameters["Field1"].Value = (!string.IsNullOrEmpty(labelData.Field1)) ? labelData.Field1 : DBNull.Value;
+                cmdLabel.Parameters["Field2"].Value = (!string.IsNullOrEmpty(labelData.Field2)) ? labelData.Field2 : DBNull.Value;
+                cmdLabel.Parameters["Field3"].Value = (!string.IsNullOrEmpty(labelData.Field3)) ? labelData.Field3 : DBNull.Value;
+                cmdLabel.Parameters["Field4"].Value = (!string.IsNullOrEmpty(labelData.Field4)) ? labelData.Field4 : DBNull.Value;
+                cmdLabel.Parameters["Field5"].Value = (!string.IsNullOrEmpty(labelData.Field5)) ? labelData.Field5 : DBNull.Value;
+                cmdLabel.Parameters["Field6"].Value = (!string.IsNullOrEmpty(labelData.Field6)) ? labelData.Field6 : DBNull.Value;
+                cmdLabel.Parameters["Field7"].Value = (!string.IsNullOrEmpty(labelData.Field7)) ? labelData.Field7 : DBNull.Value;
+                cmdLabel.Parameters["Field8"].Value = (!string.IsNullOrEmpty(labelData.Field8)) ? labelData.Field8 : DBNull.Value;
+                cmdLabel.Parameters["Field9"].Value = (!string.IsNullOrEmpty(labelData.Field9)) ? labelData.Field9 : DBNull.Value;
+                cmdLabel.Parameters["Field10"].Value = (!string.IsNullOrEmpty(labelData.Field10)) ? labelData.Field10 : DBNull.Value;
                 cmdLabel.Parameters["Archived"].Value = labelData.Archived;
-                cmdLabel.Parameters["NoGoListOverridedInitials"].Value = (!string.IsNullOrEmpty(labelData.NoGoListOverridedInitials)) ? labelData.NoGoListOverridedInitials : (object)DBNull.Value;
+                cmdLabel.Parameters["NoGoListOverridedInitials"].Value = (!string.IsNullOrEmpty(labelData.NoGoListOverridedInitials)) ? labelData.NoGoListOverridedInitials : DBNull.Value;
                 cmdLabel.Parameters["OleObjSyncState"].Value = labelData.OleObjSyncState;
                 cmdLabel.Parameters["InstallationID"].Value = labelData.InstallationID;
                 cmdLabel.Parameters["PreloadedCategoryID"].Value = labelData.PreloadedCategoryID;
@@ -1457,9 +1457,9 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     cmdLabel.Parameters["SyncState"].Value = labelData.SyncState;
                     if (importedLabelPictures != null)
                     {
-                        cmdLabel.Parameters["VisitorPhoto"].Value = importedLabelPictures.VisitorPhoto == null ? (object)DBNull.Value : importedLabelPictures.VisitorPhoto;
-                        cmdLabel.Parameters["Signature"].Value = importedLabelPictures.Signature == null ? (object)DBNull.Value : importedLabelPictures.Signature;
-                        cmdLabel.Parameters["PhotoID"].Value = importedLabelPictures.PhotoID == null ? (object)DBNull.Value : importedLabelPictures.PhotoID;
+                        cmdLabel.Parameters["VisitorPhoto"].Value = importedLabelPictures.VisitorPhoto == null ? DBNull.Value : importedLabelPictures.VisitorPhoto;
+                        cmdLabel.Parameters["Signature"].Value = importedLabelPictures.Signature == null ? DBNull.Value : importedLabelPictures.Signature;
+                        cmdLabel.Parameters["PhotoID"].Value = importedLabelPictures.PhotoID == null ? DBNull.Value : importedLabelPictures.PhotoID;
                     }
                     else
                     {
@@ -1557,30 +1557,30 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 cmd.Parameters.Add("LabelID", SqlDbType.Int).Value = LabelRecord.LabelID;
                 cmd.Parameters.Add("MilleniumDay", SqlDbType.Int).Value = LabelRecord.MilleniumDay;
                 cmd.Parameters.Add("LabelTypeID", SqlDbType.TinyInt).Value = LabelRecord.LabelTypeID;
-                cmd.Parameters.Add("BadgeName", SqlDbType.NVarChar, 50).Value = (!string.IsNullOrEmpty(LabelRecord.BadgeName)) ? (object)LabelRecord.BadgeName : DBNull.Value;
-                cmd.Parameters.Add("FirstName", SqlDbType.NVarChar, 25).Value = (!string.IsNullOrEmpty(LabelRecord.FirstName)) ? LabelRecord.FirstName : (object)DBNull.Value;
-                cmd.Parameters.Add("MiddleName", SqlDbType.NVarChar, 25).Value = (!string.IsNullOrEmpty(LabelRecord.MiddleName)) ? LabelRecord.MiddleName : (object)DBNull.Value;
-                cmd.Parameters.Add("LastName", SqlDbType.NVarChar, 25).Value = (!string.IsNullOrEmpty(LabelRecord.LastName)) ? LabelRecord.LastName : (object)DBNull.Value;
+                cmd.Parameters.Add("BadgeName", SqlDbType.NVarChar, 50).Value = (!string.IsNullOrEmpty(LabelRecord.BadgeName)) ? LabelRecord.BadgeName : DBNull.Value;
+                cmd.Parameters.Add("FirstName", SqlDbType.NVarChar, 25).Value = (!string.IsNullOrEmpty(LabelRecord.FirstName)) ? LabelRecord.FirstName : DBNull.Value;
+                cmd.Parameters.Add("MiddleName", SqlDbType.NVarChar, 25).Value = (!string.IsNullOrEmpty(LabelRecord.MiddleName)) ? LabelRecord.MiddleName : DBNull.Value;
+                cmd.Parameters.Add("LastName", SqlDbType.NVarChar, 25).Value = (!string.IsNullOrEmpty(LabelRecord.LastName)) ? LabelRecord.LastName : DBNull.Value;
                 cmd.Parameters.Add("PreloadedNameID", SqlDbType.Int).Value = LabelRecord.PreloadedNameID;
                 cmd.Parameters.Add("LoginTime", SqlDbType.DateTime).Value = LabelRecord.LoginTime;
                 // Convert.ToChar on a string requires exactly one character; any other length
                 // throws, and the exception is logged here. The command then runs with whatever
                 // parameters were added before the failure.
                 cmd.Parameters.Add("LoginLocationID", SqlDbType.NVarChar, 1).Value = Convert.ToChar(LabelRecord.LoginLocationID).ToString();
-                cmd.Parameters.Add("LogoutTime", SqlDbType.DateTime).Value = LabelRecord.LogoutTime > DateTime.MinValue ? (object)LabelRecord.LogoutTime : DBNull.Value;
-                cmd.Parameters.Add("LogoutLocationID", SqlDbType.NVarChar, 1).Value = (!string.IsNullOrEmpty(LabelRecord.LogoutLocationID)) ? LabelRecord.LogoutLocationID : (object)DBNull.Value;
-                cmd.Parameters.Add("Field1", SqlDbType.NVarChar, 50).Value = (!string.IsNullOrEmpty(LabelRecord.Field1)) ? LabelRecord.Field1 : (object)DBNull.Value;
-                cmd.Parameters.Add("Field2", SqlDbType.NVarChar, 50).Value = (!string.IsNullOrEmpty(LabelRecord.Field2)) ? LabelRecord.Field2 : (object)DBNull.Value;
-                cmd.Parameters.Add("Field3", SqlDbType.NVarChar, 50).Value = (!string.IsNullOrEmpty(LabelRecord.Field3)) ? LabelRecord.Field3 : (object)DBNull.Value;
-                cmd.Parameters.Add("Field4", SqlDbType.NVarChar, 50).Value = (!string.IsNullOrEmpty(LabelRecord.Field4)) ? LabelRecord.Field4 : (object)DBNull.Value;
-                cmd.Parameters.Add("Field5", SqlDbType.NVarChar, 50).Value = (!string.IsNullOrEmpty(LabelRecord.Field5)) ? LabelRecord.Field5 : (object)DBNull.Value;
-                cmd.Parameters.Add("Field6", SqlDbType.NVarChar, 50).Value = (!string.IsNullOrEmpty(LabelRecord.Field6)) ? LabelRecord.Field6 : (object)DBNull.Value;
-                cmd.Parameters.Add("Field7", SqlDbType.NVarChar, 50).Value = (!string.IsNullOrEmpty(LabelRecord.Field7)) ? LabelRecord.Field7 : (object)DBNull.Value;
-                cmd.Parameters.Add("Field8", SqlDbType.NVarChar, 50).Value = (!string.IsNullOrEmpty(LabelRecord.Field8)) ? LabelRecord.Field8 : (object)DBNull.Value;
-                cmd.Parameters.Add("Field9", SqlDbType.NVarChar, 50).Value = (!string.IsNullOrEmpty(LabelRecord.Field9)) ? LabelRecord.Field9 : (object)DBNull.Value;
-                cmd.Parameters.Add("Field10", SqlDbType.NVarChar, 50).Value = (!string.IsNullOrEmpty(LabelRecord.Field10)) ? LabelRecord.Field10 : (object)DBNull.Value;
+                cmd.Parameters.Add("LogoutTime", SqlDbType.DateTime).Value = LabelRecord.LogoutTime > DateTime.MinValue ? LabelRecord.LogoutTime : DBNull.Value;
+                cmd.Parameters.Add("LogoutLocationID", SqlDbType.NVarChar, 1).Value = (!string.IsNullOrEmpty(LabelRecord.LogoutLocationID)) ? LabelRecord.LogoutLocationID : DBNull.Value;
+                cmd.Parameters.Add("Field1", SqlDbType.NVarChar, 50).Value = (!string.IsNullOrEmpty(LabelRecord.Field1)) ? LabelRecord.Field1 : DBNull.Value;
+                cmd.Parameters.Add("Field2", SqlDbType.NVarChar, 50).Value = (!string.IsNullOrEmpty(LabelRecord.Field2)) ? LabelRecord.Field2 : DBNull.Value;
+                cmd.Parameters.Add("Field3", SqlDbType.NVarChar, 50).Value = (!string.IsNullOrEmpty(LabelRecord.Field3)) ? LabelRecord.Field3 : DBNull.Value;
+                cmd.Parameters.Add("Field4", SqlDbType.NVarChar, 50).Value = (!string.IsNullOrEmpty(LabelRecord.Field4)) ? LabelRecord.Field4 : DBNull.Value;
+                cmd.Parameters.Add("Field5", SqlDbType.NVarChar, 50).Value = (!string.IsNullOrEmpty(LabelRecord.Field5)) ? LabelRecord.Field5 : DBNull.Value;
+                cmd.Parameters.Add("Field6", SqlDbType.NVarChar, 50).Value = (!string.IsNullOrEmpty(LabelRecord.Field6)) ? LabelRecord.Field6 : DBNull.Value;
+                cmd.Parameters.Add("Field7", SqlDbType.NVarChar, 50).Value = (!string.IsNullOrEmpty(LabelRecord.Field7)) ? LabelRecord.Field7 : DBNull.Value;
+                cmd.Parameters.Add("Field8", SqlDbType.NVarChar, 50).Value = (!string.IsNullOrEmpty(LabelRecord.Field8)) ? LabelRecord.Field8 : DBNull.Value;
+                cmd.Parameters.Add("Field9", SqlDbType.NVarChar, 50).Value = (!string.IsNullOrEmpty(LabelRecord.Field9)) ? LabelRecord.Field9 : DBNull.Value;
+                cmd.Parameters.Add("Field10", SqlDbType.NVarChar, 50).Value = (!string.IsNullOrEmpty(LabelRecord.Field10)) ? LabelRecord.Field10 : DBNull.Value;
                 cmd.Parameters.Add("Archived", SqlDbType.Bit).Value = LabelRecord.Archived;
-                cmd.Parameters.Add("NoGoListOverridedInitials", SqlDbType.NVarChar, 5).Value = (!string.IsNullOrEmpty(LabelRecord.NoGoListOverridedInitials)) ? LabelRecord.NoGoListOverridedInitials : (object)DBNull.Value;
+                cmd.Parameters.Add("NoGoListOverridedInitials", SqlDbType.NVarChar, 5).Value = (!string.IsNullOrEmpty(LabelRecord.NoGoListOverridedInitials)) ? LabelRecord.NoGoListOverridedInitials : DBNull.Value;
                 if (LabelRecord.AvailablePictures)
                 {
                     byte OleObjStateForSync;
@@ -1589,9 +1589,9 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     // order, to read PhotoID.
                     LabelPictures objLabPics = SetLabelPictures(mDbProperties.DBPath, EncryptKey, LabelRecord.FirstName + LabelRecord.LastName + LabelRecord.LabelID.ToString() + LabelRecord.MilleniumDay.ToString(), out OleObjStateForSync) ?? new LabelPictures();
                     LabelRecord.OleObjSyncState = OleObjStateForSync;
-                    cmd.Parameters.Add("VisitorPhoto", SqlDbType.Image).Value = (objLabPics.VisitorPhoto != null) ? objLabPics.VisitorPhoto : (object)DBNull.Value;
+                    cmd.Parameters.Add("VisitorPhoto", SqlDbType.Image).Value = (objLabPics.VisitorPhoto != null) ? objLabPics.VisitorPhoto : DBNull.Value;
                     cmd.Parameters.Add("Signature", SqlDbType.Image).Value = DBNull.Value;
-                    cmd.Parameters.Add("PhotoID", SqlDbType.Image).Value = (objLabPics.PhotoID != null) ? objLabPics.PhotoID : (object)DBNull.Value;
+                    cmd.Parameters.Add("PhotoID", SqlDbType.Image).Value = (objLabPics.PhotoID != null) ? objLabPics.PhotoID : DBNull.Value;
                     cmd.Parameters.Add("OleObjSyncState", SqlDbType.TinyInt).Value = OleObjStateForSync;
                 }
                 else
@@ -1621,7 +1621,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
         private void AddCheckoutUpdateParameters(SqlCeCommand cmd, int LabelID, DateTime LogoutTime, string LogoutLocationID, LabelData.LabelRecordState LabelState)
         {
             cmd.Parameters.Add("LogoutTime", SqlDbType.DateTime).Value = LogoutTime;
-            cmd.Parameters.Add("LogoutLocationID", SqlDbType.NVarChar, 1).Value = (!string.IsNullOrEmpty(LogoutLocationID)) ? LogoutLocationID : (object)DBNull.Value;
+            cmd.Parameters.Add("LogoutLocationID", SqlDbType.NVarChar, 1).Value = (!string.IsNullOrEmpty(LogoutLocationID)) ? LogoutLocationID : DBNull.Value;
             // WinCE marks the row for check-out upload; other platforms mark it ReadyForUpload.
             cmd.Parameters.Add("SyncState", SqlDbType.TinyInt).Value = mDbProperties.PlatForm == DBProperties.DeviceOS.WinCE ? (byte)LabelData.LabelStateForSync.ReadyForCheckOutUpload : (byte)LabelData.LabelStateForSync.ReadyForUpload;
             cmd.Parameters.Add("LabelID", SqlDbType.Int).Value = LabelID;
@@ -1642,8 +1642,8 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
         private void AddCheckoutUpdateParameters(SqlCeCommand cmd, int LabelID, int MilleniumDay, DateTime LogoutTime, string LogoutLocationID, LabelData.LabelRecordState LabelState)
         {
             // DateTime.MinValue clears the stored logout time.
-            cmd.Parameters.Add("LogoutTime", SqlDbType.DateTime).Value = (LogoutTime != DateTime.MinValue) ? (object)LogoutTime : DBNull.Value;
-            cmd.Parameters.Add("LogoutLocationID", SqlDbType.NVarChar, 1).Value = (!string.IsNullOrEmpty(LogoutLocationID)) ? LogoutLocationID : (object)DBNull.Value;
+            cmd.Parameters.Add("LogoutTime", SqlDbType.DateTime).Value = (LogoutTime != DateTime.MinValue) ? LogoutTime : DBNull.Value;
+            cmd.Parameters.Add("LogoutLocationID", SqlDbType.NVarChar, 1).Value = (!string.IsNullOrEmpty(LogoutLocationID)) ? LogoutLocationID : DBNull.Value;
             cmd.Parameters.Add("SyncState", SqlDbType.TinyInt).Value = (byte)LabelData.LabelStateForSync.ReadyForCheckOutUpload;
             cmd.Parameters.Add("LabelID", SqlDbType.Int).Value = LabelID;
             cmd.Parameters.Add("MilleniumDay", SqlDbType.Int).Value = MilleniumDay;

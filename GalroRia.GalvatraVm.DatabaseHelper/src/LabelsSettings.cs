@@ -576,11 +576,11 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
             }
 
             string LicenseID = GalvatraVmLibrary.RetreiveMacAddress(MacAddr, _DBProperties.InstallationIDString, _DBProperties.InstallationIDString + SupLabels.ToString());
-            using (SqlCeCommand CmdOwnerCheck = new SqlCeCommand("SELECT LicenseID FROM LabelsSettings WHERE LabelTypeID = @LabelTypeID", (SqlCeConnection)transaction.Connection, transaction))
+            using (SqlCeCommand CmdOwnerCheck = new SqlCeCommand("SELECT LicenseID FROM LabelsSettings WHERE LabelTypeID = @LabelTypeID", transaction.Connection, transaction))
             {
-                using (SqlCeCommand cmdInsertIntoTable = new SqlCeCommand(BuildInsertLabelsSqlCommand(), (SqlCeConnection)transaction.Connection, transaction))
+                using (SqlCeCommand cmdInsertIntoTable = new SqlCeCommand(BuildInsertLabelsSqlCommand(), transaction.Connection, transaction))
                 {
-                    using (SqlCeCommand cmdUpdateLicenseCmd = new SqlCeCommand(@"UPDATE LabelsSettings SET LicenseID = @LicenseID WHERE LabelTypeID = @LabelTypeID", (SqlCeConnection)transaction.Connection, transaction))
+                    using (SqlCeCommand cmdUpdateLicenseCmd = new SqlCeCommand(@"UPDATE LabelsSettings SET LicenseID = @LicenseID WHERE LabelTypeID = @LabelTypeID", transaction.Connection, transaction))
                     {
                         CmdOwnerCheck.CommandType = CommandType.Text;
                         cmdInsertIntoTable.CommandType = CommandType.Text;
@@ -677,11 +677,11 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
             // The same license derivation as LoadSettings is used, so both paths stamp identical
             // LicenseIDs.
             string LicenseID = GalvatraVmLibrary.RetreiveMacAddress(MacAddr, _DBProperties.InstallationIDString, _DBProperties.InstallationIDString + SupLabels.ToString());
-            using (SqlCeCommand CmdOwnerCheck = new SqlCeCommand("SELECT LicenseID FROM LabelsSettings WHERE LabelTypeID = @LabelTypeID", (SqlCeConnection)transaction.Connection, transaction))
+            using (SqlCeCommand CmdOwnerCheck = new SqlCeCommand("SELECT LicenseID FROM LabelsSettings WHERE LabelTypeID = @LabelTypeID", transaction.Connection, transaction))
             {
-                using (SqlCeCommand cmTrysToUpdate = new SqlCeCommand(BuildInsertLabelsSqlCommand(), (SqlCeConnection)transaction.Connection, transaction))
+                using (SqlCeCommand cmTrysToUpdate = new SqlCeCommand(BuildInsertLabelsSqlCommand(), transaction.Connection, transaction))
                 {
-                    using (SqlCeCommand cmdUpdateLicense = new SqlCeCommand(@"UPDATE LabelsSettings SET LicenseID = @LicenseID WHERE LabelTypeID = @LabelTypeID", (SqlCeConnection)transaction.Connection, transaction))
+                    using (SqlCeCommand cmdUpdateLicense = new SqlCeCommand(@"UPDATE LabelsSettings SET LicenseID = @LicenseID WHERE LabelTypeID = @LabelTypeID", transaction.Connection, transaction))
                     {
                         CmdOwnerCheck.CommandType = CommandType.Text;
                         cmTrysToUpdate.CommandType = CommandType.Text;
@@ -758,8 +758,8 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 // false with the arrays untouched.
                 if (_SupportedLabels > 0 && _SupportedLabels <= 12)
                 {
-                    _LabelsSettings = new LabelSettings[(int) _SupportedLabels];
-                    _LabelsSettingsLoadedStatus = new bool[(int) _SupportedLabels];
+                    _LabelsSettings = new LabelSettings[_SupportedLabels];
+                    _LabelsSettingsLoadedStatus = new bool[_SupportedLabels];
 
                     for (byte i = 0; i < _SupportedLabels; i++)
                     {
@@ -935,10 +935,10 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 cmd.Parameters.Add("@LabelEnabled", SqlDbType.Bit).Value = LabelSetting.LabelEnabled;
                 // Empty strings are stored as DBNull. The reader maps DBNull back to empty, so ""
                 // and null round-trip as "".
-                cmd.Parameters.Add("@LabelTitle", SqlDbType.NVarChar, 50).Value = string.IsNullOrEmpty(LabelSetting.LabelTitle) ? DBNull.Value : (object)LabelSetting.LabelTitle;
-                cmd.Parameters.Add("@Description", SqlDbType.NVarChar, 120).Value = string.IsNullOrEmpty(LabelSetting.Description) ? DBNull.Value : (object)LabelSetting.Description;
+                cmd.Parameters.Add("@LabelTitle", SqlDbType.NVarChar, 50).Value = string.IsNullOrEmpty(LabelSetting.LabelTitle) ? DBNull.Value : LabelSetting.LabelTitle;
+                cmd.Parameters.Add("@Description", SqlDbType.NVarChar, 120).Value = string.IsNullOrEmpty(LabelSetting.Description) ? DBNull.Value : LabelSetting.Description;
                 cmd.Parameters.Add("@AllowNoName", SqlDbType.Bit).Value = LabelSetting.AllowNoName;
-                cmd.Parameters.Add("@MessageBoard", SqlDbType.NVarChar, 200).Value = string.IsNullOrEmpty(LabelSetting.MessageBoard) ? DBNull.Value : (object)LabelSetting.MessageBoard;
+                cmd.Parameters.Add("@MessageBoard", SqlDbType.NVarChar, 200).Value = string.IsNullOrEmpty(LabelSetting.MessageBoard) ? DBNull.Value : LabelSetting.MessageBoard;
                 cmd.Parameters.Add("@IncludeCheckinAndCheckout", SqlDbType.TinyInt).Value = LabelSetting.IncludeCheckinAndCheckout;
 
                 // The array index runs from 0 while parameter names run from 1. i = 0 maps to
@@ -953,12 +953,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     cmd.Parameters.Add(string.Format("@IncludeInfo{0}Printed", IncludeInfoInfoIDRefVal), SqlDbType.Bit).Value = LabelSetting.AdditionalInfo[i].InfoPrinted;
                     cmd.Parameters.Add(string.Format("@IncludeInfo{0}Required", IncludeInfoInfoIDRefVal), SqlDbType.Bit).Value = LabelSetting.AdditionalInfo[i].InfoRequired;
                     cmd.Parameters.Add(string.Format("@IncludeInfo{0}Title", IncludeInfoInfoIDRefVal), SqlDbType.NVarChar, 50).Value = string.IsNullOrEmpty(LabelSetting.AdditionalInfo[i].InfoTitle) ? 
-                        DBNull.Value : (object)LabelSetting.AdditionalInfo[i].InfoTitle;
+                        DBNull.Value : LabelSetting.AdditionalInfo[i].InfoTitle;
                 }
 
                 cmd.Parameters.Add("@AutoLogoutType", SqlDbType.TinyInt).Value = LabelSetting.AutoLogoutType;
-                cmd.Parameters.Add("@AutoLogoutTime", SqlDbType.NVarChar, 10).Value = string.IsNullOrEmpty(LabelSetting.AutoLogoutTime) ? DBNull.Value : (object)LabelSetting.AutoLogoutTime;
-                cmd.Parameters.Add("@NameLabelPrefix", SqlDbType.NVarChar, 40).Value = string.IsNullOrEmpty(LabelSetting.NameLabelPrefix) ? DBNull.Value : (object)LabelSetting.NameLabelPrefix;
+                cmd.Parameters.Add("@AutoLogoutTime", SqlDbType.NVarChar, 10).Value = string.IsNullOrEmpty(LabelSetting.AutoLogoutTime) ? DBNull.Value : LabelSetting.AutoLogoutTime;
+                cmd.Parameters.Add("@NameLabelPrefix", SqlDbType.NVarChar, 40).Value = string.IsNullOrEmpty(LabelSetting.NameLabelPrefix) ? DBNull.Value : LabelSetting.NameLabelPrefix;
                 cmd.Parameters.Add("@PreloadCategoryID", SqlDbType.SmallInt).Value = LabelSetting.PreloadCategoryID;
                 cmd.Parameters.Add("@PreloadListFreeform", SqlDbType.Bit).Value = LabelSetting.PreloadListFreeform;
                 // Outside central mode the stored sync state is always 0, whatever the in-memory
@@ -1017,10 +1017,10 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
             try
             {
                 cmd.Parameters["@LabelEnabled"].Value = LabelSetting.LabelEnabled;
-                cmd.Parameters["@LabelTitle"].Value = string.IsNullOrEmpty(LabelSetting.LabelTitle) ? DBNull.Value : (object)LabelSetting.LabelTitle;
-                cmd.Parameters["@Description"].Value = string.IsNullOrEmpty(LabelSetting.Description) ? DBNull.Value : (object)LabelSetting.Description;
+                cmd.Parameters["@LabelTitle"].Value = string.IsNullOrEmpty(LabelSetting.LabelTitle) ? DBNull.Value : LabelSetting.LabelTitle;
+                cmd.Parameters["@Description"].Value = string.IsNullOrEmpty(LabelSetting.Description) ? DBNull.Value : LabelSetting.Description;
                 cmd.Parameters["@AllowNoName"].Value = LabelSetting.AllowNoName;
-                cmd.Parameters["@MessageBoard"].Value = string.IsNullOrEmpty(LabelSetting.MessageBoard) ? DBNull.Value : (object)LabelSetting.MessageBoard;
+                cmd.Parameters["@MessageBoard"].Value = string.IsNullOrEmpty(LabelSetting.MessageBoard) ? DBNull.Value : LabelSetting.MessageBoard;
                 cmd.Parameters["@IncludeCheckinAndCheckout"].Value = LabelSetting.IncludeCheckinAndCheckout;
 
                 // Same 0-to-1 offset as the Add variant. A missing parameter name throws and is
@@ -1034,12 +1034,12 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                     cmd.Parameters[string.Format("@IncludeInfo{0}Freeform", IncludeInfoInfoIDRefVal)].Value = LabelSetting.AdditionalInfo[i].InfoFreeform;
                     cmd.Parameters[string.Format("@IncludeInfo{0}Printed", IncludeInfoInfoIDRefVal)].Value = LabelSetting.AdditionalInfo[i].InfoPrinted;
                     cmd.Parameters[string.Format("@IncludeInfo{0}Required", IncludeInfoInfoIDRefVal)].Value = LabelSetting.AdditionalInfo[i].InfoRequired;
-                    cmd.Parameters[string.Format("@IncludeInfo{0}Title", IncludeInfoInfoIDRefVal)].Value = string.IsNullOrEmpty(LabelSetting.AdditionalInfo[i].InfoTitle) ? DBNull.Value : (object)LabelSetting.AdditionalInfo[i].InfoTitle;
+                    cmd.Parameters[string.Format("@IncludeInfo{0}Title", IncludeInfoInfoIDRefVal)].Value = string.IsNullOrEmpty(LabelSetting.AdditionalInfo[i].InfoTitle) ? DBNull.Value : LabelSetting.AdditionalInfo[i].InfoTitle;
                 }
 
                 cmd.Parameters["@AutoLogoutType"].Value = LabelSetting.AutoLogoutType;
-                cmd.Parameters["@AutoLogoutTime"].Value = string.IsNullOrEmpty(LabelSetting.AutoLogoutTime) ? DBNull.Value : (object)LabelSetting.AutoLogoutTime;
-                cmd.Parameters["@NameLabelPrefix"].Value = string.IsNullOrEmpty(LabelSetting.NameLabelPrefix) ? DBNull.Value : (object)LabelSetting.NameLabelPrefix;
+                cmd.Parameters["@AutoLogoutTime"].Value = string.IsNullOrEmpty(LabelSetting.AutoLogoutTime) ? DBNull.Value : LabelSetting.AutoLogoutTime;
+                cmd.Parameters["@NameLabelPrefix"].Value = string.IsNullOrEmpty(LabelSetting.NameLabelPrefix) ? DBNull.Value : LabelSetting.NameLabelPrefix;
                 cmd.Parameters["@PreloadCategoryID"].Value = LabelSetting.PreloadCategoryID;
                 cmd.Parameters["@PreloadListFreeform"].Value = LabelSetting.PreloadListFreeform;
                 // Unlike the Add variant, this always stores the in-memory sync state, even
@@ -1340,7 +1340,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
         {
             bool Retval = false;
             int TotalRowsChanged = 0;
-            SqlCeConnection connection = (SqlCeConnection)transaction.Connection;
+            SqlCeConnection connection = transaction.Connection;
             Action InsertMissingAnswer = null;
             Action InsertNewAnswer = null;
             bool Scheduled;

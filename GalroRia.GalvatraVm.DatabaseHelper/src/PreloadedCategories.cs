@@ -709,7 +709,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
 			{
 				// Only Enabled state allows the update. Otherwise false is returned without
 				// validating the name.
-				return updatePreloadedCategory(CategoryObj as PreloadedCategory, ref updatedItemIndexInList);
+				return updatePreloadedCategory(CategoryObj, ref updatedItemIndexInList);
 			}
 
 			return false;

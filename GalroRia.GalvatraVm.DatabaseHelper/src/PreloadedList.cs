@@ -2619,16 +2619,16 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 # region for records regardless of category
                 sqlCeCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_ID].Value = preloadedRecord.ID;
                 sqlCeCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_FirstName].Value = preloadedRecord.FirstName;
-                sqlCeCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_MiddleName].Value = (!String.IsNullOrEmpty(preloadedRecord.MiddleName)) ? preloadedRecord.MiddleName : (object)DBNull.Value;
-                sqlCeCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_LastName].Value = (!String.IsNullOrEmpty(preloadedRecord.LastName)) ? preloadedRecord.LastName : (object)DBNull.Value;
-                sqlCeCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_Field1].Value = (!String.IsNullOrEmpty(preloadedRecord.Field1)) ? preloadedRecord.Field1 : (object)DBNull.Value;
-                sqlCeCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_Field2].Value = (!String.IsNullOrEmpty(preloadedRecord.Field2)) ? preloadedRecord.Field2 : (object)DBNull.Value;
-                sqlCeCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_Field3].Value = (!String.IsNullOrEmpty(preloadedRecord.Field3)) ? preloadedRecord.Field3 : (object)DBNull.Value;
-                sqlCeCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_Field4].Value = (!String.IsNullOrEmpty(preloadedRecord.Field4)) ? preloadedRecord.Field4 : (object)DBNull.Value;
-                sqlCeCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_Field5].Value = (!String.IsNullOrEmpty(preloadedRecord.Field5)) ? preloadedRecord.Field5 : (object)DBNull.Value;
-                sqlCeCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_Field6].Value = (!String.IsNullOrEmpty(preloadedRecord.Field6)) ? preloadedRecord.Field6 : (object)DBNull.Value;
-                sqlCeCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_Field7].Value = (!String.IsNullOrEmpty(preloadedRecord.Field7)) ? preloadedRecord.Field7 : (object)DBNull.Value;
-                sqlCeCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_Field8].Value = (!String.IsNullOrEmpty(preloadedRecord.Field8)) ? preloadedRecord.Field8 : (object)DBNull.Value;
+                sqlCeCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_MiddleName].Value = (!String.IsNullOrEmpty(preloadedRecord.MiddleName)) ? preloadedRecord.MiddleName : DBNull.Value;
+                sqlCeCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_LastName].Value = (!String.IsNullOrEmpty(preloadedRecord.LastName)) ? preloadedRecord.LastName : DBNull.Value;
+                sqlCeCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_Field1].Value = (!String.IsNullOrEmpty(preloadedRecord.Field1)) ? preloadedRecord.Field1 : DBNull.Value;
+                sqlCeCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_Field2].Value = (!String.IsNullOrEmpty(preloadedRecord.Field2)) ? preloadedRecord.Field2 : DBNull.Value;
+                sqlCeCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_Field3].Value = (!String.IsNullOrEmpty(preloadedRecord.Field3)) ? preloadedRecord.Field3 : DBNull.Value;
+                sqlCeCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_Field4].Value = (!String.IsNullOrEmpty(preloadedRecord.Field4)) ? preloadedRecord.Field4 : DBNull.Value;
+                sqlCeCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_Field5].Value = (!String.IsNullOrEmpty(preloadedRecord.Field5)) ? preloadedRecord.Field5 : DBNull.Value;
+                sqlCeCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_Field6].Value = (!String.IsNullOrEmpty(preloadedRecord.Field6)) ? preloadedRecord.Field6 : DBNull.Value;
+                sqlCeCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_Field7].Value = (!String.IsNullOrEmpty(preloadedRecord.Field7)) ? preloadedRecord.Field7 : DBNull.Value;
+                sqlCeCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_Field8].Value = (!String.IsNullOrEmpty(preloadedRecord.Field8)) ? preloadedRecord.Field8 : DBNull.Value;
                 sqlCeCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_SyncState].Value = preloadedRecord.SyncState;
                 // This bool is written to the Active column. True marks the row active.
                 sqlCeCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_Active].Value = wantToUpdateSyncState;
@@ -2641,13 +2641,13 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                         RFIDUser rfRecord = (RFIDUser)preloadedRecord;
                         sqlCeCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_LabelTypeID].Value = rfRecord.LabelTypeID;
                         sqlCeCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_RFCardID].Value =
-                            (!String.IsNullOrEmpty(rfRecord.RFCardID)) ? rfRecord.RFCardID : (object)DBNull.Value;
+                            (!String.IsNullOrEmpty(rfRecord.RFCardID)) ? rfRecord.RFCardID : DBNull.Value;
 
                         break;
                     case (short)SettingRecordType.StudentsDB:
                         string studentID = ((PreloadedStudent)preloadedRecord).StudentID;
                         sqlCeCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_StudentID].Value =
-                            (!String.IsNullOrEmpty(studentID)) ? studentID : (object)DBNull.Value;
+                            (!String.IsNullOrEmpty(studentID)) ? studentID : DBNull.Value;
 
                         break;
                     default:
@@ -2689,23 +2689,23 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                 # region for records regardless of category
                 sqlQueryCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_FirstName].Value = preloadedRecord.FirstName;
                 sqlQueryCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_MiddleName].Value =
-                    (!String.IsNullOrEmpty(preloadedRecord.MiddleName)) ? preloadedRecord.MiddleName : (object)DBNull.Value;
+                    (!String.IsNullOrEmpty(preloadedRecord.MiddleName)) ? preloadedRecord.MiddleName : DBNull.Value;
                 sqlQueryCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_LastName].Value =
-                    (!String.IsNullOrEmpty(preloadedRecord.LastName)) ? preloadedRecord.LastName : (object)DBNull.Value;
+                    (!String.IsNullOrEmpty(preloadedRecord.LastName)) ? preloadedRecord.LastName : DBNull.Value;
                 sqlQueryCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_Field1].Value =
-                    (!String.IsNullOrEmpty(preloadedRecord.Field1)) ? preloadedRecord.Field1 : (object)DBNull.Value;
+                    (!String.IsNullOrEmpty(preloadedRecord.Field1)) ? preloadedRecord.Field1 : DBNull.Value;
                 sqlQueryCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_Field2].Value =
-                    (!String.IsNullOrEmpty(preloadedRecord.Field2)) ? preloadedRecord.Field2 : (object)DBNull.Value;
+                    (!String.IsNullOrEmpty(preloadedRecord.Field2)) ? preloadedRecord.Field2 : DBNull.Value;
                 sqlQueryCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_Field3].Value =
-                    (!String.IsNullOrEmpty(preloadedRecord.Field3)) ? preloadedRecord.Field3 : (object)DBNull.Value;
+                    (!String.IsNullOrEmpty(preloadedRecord.Field3)) ? preloadedRecord.Field3 : DBNull.Value;
                 sqlQueryCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_Field4].Value =
-                    (!String.IsNullOrEmpty(preloadedRecord.Field4)) ? preloadedRecord.Field4 : (object)DBNull.Value;
+                    (!String.IsNullOrEmpty(preloadedRecord.Field4)) ? preloadedRecord.Field4 : DBNull.Value;
                 sqlQueryCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_Field5].Value =
-                    (!String.IsNullOrEmpty(preloadedRecord.Field5)) ? preloadedRecord.Field5 : (object)DBNull.Value;
+                    (!String.IsNullOrEmpty(preloadedRecord.Field5)) ? preloadedRecord.Field5 : DBNull.Value;
                 sqlQueryCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_Field6].Value =
-                    (!String.IsNullOrEmpty(preloadedRecord.Field6)) ? preloadedRecord.Field6 : (object)DBNull.Value;
+                    (!String.IsNullOrEmpty(preloadedRecord.Field6)) ? preloadedRecord.Field6 : DBNull.Value;
                 sqlQueryCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_Field7].Value =
-                    (!String.IsNullOrEmpty(preloadedRecord.Field7)) ? preloadedRecord.Field7 : (object)DBNull.Value;
+                    (!String.IsNullOrEmpty(preloadedRecord.Field7)) ? preloadedRecord.Field7 : DBNull.Value;
 
                 sqlQueryCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_SyncState].Value = preloadedRecord.SyncState;
                 #endregion
@@ -2716,7 +2716,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                         RFIDUser rfRecord = (RFIDUser)preloadedRecord;
                         sqlQueryCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_LabelTypeID].Value = rfRecord.LabelTypeID;
                         sqlQueryCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_RFCardID].Value =
-                            (!String.IsNullOrEmpty(rfRecord.RFCardID)) ? rfRecord.RFCardID : (object)DBNull.Value;
+                            (!String.IsNullOrEmpty(rfRecord.RFCardID)) ? rfRecord.RFCardID : DBNull.Value;
 
                         if (checkfilterForRFIDScopeType)
                         {
@@ -2733,13 +2733,13 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                 // The '#' marks the start of the text. The name-list SQL shows
                                 // what follows it.
                                 sqlQueryCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_Field8].Value =
-                                    (!String.IsNullOrEmpty(preloadedRecord.Field8)) ? "#" + preloadedRecord.Field8 : (object)DBNull.Value;
+                                    (!String.IsNullOrEmpty(preloadedRecord.Field8)) ? "#" + preloadedRecord.Field8 : DBNull.Value;
                             }
                         }
                         else
                         {
                             sqlQueryCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_Field8].Value =
-                                (!String.IsNullOrEmpty(preloadedRecord.Field8)) ? preloadedRecord.Field8 : (object)DBNull.Value;
+                                (!String.IsNullOrEmpty(preloadedRecord.Field8)) ? preloadedRecord.Field8 : DBNull.Value;
                         }
 
                         break;
@@ -2747,14 +2747,14 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                         string studentID = ((PreloadedStudent)preloadedRecord).StudentID;
 
                         sqlQueryCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_Field8].Value =
-                            (!String.IsNullOrEmpty(preloadedRecord.Field8)) ? preloadedRecord.Field8 : (object)DBNull.Value;
+                            (!String.IsNullOrEmpty(preloadedRecord.Field8)) ? preloadedRecord.Field8 : DBNull.Value;
 
                         sqlQueryCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_StudentID].Value =
-                            (!String.IsNullOrEmpty(studentID)) ? studentID : (object)DBNull.Value;
+                            (!String.IsNullOrEmpty(studentID)) ? studentID : DBNull.Value;
                         break;
                     default:
                         sqlQueryCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_Field8].Value =
-                         (!String.IsNullOrEmpty(preloadedRecord.Field8)) ? preloadedRecord.Field8 : (object)DBNull.Value;
+                         (!String.IsNullOrEmpty(preloadedRecord.Field8)) ? preloadedRecord.Field8 : DBNull.Value;
                         sqlQueryCmd.Parameters[parmsOrdinal_UpdateRecord.Parm_CategoryID].Value = preloadedRecord.CategoryID;
 
                         break;
@@ -3078,7 +3078,7 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
                                     // The ordinal is 0 when no extra field is requested. The extra
                                     // column always comes after EntryID and FullName, so a
                                     // positive ordinal means it is present.
-                                    int field8NameOrdinal = (int)AdditionalFieldToLoad == 0 ? 0 : dbReader.GetOrdinal(GetPreloadedDataFiedlName(AdditionalFieldToLoad));
+                                    int field8NameOrdinal = AdditionalFieldToLoad == PreloadedDataField.None ? 0 : dbReader.GetOrdinal(GetPreloadedDataFiedlName(AdditionalFieldToLoad));
 
                                     if (field8NameOrdinal > 0)
                                     {

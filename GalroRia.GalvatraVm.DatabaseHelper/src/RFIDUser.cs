@@ -31,10 +31,10 @@ namespace GalroRia.GalvatraVm.DatabaseHelpers
         /// users.
         /// </summary>
         internal RFIDUser()
-        :base((short)-1)
+        :base(-1)
         { }
 
-        internal RFIDUser(int SiteID, byte UserType):base((short)-1, SiteID, UserType)
+        internal RFIDUser(int SiteID, byte UserType):base(-1, SiteID, UserType)
         { }
 
         public override bool Equals(object obj)
