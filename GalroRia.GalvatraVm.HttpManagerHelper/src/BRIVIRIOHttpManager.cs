@@ -864,11 +864,11 @@ namespace GalroRia.GalvatraVm.HttpManagerHelper
         private string[] GetInfoToDecryptStingWithPassword(string ConfidentialData, string DBPassword, string DBUserName, string RegistrationToken)
         {
             RijndaelNetCrypto RijndaelKey = new RijndaelNetCrypto();
-            string ServiceUrlTOSet;
-            ServiceUrlTOSet = HexadecimalCRC32(RegistrationToken.Replace("#", string.Empty));
-            string getpassword = RijndaelKey.DecryptStringWithPassword(ConfidentialData,
-                                                                GetSaltedHash(DBUserName + DBPassword), ServiceUrlTOSet, true);
-            return getpassword.Split(',');
+            string salt;
+            salt = HexadecimalCRC32(RegistrationToken.Replace("#", string.Empty));
+            string accessInfo = RijndaelKey.DecryptStringWithPassword(ConfidentialData,
+                                                                GetSaltedHash(DBUserName + DBPassword), salt, true);
+            return accessInfo.Split(',');
         }//End GetInfoToDecryptStingWithPassword
         private string GetSaltedHash(string value)
         {
